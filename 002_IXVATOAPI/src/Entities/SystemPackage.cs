@@ -1,7 +1,6 @@
 using AutoMapper;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization.Attributes;
-using IXVATO.API.Security.Hashing;
 using System;
 
 namespace IXVATO.API.Entities

@@ -1,4 +1,3 @@
-using IXVATO.Entity;
 using System;
 using System.Collections.Generic;
 

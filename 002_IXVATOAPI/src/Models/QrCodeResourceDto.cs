@@ -1,4 +1,3 @@
-using Auth0.ManagementApi.Models;
 using System;
 using System.Collections.Generic;
 

@@ -1,0 +1,25 @@
+using MongoDB.Bson;
+using MongoDB.Bson.Serialization.Attributes;
+using System;
+
+namespace IXVATO.API.Entities
+{
+    /// <summary>
+    /// Label of a company, with a name, description and logo.
+    /// </summary>
+    public class Label
+    {
+        [BsonId]
+        [BsonRepresentation(BsonType.ObjectId)]
+        public string _id { get; set; }
+        public string UserCompanyID { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public string LogoPath { get; set; }
+        public bool IsDeleted { get; set; }
+        public string CreatedBy { get; set; }
+        public string UpdatedBy { get; set; }
+        public DateTime CreatedDate { get; set; }
+        public DateTime UpdatedDate { get; set; }
+    }
+}

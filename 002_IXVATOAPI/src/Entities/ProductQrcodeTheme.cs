@@ -1,0 +1,32 @@
+using MongoDB.Bson;
+using MongoDB.Bson.Serialization.Attributes;
+using System;
+
+namespace IXVATO.API.Entities
+{
+    /// <summary>
+    /// Display theme of the QR code page of one article product, based on a default theme.
+    /// </summary>
+    public class ProductQrcodeTheme
+    {
+        [BsonId]
+        [BsonRepresentation(BsonType.ObjectId)]
+        public string _id { get; set; }
+        public string ArticleProductId { get; set; }
+        public string DefaultThemeId { get; set; }
+        public bool IsBackgroundUrl { get; set; }
+        public string Color1 { get; set; }
+        public string Color2 { get; set; }
+        public string Color3 { get; set; }
+        public string TitleFontSize { get; set; }
+        public string DescriptionFontSize { get; set; }
+        public string DropDownDetailDisciptionFontSize { get; set; }
+        public string Sliderimground { get; set; }
+        public string logoshadow { get; set; }
+        public bool IsDeleted { get; set; }
+        public string CreatedBy { get; set; }
+        public string UpdatedBy { get; set; }
+        public DateTime CreatedDate { get; set; }
+        public DateTime UpdatedDate { get; set; }
+    }
+}

@@ -1,0 +1,24 @@
+using MongoDB.Bson;
+using MongoDB.Bson.Serialization.Attributes;
+using System;
+
+namespace IXVATO.API.Entities
+{
+    /// <summary>
+    /// User role, such as admin, subuser or mobileuser.
+    /// </summary>
+    public class Role
+    {
+        [BsonId]
+        [BsonRepresentation(BsonType.ObjectId)]
+        public string _id { get; set; }
+        public string RoleName { get; set; }
+        public bool IsSystemRole { get; set; }
+        public bool IsSubLoginUser { get; set; }
+        public bool IsDeleted { get; set; }
+        public string CreatedBy { get; set; }
+        public string UpdatedBy { get; set; }
+        public DateTime CreatedDate { get; set; }
+        public DateTime UpdatedDate { get; set; }
+    }
+}

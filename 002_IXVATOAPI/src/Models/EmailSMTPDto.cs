@@ -1,0 +1,24 @@
+using System;
+
+namespace IXVATO.API.Models
+{
+    /// <summary>
+    /// SMTP server account used to send email.
+    /// </summary>
+    public class EmailSMTPDto
+    {
+        public string _id { get; set; }
+        public string Hostname { get; set; }
+        public int Port { get; set; }
+        public string Username { get; set; }
+        public string EmailPassword { get; set; }
+        public string FromEmail { get; set; }
+        public bool IsSSL { get; set; }
+        public bool AddSSL { get; set; }
+        public bool IsDeleted { get; set; }
+        public string CreatedBy { get; set; }
+        public string UpdatedBy { get; set; }
+        public DateTime CreatedDate { get; set; }
+        public DateTime UpdatedDate { get; set; }
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+
+namespace IXVATO.API.Models
+{
+    /// <summary>
+    /// Error recorded by the API: the section where it happened, a short and a full description.
+    /// </summary>
+    public class ErrorLogDto
+    {
+        public string _id { get; set; }
+        public string UserCompanyID { get; set; }
+        public string ErrorSection { get; set; }
+        public string ShortDescription { get; set; }
+        public string FullDescription { get; set; }
+        public bool IsDeleted { get; set; }
+        public string CreatedBy { get; set; }
+        public string UpdatedBy { get; set; }
+        public DateTime CreatedDate { get; set; }
+        public DateTime UpdatedDate { get; set; }
+    }
+}

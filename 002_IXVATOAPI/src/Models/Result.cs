@@ -1,0 +1,9 @@
+namespace IXVATO.API.Models
+{
+    /// <summary>
+    /// One match of a postcode lookup.
+    /// </summary>
+    public class Result
+    {
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+
+namespace IXVATO.API.Models
+{
+    /// <summary>
+    /// Payment method of an account.
+    /// </summary>
+    public class UserPaymentMethodDto
+    {
+        public string _id { get; set; }
+        public string UserCompanyID { get; set; }
+        public bool IsDefault { get; set; }
+        public bool IsDeleted { get; set; }
+        public string CreatedBy { get; set; }
+        public string UpdatedBy { get; set; }
+        public DateTime CreatedDate { get; set; }
+        public DateTime UpdatedDate { get; set; }
+    }
+}
