@@ -3,7 +3,7 @@
 const { BSON, EJSON, ObjectId, Long } = require('bson');
 const { Aggregator } = require('mingo/aggregator');
 const { update: mingoUpdate } = require('mingo/updater');
-const { toView, restore, noteTypes, pipelineHints, idKey, isPlain, CONTEXT } = require('./values');
+const { toView, restore, noteTypes, updateHints, pipelineHints, idKey, isPlain, CONTEXT } = require('./values');
 
 const MAX_BSON = 16 * 1024 * 1024;
 const INDEX = Symbol('index'); // position of a view's document in its collection
@@ -60,15 +60,29 @@ function runPipeline(views, pipeline, db) {
   return new Aggregator(toView(pipeline), mingoOptions(db)).run(views);
 }
 
+// Views of stored documents, cached: a stored document is never changed in place (updates store a
+// new object), and $match/$sort/$skip/$limit do not modify their input.
+const VIEWS = new WeakMap();
+function viewOf(doc) {
+  let view = VIEWS.get(doc);
+  if (!view) VIEWS.set(doc, (view = toView(doc)));
+  return view;
+}
+
 // Indexes of the documents matching filter, in sort order, after skip and limit.
 function select(coll, filter, { sort, skip, limit } = {}, db) {
   if (!coll) return [];
+  const keys = Object.keys(filter || {});
+  if (keys.length === 1 && keys[0] === '_id' && !isPlain(filter._id) && filter._id?._bsontype !== 'BSONRegExp' && !Array.isArray(filter._id)) {
+    const doc = coll.ids.get(idKey(filter._id)); // fast path for the common {_id: value}
+    return doc && !(skip > 0) ? [coll.docs.indexOf(doc)] : [];
+  }
   const pipeline = [];
   if (filter && Object.keys(filter).length) pipeline.push({ $match: filter });
   if (sort && Object.keys(sort).length) pipeline.push({ $sort: sort });
   if (skip > 0) pipeline.push({ $skip: skip });
   if (limit > 0) pipeline.push({ $limit: limit });
-  const views = coll.docs.map((d, i) => Object.assign(toView(d), { [INDEX]: i }));
+  const views = coll.docs.map((d, i) => Object.assign(viewOf(d), { [INDEX]: i }));
   return runPipeline(views, pipeline, db).map((v) => v[INDEX]);
 }
 
@@ -128,7 +142,8 @@ const sameBson = (a, b) => Buffer.from(BSON.serialize(a)).equals(Buffer.from(BSO
 
 // The document `old` becomes under update `u` (replacement, operators or pipeline).
 function updatedDoc(old, q, u, arrayFilters, db, inserting) {
-  if (Array.isArray(u)) return restore(runPipeline([toView(old)], u, db)[0], old);
+  const hints = updateHints(u);
+  if (Array.isArray(u)) return restore(runPipeline([toView(old)], u, db)[0], old, null, hints);
   if (!isOperatorDoc(u)) {
     if (u._id !== undefined && old._id !== undefined && idKey(u._id) !== idKey(old._id)) {
       throw new CommandError(66, 'ImmutableField', "Performing an update on the path '_id' would modify the immutable field '_id'");
@@ -142,12 +157,11 @@ function updatedDoc(old, q, u, arrayFilters, db, inserting) {
     mingoUpdate(view, toView(modifier), toView(arrayFilters || []), inserting ? {} : toView(q),
       { queryOptions: mingoOptions(db) });
   }
-  return restore(view, old);
+  return restore(view, old, null, hints);
 }
 
 // Applies one update statement. Returns counts plus the first document before and after.
 function applyUpdate(coll, q, u, { multi, upsert, arrayFilters, sort }, db) {
-  noteTypes(u);
   let found = select(coll, q, { sort }, db);
   if (!multi) found = found.slice(0, 1);
   if (!found.length) {
@@ -227,9 +241,14 @@ const commands = {
   aggregate(cmd, db) {
     const name = typeof cmd.aggregate === 'string' ? cmd.aggregate : null;
     const coll = name ? getCollection(db, name) : null;
-    const views = coll ? coll.docs.map(toView) : [];
-    const hints = pipelineHints(cmd.pipeline);
-    const out = runPipeline(views, cmd.pipeline || [], db).map((v) => {
+    const pipeline = cmd.pipeline || [];
+    // Leading $match stages run on the cached views; the rest on fresh copies of the matches.
+    let lead = 0;
+    while (lead < pipeline.length && Object.keys(pipeline[lead])[0] === '$match') lead++;
+    const filter = { $and: [{}, ...pipeline.slice(0, lead).map((s) => s.$match)] };
+    const views = select(coll, filter, {}, db).map((i) => toView(coll.docs[i]));
+    const hints = pipelineHints(pipeline);
+    const out = runPipeline(views, pipeline.slice(lead), db).map((v) => {
       const orig = coll && isPlain(v) && v._id !== undefined ? coll.ids.get(idKey(v._id)) : undefined;
       return restore(v, orig, null, hints);
     });

@@ -7,7 +7,8 @@ const { ObjectId, Decimal128, Long, Int32, Double, BSONRegExp, EJSON } = require
 const { Context, evalExpr } = require('mingo/core');
 
 const NUMERIC = new Set(['Int32', 'Double', 'Long', 'Decimal128']);
-const RANK = { Long: 1, Double: 2, Decimal128: 3 };
+const RANK = { Int32: 0, Long: 1, Double: 2, Decimal128: 3 };
+const wider = (a, b) => ((RANK[a] ?? -1) >= (RANK[b] ?? -1) ? a : b);
 
 const isPlain = (v) => v !== null && typeof v === 'object' && !Array.isArray(v) && !(v instanceof Date) &&
   !(v instanceof RegExp) && v._bsontype === undefined;
@@ -37,13 +38,13 @@ function toView(v) {
   return out;
 }
 
-// Field name -> non-int32 numeric type seen for it in stored data or commands.
+// Field name -> widest numeric BSON type seen for it in stored data.
 const HINTS = new Map();
 
 function noteHint(hints, key, type) {
-  if (key == null || !RANK[type]) return;
+  if (key == null || !(type in RANK)) return;
   const k = lastSegment(key);
-  if ((RANK[hints.get(k)] || 0) < RANK[type]) hints.set(k, type);
+  hints.set(k, wider(hints.get(k), type));
 }
 
 function noteTypes(v, key = null, hints = HINTS) {
@@ -54,6 +55,13 @@ function noteTypes(v, key = null, hints = HINTS) {
   for (const k of Object.keys(v)) noteTypes(v[k], k.startsWith('$') ? key : k, hints);
 }
 
+// Hints for an update: the types of the values in the update document win over the stored ones.
+function updateHints(u) {
+  const own = new Map();
+  noteTypes(u, null, own);
+  return new Map([...HINTS, ...own]);
+}
+
 // Hints for an aggregation's computed fields: an output field gets the type of the fields its
 // expression refers to ({Total: {$sum: "$Price"}} -> Total is Decimal128 when Price is).
 function pipelineHints(pipeline) {
@@ -62,11 +70,11 @@ function pipelineHints(pipeline) {
     let best;
     const visit = (x) => {
       let t;
-      if (typeof x === 'string' && x.startsWith('$') && !x.startsWith('$$')) t = hints.get(lastSegment(x));
+      if (typeof x === 'string' && x.startsWith('$') && !x.startsWith('$$')) t = hints.get(lastSegment(x.slice(1)));
       else if (x && typeof x === 'object' && NUMERIC.has(x._bsontype)) t = x._bsontype;
       else if (Array.isArray(x)) x.forEach(visit);
       else if (isPlain(x)) Object.values(x).forEach(visit);
-      if ((RANK[t] || 0) > (RANK[best] || 0)) best = t;
+      best = wider(best, t);
     };
     visit(e);
     return best;
@@ -87,20 +95,20 @@ function decimalString(n) {
   return Number.isFinite(n) ? String(Number(n.toPrecision(15))) : String(n);
 }
 
-function typedNumber(n, key, hints) {
-  const t = key == null ? undefined : hints.get(lastSegment(key));
+function typedNumber(n, t) {
   if (t === 'Decimal128') return Decimal128.fromString(decimalString(n));
   if (!Number.isInteger(n) || t === 'Double') return new Double(n);
   if (t !== 'Long' && n >= -2147483648 && n <= 2147483647) return new Int32(n);
   return Long.fromNumber(n);
 }
 
-// View value -> BSON value. `orig` is the stored value at the same place (if any): its type is kept
-// when the value did not change.
+// View value -> BSON value. `orig` is the stored value at the same place (if any): it is kept when
+// the value did not change; a changed number gets the wider of its old type and the field's hint.
 function restore(v, orig, key = null, hints = HINTS) {
   if (typeof v === 'number') {
-    if (orig && NUMERIC.has(orig._bsontype) && toView(orig) === v) return orig;
-    return typedNumber(v, key, hints);
+    const origType = orig && NUMERIC.has(orig._bsontype) ? orig._bsontype : undefined;
+    if (origType && toView(orig) === v) return orig;
+    return typedNumber(v, wider(origType, key == null ? undefined : hints.get(lastSegment(key))));
   }
   if (v === null || typeof v !== 'object') return v;
   if (v instanceof RegExp) return new BSONRegExp(v.source, v.flags.split('').sort().join(''));
@@ -168,4 +176,4 @@ const CONTEXT = Context.init({
   window: require('mingo/operators/window'),
 });
 
-module.exports = { toView, restore, noteTypes, pipelineHints, idKey, isPlain, HINTS, CONTEXT };
+module.exports = { toView, restore, noteTypes, updateHints, pipelineHints, idKey, isPlain, HINTS, CONTEXT };

@@ -10,7 +10,6 @@ using IXVATO.API.Services;
 using System.Globalization;
 using System.Text;
 using EmailLayer;
-using Serilog;
 
 namespace IXVATO.API.Controllers
 {

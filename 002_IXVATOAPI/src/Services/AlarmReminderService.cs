@@ -6,7 +6,6 @@ using CsvHelper.Configuration;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using static IXVATO.API.Entities.Notification;
-using Select.HtmlToPdf;
 using System;
 using Microsoft.Extensions.Configuration;
 

@@ -1,8 +1,6 @@
 using AutoMapper;
 using MongoDB.Bson;
 using MongoDB.Driver;
-using IXVATO.API.Common;
-using IXVATO.API.Controllers.Endpoint;
 using IXVATO.API.Entities;
 
 namespace IXVATO.API.Services

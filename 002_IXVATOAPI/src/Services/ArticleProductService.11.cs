@@ -11,15 +11,8 @@ namespace IXVATO.API.Services
 {
     
 
-    public class ArticleProductService
+    public partial class ArticleProductService
     {
-        private readonly IMongoCollection<ArticleProduct> _articleProduct;
-        private readonly IMongoCollection<ArticleProductAttribute> _articleProductAttribute;
-        private readonly IMongoCollection<AttributeValue> _attributeValue;
-        private readonly IMongoCollection<AttributeValueMapping> _attributeValueMap;
-        private readonly IMongoCollection<UserCompany> _userCompany;
-        private readonly IMongoCollection<Category> _category;
-        private readonly IMongoCollection<Entities.FileUpload> _fileUpload;
 
         /// <summary>
         /// Returns null when no undeleted wallet product has this id, and a new empty

@@ -2,7 +2,6 @@ using AutoMapper;
 using IXVATO.API.Entities;
 using IXVATO.API.Models;
 using MongoDB.Driver;
-using IXVATO.API.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,9 +5,7 @@ using MongoDB.Bson.Serialization.Conventions;
 using MongoDB.Driver;
 using MongoDB.Driver.Core.Bindings;
 using MongoDB.Driver.Linq;
-using IXVATO.API.Data;
 using IXVATO.API.Entities;
-using IXVATO.API.Helpers;
 using IXVATO.API.Models;
 
 namespace IXVATO.API.Services

@@ -5,7 +5,6 @@ using Microsoft.Extensions.Primitives;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using IXVATO.API.Entities;
-using IXVATO.API.Helpers;
 using IXVATO.API.Models;
 using System;
 using System.Collections.Generic;
@@ -22,14 +21,9 @@ namespace IXVATO.API.Services
     /// with ReplaceOne, so concurrent updates to the same article can overwrite each other's
     /// changes.
     /// </summary>
-    public class ArticleProductService
+    public partial class ArticleProductService
     {
-        private readonly IMongoCollection<ArticleProduct> _articleProduct;
-        private readonly IMongoCollection<GenericListing> _genericListing;
 
-        private readonly IMongoCollection<UserCompany> _userCompany;
-        private readonly IMongoCollection<Certificate> _certificate;
-        private readonly IMongoCollection<QrCodeResource> _qrCodeResource;
 
         public ArticleProduct UpdateArticleProductSizeTable(ArticleProduct objArticleProduct)
         {

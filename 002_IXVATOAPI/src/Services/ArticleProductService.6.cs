@@ -4,11 +4,8 @@ using MongoDB.Driver;
 using MongoDB.Driver.Linq;
 using Newtonsoft.Json;
 using MongoDB.Bson;
-using IXVATO.API.Common;
-using IXVATO.API.ExceptionHandler;
 using IXVATO.API.Models;
 using IXVATO.API.Entities;
-using static IXVATO.API.Services.CommonService;
 using System.Security.Claims;
 using System.Data;
 #pragma warning disable

@@ -1,5 +1,4 @@
 using IXVATO.API.Entities;
-using IXVATO.API.Helpers;
 using IXVATO.API.Models;
 using MongoDB.Driver;
 namespace IXVATO.API.Services

@@ -4,7 +4,6 @@ using IXVATO.API.Entities;
 using IXVATO.API.Models;
 using System.Collections.Generic;
 using System.Linq;
-using IXVATO.API.Helpers;
 using AutoMapper;
 using System.Collections;
 

@@ -6,7 +6,6 @@ using Microsoft.WindowsAzure.Storage.Blob;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using Newtonsoft.Json;
-using IXVATO.API.Common;
 using IXVATO.API.Entities;
 using IXVATO.API.Models;
 using System;

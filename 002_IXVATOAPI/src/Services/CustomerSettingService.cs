@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.Configuration;
-using Microsoft.OpenApi.Models;
 using IXVATO.API.Entities;
 using IXVATO.API.Models;
 using MongoDB.Bson;
@@ -12,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using IXVATO.API.Extensions;
 namespace IXVATO.API.Services
 {
     /// <summary>

@@ -3,14 +3,11 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.Configuration;
-using Microsoft.OpenApi.Models;
 using IXVATO.API.Entities;
 using IXVATO.API.Models;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using System.Net.Http;
-using IXVATO.API.Extensions;
-using IXVATO.API.Admin.Util;
 using Newtonsoft.Json;
 using MongoDB.Driver.Core.Events;
 

@@ -1,8 +1,6 @@
-using iTextSharp.text.io;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using IXVATO.API.Entities;
-using IXVATO.API.IServices;
 using IXVATO.API.Models;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using MongoDB.Bson;
 using MongoDB.Driver;
 using MongoDB.Driver.Core.Operations;
-using Select.HtmlToPdf;
 using IXVATO.API.Entities;
 using IXVATO.API.Models;
 

@@ -1,13 +1,10 @@
 using AutoMapper;
 using MongoDB.Driver;
-using IXVATO.API.AutoMapperClasses.ReturnObject;
 using IXVATO.API.Entities;
 using IXVATO.API.Models;
 using System;
 using System.Collections.Generic;
 
-using IXVATO.API.Options;
-using IXVATO.API.ReturnsObject;
 using System.Linq;
 
 namespace IXVATO.API.Services
@@ -16,11 +13,32 @@ namespace IXVATO.API.Services
     /// Reports QR-code scans per city for one company, date window and country. Reads scan history,
     /// QR-code resources and attribute value mappings from MongoDB.
     /// </summary>
-    public class QRCodeScanHistoryService
+    public partial class QRCodeScanHistoryService
     {
         private readonly IMongoCollection<QRCodeScanHistory> _qrCodeScan;
         private readonly IMongoCollection<QrCodeResource> _qrCodeResource;
         private readonly IMongoCollection<AttributeValueMapping> _attributeValueMap;
+        private readonly IMongoCollection<ArticleProduct> _articleProduct;
+        private readonly IMongoCollection<FileUpload> _fileUpload;
+        private readonly IMongoCollection<Label> _label;
+        private readonly IMongoCollection<Category> _category;
+        private readonly IMongoCollection<Vendor> _vendor;
+        private readonly IMapper _mapper;
+
+        public QRCodeScanHistoryService(ISTTDetailDatabaseSettings settings, IMapper mapper)
+        {
+            var client = new MongoClient(settings.ConnectionString);
+            var database = client.GetDatabase(settings.DatabaseName);
+            _qrCodeScan = database.GetCollection<QRCodeScanHistory>(settings.QRCodeScanHistoryCollectionName);
+            _qrCodeResource = database.GetCollection<QrCodeResource>(settings.QrCodeResourceCollectionName);
+            _attributeValueMap = database.GetCollection<AttributeValueMapping>(settings.AttributeValueMappingCollectionName);
+            _articleProduct = database.GetCollection<ArticleProduct>(settings.ArticleProductCollectionName);
+            _fileUpload = database.GetCollection<FileUpload>(settings.FileUploadCollectionName);
+            _label = database.GetCollection<Label>(settings.LabelCollectionName);
+            _category = database.GetCollection<Category>(settings.CategoryCollectionName);
+            _vendor = database.GetCollection<Vendor>(settings.VendorCollectionName);
+            _mapper = mapper;
+        }
         /// <summary>
         /// Returns one row per distinct city, busiest first. An empty country gives an empty list.
         /// ProductId narrows to a product, and ProductVariantId narrows further to one variant. A

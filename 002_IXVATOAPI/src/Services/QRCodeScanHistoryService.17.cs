@@ -5,7 +5,6 @@ using MongoDB.Bson;
 using MongoDB.Driver;
 using System.Threading.Channels;
 using Microsoft.Extensions.Options;
-using IXVATO.API.Common;
 using IXVATO.API.Entities;
 using IXVATO.API.Models;
 

@@ -1,5 +1,4 @@
 using IXVATO.API.Entities;
-using IXVATO.API.Helper;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using IXVATO.API.Models;
@@ -50,7 +49,7 @@ namespace IXVATO.API.Services
                             // Counts scans per QrCodeID and keeps the PageCount largest groups.
                             // Scans with a null QrCodeID form their own group. A PageCount of zero
                             // or less yields no rows.
-                            var topQrCodeRecords = scanhistoryList.GroupBy(p => p.QrCodeID, p => p._id, (g) => new
+                            var topQrCodeRecords = scanhistoryList.GroupBy(p => p.QrCodeID, p => p._id).Select(g => new
                             {
                                 QrCodeID = g.Key,
                                 TotalCount = g.Count()
@@ -159,7 +158,7 @@ namespace IXVATO.API.Services
 
                     if (scanHistoryAllList != null && scanHistoryAllList.Count > 0)
                     {
-                        var topQrCodeRecords = scanHistoryAllList.GroupBy(p => p.QrCodeID, p => p._id, (g) => new
+                        var topQrCodeRecords = scanHistoryAllList.GroupBy(p => p.QrCodeID, p => p._id).Select(g => new
                         {
                             QrCodeID = g.Key,
                             TotalCount = g.Count()

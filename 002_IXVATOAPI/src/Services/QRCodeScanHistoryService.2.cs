@@ -1,10 +1,7 @@
 using MongoDB.Driver;
 using MongoDB.Driver.Linq;
 using Newtonsoft.Json;
-using IXVATO.API.Auth0JWT;
 using IXVATO.API.Entities;
-using IXVATO.API.Helpers;
-using IXVATO.API.Interfaces;
 using IXVATO.API.Models;
 using System.Linq.Expressions;
 using Microsoft.AspNetCore.Authorization;

@@ -1,7 +1,4 @@
 using AutoMapper;
-using HtmlAgilityPack;
-using iText.Commons.Actions.Contexts;
-using iText.Commons.Utils;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using Newtonsoft.Json;

@@ -4,10 +4,8 @@ using System.Linq;
 
 using Microsoft.Extensions.Configuration;
 
-using Serilog;
 using Microsoft.Extensions.Options;
 using IXVATO.API.Models;
-using IXVATO.API.Repository;
 using IXVATO.API.Entities;
 using MongoDB.Driver;
 

@@ -1,14 +1,11 @@
 using MongoDB.Driver;
 using IXVATO.API.Entities;
-using IXVATO.API.Exceptions;
-using IXVATO.API.Helpers;
 using IXVATO.API.Models;
 
 namespace IXVATO.API.Services
 {
-	public class QRCodeScanHistoryService
+	public partial class QRCodeScanHistoryService
 	{
-		private readonly IMongoCollection<QRCodeScanHistory> _qrCodeScan;
 
 		public List<LocationswiseModel> DashboardAnalyticsLocationswiseDetailNew(string StartDate, string EndDate, string CountryName, string userCompanyID, int PageCount, string userid)
 		{

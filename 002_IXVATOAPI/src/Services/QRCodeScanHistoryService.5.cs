@@ -1,4 +1,3 @@
-using IXVATO.API.Common;
 using IXVATO.API.Entities;
 using IXVATO.API.Models;
 using MongoDB.Driver;
@@ -8,8 +7,6 @@ using System.Linq;
 using MongoDB.Bson;
 using CsvHelper;
 using static MongoDB.Driver.WriteConcern;
-using EmailService;
-using MailKit;
 
 
 namespace IXVATO.API.Services

@@ -1,7 +1,6 @@
 using MongoDB.Driver;
 using IXVATO.API.Entities;
 using IXVATO.API.Models;
-using IXVATO.API.Services.QRCode.Models;
 
 namespace IXVATO.API.Services
 {

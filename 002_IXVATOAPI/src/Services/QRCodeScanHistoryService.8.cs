@@ -1,4 +1,3 @@
-using IXVATO.API.Helpers;
 using IXVATO.API.Entities;
 using IXVATO.API.Models;
 using AutoMapper;
@@ -10,7 +9,6 @@ using System.Transactions;
 using System.Linq.Expressions;
 using Newtonsoft.Json.Linq;
 using MongoDB.Driver.Core.Events;
-using static IXVATO.API.Helpers.CollectionConst;
 
 namespace IXVATO.API.Services
 {

@@ -1,9 +1,7 @@
 using MongoDB.Driver;
 using MongoDB.Driver.Linq;
-using IXVATO.API.Configurations;
 using IXVATO.API.Entities;
 using IXVATO.API.Models;
-using IXVATO.Configration;
 using System;
 using System.Collections.Generic;
 using System.Linq;

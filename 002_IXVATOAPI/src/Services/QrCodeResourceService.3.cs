@@ -2,8 +2,6 @@ using Microsoft.Extensions.Configuration;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using IXVATO.API.Entities;
-using IXVATO.API.Helpers;
-using IXVATO.API.Interfaces;
 using IXVATO.API.Models;
 using System;
 using System.Linq;

@@ -1,5 +1,4 @@
 using IXVATO.API.Entities;
-using IXVATO.API.Helper;
 using IXVATO.API.Models;
 using Microsoft.Extensions.Configuration;
 using MongoDB.Driver;
@@ -10,7 +9,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Web;
 using System.Net.Http;
-using Select.HtmlToPdf;
 using static System.Net.Mime.MediaTypeNames;
 using Newtonsoft.Json;
 

@@ -2,7 +2,6 @@ using AutoMapper;
 using MongoDB.Driver;
 using MongoDB.Driver.Linq;
 using IXVATO.API.Entities;
-using IXVATO.API.Helpers;
 using IXVATO.API.Models;
 using System;
 using System.Collections.Generic;

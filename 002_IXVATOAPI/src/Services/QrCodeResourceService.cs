@@ -2,9 +2,7 @@ using AutoMapper;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using IXVATO.API.Entities;
-using IXVATO.API.Extentions;
 using IXVATO.API.Models;
-using IXVATO.API.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,7 +35,6 @@ namespace IXVATO.API.Services
         private readonly IConfiguration Configuration;
         private readonly IMongoCollection<ShortUrl> _shorturl;
 
-        private static Random random;
 
         public QrCodeResourceService(ISTTDetailDatabaseSettings settings, IMapper mapper, IConfiguration _configuration)
         {

@@ -4,7 +4,6 @@ using CsvHelper;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using Newtonsoft.Json;
-using IXVATO.API.Authentication;
 using IXVATO.API.Entities;
 using IXVATO.API.Models;
 using iTextSharp.text;

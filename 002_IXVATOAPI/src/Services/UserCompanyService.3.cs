@@ -5,7 +5,6 @@ using Microsoft.WindowsAzure.Storage.Blob;
 using MongoDB.Driver;
 using IXVATO.API.Entities;
 using IXVATO.API.Models;
-using IXVATO.API.Services.Interfaces;
 using System.Security.Cryptography;
 using System.Reflection.Metadata;
 using System.Xml.Serialization;
@@ -341,6 +340,44 @@ namespace IXVATO.API.Services
                     using (var mgmtClient = new ManagementApiClient(authToken, new Uri(audience)))
                     {
                         await mgmtClient.Users.DeleteAsync(Auth0UserID);
+                    }
+                    status = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                status = false;
+            }
+            return status;
+        }
+        public async Task<bool> UpdateAuth0Password(string Email, string password, string Auth0UserID)
+        {
+            bool status = false;
+            try
+            {
+                var baseAddress = Configuration.GetSection("Auth0").GetSection("BaseAddress").Value;
+                var grant_type = Configuration.GetSection("Auth0").GetSection("grant_type").Value;
+                var client_id = Configuration.GetSection("Auth0").GetSection("client_id").Value;
+                var client_secret = Configuration.GetSection("Auth0").GetSection("client_secret").Value;
+                var audience = Configuration.GetSection("Auth0").GetSection("audience").Value;
+                var scope = Configuration.GetSection("Auth0").GetSection("scope").Value;
+                using (var client = new HttpClient())
+                {
+                    client.BaseAddress = new Uri(baseAddress);
+                    var response = await client.PostAsync("oauth/token", new FormUrlEncodedContent(new Dictionary<string, string>
+                    {
+                        {"grant_type",grant_type},
+                        {"client_id",client_id},
+                        {"client_secret",client_secret},
+                        {"audience",audience},
+                        {"scope",scope}
+                    }));
+                    var content = await response.Content.ReadAsStringAsync();
+                    dynamic tokenDetail = Newtonsoft.Json.Linq.JObject.Parse(content);
+                    string authToken = tokenDetail["access_token"].Value;
+                    using (var mgmtClient = new ManagementApiClient(authToken, new Uri(audience)))
+                    {
+                        await mgmtClient.Users.UpdateAsync(Auth0UserID, new Auth0.ManagementApi.Models.UserUpdateRequest() { Password = password });
                     }
                     status = true;
                 }

@@ -5,7 +5,6 @@ using CsvHelper.Configuration;
 using EmailLayer;
 using MongoDB.Driver;
 using IXVATO.API.Entities;
-using IXVATO.API.Helpers;
 using IXVATO.API.Models;
 using Newtonsoft.Json;
 using Stripe;

@@ -1,10 +1,6 @@
 using AutoMapper;
 using MongoDB.Driver;
 using IXVATO.API.Entities;
-using IXVATO.API.Enums;
-using IXVATO.API.Exceptions;
-using IXVATO.API.Helpers;
-using IXVATO.API.Interface;
 using IXVATO.API.Models;
 using System.Data;
 using System.Linq.Expressions;

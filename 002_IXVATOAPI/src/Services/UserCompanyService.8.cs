@@ -5,7 +5,6 @@ using MongoDB.Driver;
 using Newtonsoft.Json;
 using IXVATO.API.Entities;
 using IXVATO.API.Models;
-using static IXVATO.API.Models.SendEmailModel;
 
 namespace IXVATO.API.Services
 {

@@ -1,11 +1,8 @@
 using MongoDB.Bson;
 using MongoDB.Driver;
 using Newtonsoft.Json;
-using IXVATO.API.Common;
 using IXVATO.API.Entities;
 using IXVATO.API.Models;
-using IXVATO.API.Repository;
-using StdResponse = IXVATO.API.Common.Response;
  
 namespace IXVATO.API.Services
 {

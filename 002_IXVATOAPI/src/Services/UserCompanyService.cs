@@ -1,7 +1,6 @@
 using AutoMapper;
 using MongoDB.Driver;
 using MongoDB.Driver.Linq;
-using IXVATO.API.Common;
 using IXVATO.API.Entities;
 using IXVATO.API.Models;
 
@@ -37,7 +36,7 @@ namespace IXVATO.API.Services
 		private readonly IMongoCollection<QrCodeResource> _qrCodeResource;
 		private readonly IMongoCollection<QRCodeScanHistory> _qrCodeScan;
 
-		public UserCompanyService(ISTTDetailDatabaseSettings settings, AutoMapper.IMapper mapper, IConfiguration _configuration)
+		public UserCompanyService(ISTTDetailDatabaseSettings settings, IMapper mapper, IConfiguration _configuration)
 		{
 			var client = new MongoClient(settings.ConnectionString);
 			var database = client.GetDatabase(settings.DatabaseName);

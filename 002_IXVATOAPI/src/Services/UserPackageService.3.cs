@@ -150,7 +150,7 @@ namespace IXVATO.API.Services
                                                             makeFeatureDetail.IsWeb = systemPackageDetail.IsWeb;
                                                             _userPackageFeature.InsertOne(makeFeatureDetail);
 
-                                                            bool addSubscriptionsMetaData = await SubscriptionsMetaDataAdd(SubscriptionsCustomerDetail.subscriptionserviceId, userDetail.StripeCustomerID, userDetail._id, retval._id, userPackage.SystemPackageId);
+                                                            string addSubscriptionsMetaData = await SubscriptionsMetaDataAdd(SubscriptionsCustomerDetail.subscriptionserviceId, userDetail.StripeCustomerID, userDetail._id, retval._id, userPackage.SystemPackageId);
                                                             List<UserPackage> makeNewPackage = _userPackage.Find(x => x.IsDeleted == false && x.IsLocked == false && x.UserCompanyID == userPackage.UserCompanyID).ToList();
                                                             if (makeNewPackage != null && makeNewPackage.Count > 0)
                                                             {
@@ -329,7 +329,7 @@ namespace IXVATO.API.Services
                                                                 makeFeatureDetail.IsWeb = systemPackageDetail.IsWeb;
                                                                 _userPackageFeature.InsertOne(makeFeatureDetail);
 
-                                                                bool addSubscriptionsMetaData = await SubscriptionsMetaDataAdd(SubscriptionsCustomerDetail.subscriptionserviceId, userDetail.StripeCustomerID, userDetail._id, retval._id, userPackage.SystemPackageId);
+                                                                string addSubscriptionsMetaData = await SubscriptionsMetaDataAdd(SubscriptionsCustomerDetail.subscriptionserviceId, userDetail.StripeCustomerID, userDetail._id, retval._id, userPackage.SystemPackageId);
                                                             }
                                                         }
                                                     }
@@ -454,7 +454,7 @@ namespace IXVATO.API.Services
                                                             makeFeatureDetail.IsWeb = systemPackageDetail.IsWeb;
                                                             _userPackageFeature.InsertOne(makeFeatureDetail);
 
-                                                            bool addSubscriptionsMetaData = await SubscriptionsMetaDataAdd(SubscriptionsCustomerDetail.subscriptionserviceId, userDetail.StripeCustomerID, userDetail._id, retval._id, userPackage.SystemPackageId);
+                                                            string addSubscriptionsMetaData = await SubscriptionsMetaDataAdd(SubscriptionsCustomerDetail.subscriptionserviceId, userDetail.StripeCustomerID, userDetail._id, retval._id, userPackage.SystemPackageId);
 
                                                             List<UserPackage> makeNewPackage = _userPackage.Find(x => x.IsDeleted == false && x.IsLocked == false && x.UserCompanyID == userPackage.UserCompanyID).ToList();
                                                             if (makeNewPackage != null && makeNewPackage.Count > 0)
@@ -635,7 +635,7 @@ namespace IXVATO.API.Services
                                                                 makeFeatureDetail.IsWeb = systemPackageDetail.IsWeb;
                                                                 _userPackageFeature.InsertOne(makeFeatureDetail);
 
-                                                                bool addSubscriptionsMetaData = await SubscriptionsMetaDataAdd(SubscriptionsCustomerDetail.subscriptionserviceId, userDetail.StripeCustomerID, userDetail._id, retval._id, userPackage.SystemPackageId);
+                                                                string addSubscriptionsMetaData = await SubscriptionsMetaDataAdd(SubscriptionsCustomerDetail.subscriptionserviceId, userDetail.StripeCustomerID, userDetail._id, retval._id, userPackage.SystemPackageId);
                                                             }
                                                         }
                                                     }

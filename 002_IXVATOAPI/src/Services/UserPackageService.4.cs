@@ -1,13 +1,10 @@
 using CsvHelper;
 using CsvHelper.Configuration;
-using IXVATO.API.Common;
-using IXVATO.API.Common.Static_Files;
 using Auth0.ManagementApi;
 using Auth0.ManagementApi.Models;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using Newtonsoft.Json;
-using Serilog;
 using IXVATO.API.Entities;
 using IXVATO.API.Models;
 using System;
@@ -18,7 +15,6 @@ using CsvHelper.TypeConversion;
 using System.Net.Http.Headers;
 using Stripe;
 using Stripe.Checkout;
-using IXVATO.API.Entities.Common;
 using static iTextSharp.text.pdf.AcroFields;
 
 namespace IXVATO.API.Services

@@ -3,8 +3,6 @@ using Microsoft.Extensions.Configuration;
 using MongoDB.Driver;
 using MongoDB.Driver.Linq;
 using Newtonsoft.Json;
-using IXVATO.API.Commonfunction;
-using IXVATO.API.Common;
 using IXVATO.API.Controllers;
 using IXVATO.API.Entities;
 using IXVATO.API.Models;
@@ -13,9 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using MongoDB.Bson;
-using static IXVATO.API.Common.UserPackagePaymentEnum;
 using Stripe;
-using static IXVATO.API.Common.UserPackageEnum;
 using CsvHelper;
 
 namespace IXVATO.API.Services

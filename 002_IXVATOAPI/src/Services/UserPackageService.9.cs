@@ -1,16 +1,13 @@
 using Auth0.ManagementApi.Models;
 using CsvHelper;
 using Microsoft.AspNetCore.Http.HttpResults;
-using Microsoft.OpenApi.Models;
 using MongoDB.Bson;
 using MongoDB.Bson.IO;
 using MongoDB.Driver;
 using MongoDB.Driver.GeoJsonObjectModel;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using IXVATO.API.Common;
 using IXVATO.API.Entities;
-using IXVATO.API.Helpers;
 using IXVATO.API.Models;
 using Stripe;
 

@@ -16,7 +16,7 @@ using System.Threading.Tasks;
 
 namespace IXVATO.API.Services
 {
-    public class UserPackageService
+    public partial class UserPackageService
     {
         private readonly IConfiguration Configuration;
         private readonly IMongoCollection<Notification> _notification;
