@@ -22,7 +22,7 @@ class Collection {
   }
   get ns() { return `${this.db}.${this.name}`; }
   insert(doc) {
-    if (doc._id === undefined) doc = { _id: new ObjectId(), ...doc };
+    if (Object.keys(doc)[0] !== '_id') doc = withIdFirst(doc, doc._id === undefined ? new ObjectId() : doc._id);
     const key = idKey(doc._id);
     if (this.ids.has(key)) {
       throw new CommandError(11000, 'DuplicateKey',
@@ -183,12 +183,12 @@ function applyUpdate(coll, q, u, { multi, upsert, arrayFilters, sort }, db) {
 }
 
 // Runs statements one by one; ordered writes stop at the first error.
-function writeBatch(statements, ordered, run) {
+function writeBatch(name, statements, ordered, run) {
   const writeErrors = [];
   statements.forEach((s, index) => {
     if (ordered !== false && writeErrors.length) return;
     try { run(s, index); } catch (e) {
-      if (!(e instanceof CommandError)) console.error(`[mongo] write error: ${e.message}`);
+      if (!(e instanceof CommandError)) console.error(`[mongo] ${name}: ${e.message}`);
       writeErrors.push({ index, code: e.code || 2, errmsg: e.message });
     }
   });
@@ -275,7 +275,7 @@ const commands = {
   insert(cmd, db) {
     const coll = getCollection(db, cmd.insert, true);
     let n = 0;
-    const errors = writeBatch(cmd.documents || [], cmd.ordered, (doc) => { coll.insert(doc); n++; });
+    const errors = writeBatch('insert', cmd.documents || [], cmd.ordered, (doc) => { coll.insert(doc); n++; });
     return { n, ...errors, ok: 1 };
   },
 
@@ -283,7 +283,7 @@ const commands = {
     const coll = getCollection(db, cmd.update, true);
     let n = 0, nModified = 0;
     const upserted = [];
-    const errors = writeBatch(cmd.updates || [], cmd.ordered, (s, index) => {
+    const errors = writeBatch('update', cmd.updates || [], cmd.ordered, (s, index) => {
       const r = applyUpdate(coll, s.q, s.u, s, db);
       n += r.n; nModified += r.nModified;
       if (r.upsertedId !== undefined) upserted.push({ index, _id: r.upsertedId });
@@ -294,7 +294,7 @@ const commands = {
   delete(cmd, db) {
     const coll = getCollection(db, cmd.delete);
     let n = 0;
-    const errors = writeBatch(cmd.deletes || [], cmd.ordered, (s) => {
+    const errors = writeBatch('delete', cmd.deletes || [], cmd.ordered, (s) => {
       const found = select(coll, s.q, { limit: num(s.limit) === 1 ? 1 : 0 }, db);
       if (found.length) { coll.removeAt(found); n += found.length; }
     });

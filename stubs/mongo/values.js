@@ -176,4 +176,4 @@ const CONTEXT = Context.init({
   window: require('mingo/operators/window'),
 });
 
-module.exports = { toView, restore, noteTypes, updateHints, pipelineHints, idKey, isPlain, HINTS, CONTEXT };
+module.exports = { toView, restore, noteTypes, updateHints, pipelineHints, idKey, isPlain, CONTEXT };
