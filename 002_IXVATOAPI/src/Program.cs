@@ -5,7 +5,10 @@ using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Options;
 
-var builder = WebApplication.CreateBuilder(args);
+// Uploads are staged under the web root before they go to blob storage; it is kept out of the
+// source tree.
+string webRoot = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ixvato-wwwroot")).FullName;
+var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, WebRootPath = webRoot });
 
 builder.Services.Configure<IXVATODetailDatabaseSettings>(builder.Configuration.GetSection(nameof(IXVATODetailDatabaseSettings)));
 builder.Services.AddSingleton<ISTTDetailDatabaseSettings>(sp => sp.GetRequiredService<IOptions<IXVATODetailDatabaseSettings>>().Value);
@@ -27,6 +30,10 @@ builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme).AddJw
     options.RequireHttpsMetadata = domain.StartsWith("https:");
 });
 builder.Services.AddSingleton<IAuthorizationHandler, HasScopeHandler>();
+
+// Stripe.net calls the API base of the settings; ApiKey first, as setting it drops the client.
+Stripe.StripeConfiguration.ApiKey = builder.Configuration["Stripe:Secretkey"];
+Stripe.StripeConfiguration.StripeClient = new Stripe.StripeClient(builder.Configuration["Stripe:Secretkey"], apiBase: builder.Configuration["Stripe:ApiBase"]);
 
 builder.Services.AddEndpointsApiExplorer();
 builder.Services.AddSwaggerGen(c => c.CustomSchemaIds(t => t.FullName));

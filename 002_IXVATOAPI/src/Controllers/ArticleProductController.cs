@@ -130,7 +130,7 @@ namespace IXVATO.API.Controllers
         [HttpGet]
         public IActionResult Search(string articleName, string categoryId, string labelId, string supplierId, string articleTypeId, string userId)
         {
-                var listResult = _articleProductService.ArticleListSearch(articleName, categoryId, labelId, supplierId, userId, articleTypeId);
+                var listResult = _articleProductService.ArticleListSearch(articleName, categoryId, labelId, supplierId, articleTypeId, userId);
                 return Ok(listResult);
         }
         [Authorize]
@@ -138,7 +138,7 @@ namespace IXVATO.API.Controllers
         [HttpGet]
         public IActionResult ProductSearch(string articleName, string categoryId, string labelId, string supplierId, string articleTypeId, string userId)
         {
-            var listResult = _articleProductService.ProductListSearch(articleName, categoryId, labelId, supplierId, userId, articleTypeId);
+            var listResult = _articleProductService.ProductListSearch(articleName, categoryId, labelId, supplierId, articleTypeId, userId);
             return Ok(listResult);
         }
         [Authorize]
@@ -514,6 +514,9 @@ namespace IXVATO.API.Controllers
                             if (lst.Count > 0)
                             {
                                 result = this._articleProductService.ImportArticleDetail(lst);
+                                result.ErrorList?.AddRange(importResponse);
+                                result.SkipRecords += RejectRecord;
+                                result.TotalRecords += RejectRecord;
                             }
                             else
                             {
@@ -1437,7 +1440,7 @@ namespace IXVATO.API.Controllers
                                     var a= AllProductByCategory.Where(x=>x.RelatedproductID != articleDetailMapp._id).ToList() ;
                                     if (a!=null && a.Count>0)
                                     {
-                                        articleDetailMapp.Relatedproduct.AddRange(AllProductByCategory);
+                                        articleDetailMapp.Relatedproduct.AddRange(a);
 
                                     }
                                     
@@ -1896,7 +1899,7 @@ namespace IXVATO.API.Controllers
                                     var a = AllProductByCategory.Where(x => x.RelatedproductID != articleDetailMapp._id).ToList();
                                     if (a != null && a.Count > 0)
                                     {
-                                        articleDetailMapp.Relatedproduct.AddRange(AllProductByCategory);
+                                        articleDetailMapp.Relatedproduct.AddRange(a);
 
                                     }
                                 }
@@ -2246,7 +2249,7 @@ namespace IXVATO.API.Controllers
                                 var a = AllProductByCategory.Where(x => x.RelatedproductID != articleDetailMapp._id).ToList();
                                 if (a != null && a.Count > 0)
                                 {
-                                    articleDetailMapp.Relatedproduct.AddRange(AllProductByCategory);
+                                    articleDetailMapp.Relatedproduct.AddRange(a);
 
                                 }
                             }

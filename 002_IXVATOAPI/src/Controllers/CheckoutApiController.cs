@@ -194,11 +194,8 @@ namespace IXVATO.API.Controllers
             try
             {
 
-                PackagePriceID = "649ed66db04de82c40a8c900";
                 var userinfo = _userCompanyService.GetUserCompanyByID(UserID);
                 var priceInfo = _systemPackagePriceService.GetSystemPackagePriceByID(PackagePriceID);
-                UserID = "65239048e060927461eac2df";
-                PackageID = "649ed5d0b04de82c40a8c8ef";
                 var domain = configuration.GetValue<string>("ForntUrl:IXVATOUrl");
                 var Secretkey = configuration.GetValue<string>("Stripe:Secretkey");
                 StripeConfiguration.ApiKey = Secretkey;
@@ -207,7 +204,7 @@ namespace IXVATO.API.Controllers
                 {
                     Amount = 100,
                     Currency = "GBP",
-                    Customer = "cus_PLACEHOLDER",
+                    Customer = userinfo.StripeCustomerID,
                     Metadata = new Dictionary<string, string>
                                 {
                                     {"PackageID" , PackageID},
@@ -280,13 +277,13 @@ namespace IXVATO.API.Controllers
                         var Invoiceservice = new InvoiceService();
 
                         var invoice = Invoiceservice.Get(
-                                   response.LatestInvoiceId);
+                                   response.LatestInvoiceId, new InvoiceGetOptions { Expand = new List<string> { "payments" } });
 
-                        if (invoice != null && !string.IsNullOrEmpty(invoice.PaymentIntentId))
+                        if (invoice != null && !string.IsNullOrEmpty(invoice.Payments?.Data?.FirstOrDefault()?.Payment?.PaymentIntentId))
                         {
                             var paymentIntentService = new PaymentIntentService();
                             var paymentIntents = paymentIntentService.Get(
-                              invoice.PaymentIntentId);
+                              invoice.Payments.Data.First().Payment.PaymentIntentId);
 
                             if (paymentIntents != null && !string.IsNullOrEmpty(paymentIntents.ClientSecret))
                             {

@@ -286,7 +286,7 @@ namespace IXVATO.API.Controllers
                                     bw.Write(_itemdata);
                                 }
                             }
-                            model.FilePathList.Add(_rootdirectory + filename);
+                            model.FilePathList.Add(Path.Combine(_rootdirectory, filename));
                         }
                     }
                 }

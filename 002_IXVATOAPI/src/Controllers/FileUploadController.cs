@@ -843,11 +843,12 @@ namespace IXVATO.API.Controllers
                                     string currentFileName = _environment.WebRootPath + _imagepath;
                                     if (currentFileName != null)
                                     {
-                                        var newFILESIZE = new System.IO.FileInfo(currentFileName).Length;
+                                        var newFILESIZE = data.LongLength;
                                         if (newFILESIZE != 0 && newFILESIZE > 0)
                                         {
                                             objFileUpload.UserCompanyID = Convert.ToString(Request.Headers["userCompanyID"]);
-                                            objFileUpload.FileName = filename;
+                                            objFileUpload.FileName = x;
+                                            objFileUpload.FilePath = x;
                                             objFileUpload.OriginalFileName = originalFileName;
                                             objFileUpload.FileSize = newFILESIZE;
                                             objFileUpload.FileExtension = myExtenstion;

@@ -512,7 +512,7 @@ namespace IXVATO.API.Controllers
                                         return Ok();
                                     }
 
-                                    string[] properties = { "QrCode_Name", "QrCode_Desctiption", "Category_Name", "Sub_Category_Name", "Is_Category_Static" };
+                                    string[] properties = { "QrCode_Name", "QrCode_Desctiption", "Category_Name", "Sub_Category_Name", "Is_Category_Static", "Total_Scan" };
                                     while (true)
                                     {
                                         string rowNotEmpty = null;
@@ -1281,7 +1281,7 @@ namespace IXVATO.API.Controllers
 
                                 else if (QrCodeType.ToLower() == "myqr")
                                 {
-                                    if (workSheet.Dimension.End.Column != 11)
+                                    if (workSheet.Dimension.End.Column != 17)
                                     {
                                         return Ok();
                                     }

@@ -15,6 +15,7 @@ using IXVATO.API.Entities;
 using IXVATO.API.Models;
 using IXVATO.API.Services;
 using Stripe;
+using Events = Stripe.EventTypes;
 using System.IO;
 using System.Security.Cryptography;
 
@@ -1466,9 +1467,9 @@ namespace IXVATO.API.Controllers
                 || stripeEvent.Type == Events.InvoiceUpcoming
                 || stripeEvent.Type == Events.InvoiceUpdated
                 || stripeEvent.Type == Events.InvoiceVoided
-                || stripeEvent.Type == Events.InvoiceitemCreated
-                || stripeEvent.Type == Events.InvoiceitemDeleted
-                || stripeEvent.Type == Events.InvoiceitemUpdated
+                || stripeEvent.Type == "invoiceitem.created"
+                || stripeEvent.Type == "invoiceitem.deleted"
+                || stripeEvent.Type == "invoiceitem.updated"
                 || stripeEvent.Type == Events.IssuingAuthorizationCreated
                 || stripeEvent.Type == Events.IssuingAuthorizationUpdated
                 || stripeEvent.Type == Events.IssuingCardCreated
@@ -1483,7 +1484,7 @@ namespace IXVATO.API.Controllers
                 || stripeEvent.Type == Events.IssuingTransactionCreated
                 || stripeEvent.Type == Events.IssuingTransactionUpdated
                 || stripeEvent.Type == Events.MandateUpdated
-                || stripeEvent.Type == Events.OrderCreated
+                || stripeEvent.Type == "order.created"
                 || stripeEvent.Type == Events.PaymentIntentAmountCapturableUpdated
                 || stripeEvent.Type == Events.PaymentIntentCanceled
                 || stripeEvent.Type == Events.PaymentIntentCreated
@@ -1523,9 +1524,9 @@ namespace IXVATO.API.Controllers
                 || stripeEvent.Type == Events.QuoteFinalized
                 || stripeEvent.Type == Events.RadarEarlyFraudWarningCreated
                 || stripeEvent.Type == Events.RadarEarlyFraudWarningUpdated
-                || stripeEvent.Type == Events.RecipientCreated
-                || stripeEvent.Type == Events.RecipientDeleted
-                || stripeEvent.Type == Events.RecipientUpdated
+                || stripeEvent.Type == "recipient.created"
+                || stripeEvent.Type == "recipient.deleted"
+                || stripeEvent.Type == "recipient.updated"
                 || stripeEvent.Type == Events.ApplicationFeeRefunded
                 || stripeEvent.Type == Events.ApplicationFeeRefundUpdated
                 || stripeEvent.Type == Events.ReportingReportRunFailed
@@ -1538,9 +1539,9 @@ namespace IXVATO.API.Controllers
                 || stripeEvent.Type == Events.SetupIntentSetupFailed
                 || stripeEvent.Type == Events.SetupIntentSucceeded
                 || stripeEvent.Type == Events.SigmaScheduledQueryRunCreated
-                || stripeEvent.Type == Events.SkuCreated
-                || stripeEvent.Type == Events.SkuDeleted
-                || stripeEvent.Type == Events.SkuUpdated
+                || stripeEvent.Type == "sku.created"
+                || stripeEvent.Type == "sku.deleted"
+                || stripeEvent.Type == "sku.updated"
                 || stripeEvent.Type == Events.SourceCanceled
                 || stripeEvent.Type == Events.SourceChargeable
                 || stripeEvent.Type == Events.SourceFailed
@@ -1876,7 +1877,7 @@ namespace IXVATO.API.Controllers
                     //Upload stream content to blob
                     await blob.UploadFromByteArrayAsync(dataFiles, 0, dataFiles.Length);
 
-                    var imageurl = "https://blobstore.example/sampleimage/" + systemFileName;
+                    var imageurl = blob.Uri.ToString();
 
                     return Ok(JsonConvert.SerializeObject(new { Success = true, ImageUrl = imageurl }));
                 }

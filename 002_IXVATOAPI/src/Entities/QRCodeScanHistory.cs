@@ -5,7 +5,8 @@ using System;
 namespace IXVATO.API.Entities
 {
     /// <summary>
-    /// One scan of a QR code: the scanned target, where and on what device it was scanned.
+    /// One scan of a QR code: the scanned target, where and on what device it was scanned. A scan
+    /// saved in the app also carries the app user (UserCompanyID), a name and the wish-list flag.
     /// </summary>
     public class QRCodeScanHistory
     {
@@ -22,6 +23,9 @@ namespace IXVATO.API.Entities
         public string DeviceOS { get; set; }
         public bool IsMobileAPP { get; set; }
         public bool IsSavedToIXVATO { get; set; }
+        public string UserCompanyID { get; set; }
+        public string HistoryName { get; set; }
+        public bool IsMywishlist { get; set; }
         public bool IsDeleted { get; set; }
         public string CreatedBy { get; set; }
         public string UpdatedBy { get; set; }

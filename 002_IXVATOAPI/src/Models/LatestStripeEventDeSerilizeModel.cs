@@ -94,11 +94,18 @@ namespace IXVATO.API.Models
             set;
         }
 
+        /// <summary>
+        /// Since Stripe API version 2025-03-31.basil an invoice names its subscription under
+        /// parent.subscription_details.subscription; it is read from there when not given here.
+        /// </summary>
         public string subscription
         {
-            get;
-            set;
+            get => _subscription ?? parent?.subscription_details?.subscription;
+            set => _subscription = value;
         }
+        private string _subscription;
+
+        public ParentModel? parent { get; set; }
 
         public string invoice_pdf
         {
@@ -110,6 +117,16 @@ namespace IXVATO.API.Models
         public Line? lines { get; set; }
 
 
+    }
+
+    public class ParentModel
+    {
+        public SubscriptionDetailsModel? subscription_details { get; set; }
+    }
+
+    public class SubscriptionDetailsModel
+    {
+        public string? subscription { get; set; }
     }
 
     public class CancellationModel

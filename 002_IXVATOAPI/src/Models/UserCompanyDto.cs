@@ -1,4 +1,5 @@
 using System;
+using MongoDB.Bson.Serialization.Attributes;
 
 namespace IXVATO.API.Models
 {
@@ -44,6 +45,9 @@ namespace IXVATO.API.Models
             IsPackageActive= false;
         }
         public int Sr { get; set; }
+        // The id element; without the mark the driver takes Id for it too and a query cannot
+        // project into this class.
+        [BsonId]
         public string _id { get; set; }
         public string Id { get; set; }
         public string Name { get; set; }

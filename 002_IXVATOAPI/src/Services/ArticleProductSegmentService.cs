@@ -152,7 +152,7 @@ namespace IXVATO.API.Services
                     {
                         foreach (var item in checkArticleName)
                         {
-                            if (item.ArticleID != id)
+                            if (item.ArticleID == id)
                             {
                                 retval = true;
                             }

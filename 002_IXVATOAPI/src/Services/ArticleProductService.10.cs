@@ -74,9 +74,9 @@ namespace IXVATO.API.Services
                             if (objAttr != null && !string.IsNullOrEmpty(objAttr._id))
                             {
                                 // Only the first active short link pointing at the product is
-                                // soft-deleted; any further ones with the same Maptarget stay
+                                // soft-deleted; any further ones with the same MapId stay
                                 // active.
-                                var articleshorturl = await _shorturl.Find(x => x.Maptarget == objAttr._id && x.IsDeleted == false).FirstOrDefaultAsync();
+                                var articleshorturl = await _shorturl.Find(x => x.MapId == objAttr._id && x.IsDeleted == false).FirstOrDefaultAsync();
                                 if (articleshorturl != null && !string.IsNullOrEmpty(articleshorturl._id))
                                 {
                                     articleshorturl.IsDeleted = true;
@@ -181,7 +181,7 @@ namespace IXVATO.API.Services
                                         _articleProductSegment.ReplaceOne(x => x._id == item._id, item);
                                     }
                                 }
-                                var sizeTableFilter = Builders<FileUpload>.Filter.Where(x => x.IsDeleted == false && x.TargetID == objAttr._id && x.FileType.ToLower() == "sizetableimage");
+                                var sizeTableFilter = Builders<FileUpload>.Filter.Where(x => x.IsDeleted == false && x.TargetID == objAttr._id && x.FileType.ToLower() == "sizetable");
                                 var sizeTables = _fileUpload.Find(sizeTableFilter).ToList().OrderBy(x => x.CreatedDate).ToList();
                                 if (sizeTables != null && sizeTables.Count > 0)
                                 {
@@ -263,7 +263,7 @@ namespace IXVATO.API.Services
 
                                         // Each value mapping may have its own short link; only the
                                         // first active one per mapping is soft-deleted.
-                                        var articleattributeshorturl = await _shorturl.Find(x => x.Maptarget == attributeValueMapping._id && x.IsDeleted == false).FirstOrDefaultAsync();
+                                        var articleattributeshorturl = await _shorturl.Find(x => x.MapId == attributeValueMapping._id && x.IsDeleted == false).FirstOrDefaultAsync();
                                         if (articleattributeshorturl != null && !string.IsNullOrEmpty(articleattributeshorturl._id))
                                         {
                                             articleattributeshorturl.IsDeleted = true;

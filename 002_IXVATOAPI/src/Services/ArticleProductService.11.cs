@@ -54,6 +54,7 @@ namespace IXVATO.API.Services
                         {
                             //create article product
 
+                            detailNew = detail;
                             detailNew._id = null;
                             detailNew.UserCompanyID = newUserCompanyID;
                             detailNew.UserDetail = userDetails;

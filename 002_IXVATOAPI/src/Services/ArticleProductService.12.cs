@@ -188,7 +188,7 @@ namespace IXVATO.API.Services
                                     }
 
                                     //Update SizeTable
-                                    var fltrSizeTableImage = Builders<FileUpload>.Filter.Where(x => x.IsDeleted == false && x.TargetID == objArticle._id && x.FileType.ToLower() == "sizetableimage");
+                                    var fltrSizeTableImage = Builders<FileUpload>.Filter.Where(x => x.IsDeleted == false && x.TargetID == objArticle._id && x.FileType.ToLower() == "sizetable");
                                     var sizetableImages = _fileUpload.Find(fltrSizeTableImage).ToList().OrderBy(x => x.CreatedDate).ToList();
                                     if (sizetableImages != null && sizetableImages.Count > 0)
                                     {

@@ -86,7 +86,7 @@ namespace IXVATO.API.Services
                             {
                                 // Only the first live short link pointing at the record is
                                 // removed. Any further links with the same target stay live.
-                                var articleshorturl = await _shorturl.Find(x => x.Maptarget == objAttr._id && x.IsDeleted == false)
+                                var articleshorturl = await _shorturl.Find(x => x.MapId == objAttr._id && x.IsDeleted == false)
                            .FirstOrDefaultAsync();
                                 if (articleshorturl != null && !string.IsNullOrEmpty(articleshorturl._id))
                                 {
@@ -197,7 +197,7 @@ namespace IXVATO.API.Services
 
                                 // Size table images are attached to the record itself, not to a
                                 // section.
-                                var filtersizetable = Builders<FileUpload>.Filter.Where(x => x.IsDeleted == false && x.TargetID == objAttr._id && x.FileType.ToLower() == "sizetableimage");
+                                var filtersizetable = Builders<FileUpload>.Filter.Where(x => x.IsDeleted == false && x.TargetID == objAttr._id && x.FileType.ToLower() == "sizetable");
                                 var sizetables = _fileUpload.Find(filtersizetable).ToList().OrderBy(x => x.CreatedDate).ToList();
                                 if (sizetables != null && sizetables.Count > 0)
                                 {
@@ -278,7 +278,7 @@ namespace IXVATO.API.Services
                                         _attributeValueMap.ReplaceOne(x => x._id == attributeValueMapping._id, attributeValueMapping);
                                         // As with the record's link, only the first live short
                                         // link per mapping is removed.
-                                        var articleattributeshorturl = await _shorturl.Find(x => x.Maptarget == attributeValueMapping._id && x.IsDeleted == false)
+                                        var articleattributeshorturl = await _shorturl.Find(x => x.MapId == attributeValueMapping._id && x.IsDeleted == false)
                            .FirstOrDefaultAsync();
                                         if (articleattributeshorturl != null && !string.IsNullOrEmpty(articleattributeshorturl._id))
                                         {

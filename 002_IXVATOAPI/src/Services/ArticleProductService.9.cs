@@ -54,7 +54,7 @@ namespace IXVATO.API.Services
                                         while (d > DateTimeOffset.UtcNow.Date)
                                         {
                                             Notification notificationObj = new Notification();
-                                            notificationObj.UserCompanyID = objArticleProduct.UserCompanyID;
+                                            notificationObj.UserCompanyID = retval.UserCompanyID;
                                             notificationObj.Title = "Product Warranty Expired";
                                             notificationObj.Description = retval.ArticleName + "Product warranty is expired on " + retval.WarrantyExpiryDate.ToShortDateString();
                                             notificationObj.NotificationExpiryDate = retval.ArticleServerDateTime.Value.DateTime;

@@ -89,7 +89,7 @@ namespace IXVATO.API.Services
                     {
                         // Find unSubCategorised.
                         var unSubCategory = _category.Find(x => x.IsDefault == true && x.UserCompanyID == objArticleProduct.UserCompanyID
-                                            && x.IsDeleted == false && x.IsMobileAPP == true).FirstOrDefault();
+                                            && x.IsDeleted == false && x.IsMobileAPP == true && x.ParentID == objAttr.CategoryID).FirstOrDefault();
                         if (unSubCategory != null)
                         {
                             objAttr.SubCategoryID = unSubCategory._id;

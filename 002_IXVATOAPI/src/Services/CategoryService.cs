@@ -1012,6 +1012,7 @@ namespace IXVATO.API.Services
                         cat.UpdatedDate = DateTime.Now;
                         cat.IsDeleted = false;
                         cat.IsDefault = true;
+                        cat.IsMobileAPP = true;
                         _category.InsertOne(cat);
 
                         if (!String.IsNullOrEmpty(cat._id))
@@ -1027,6 +1028,7 @@ namespace IXVATO.API.Services
                             subCat.UpdatedDate = DateTime.Now;
                             subCat.IsDeleted = false;
                             subCat.IsDefault = true;
+                            subCat.IsMobileAPP = true;
                             _category.InsertOne(subCat);
 
                             if (!String.IsNullOrEmpty(subCat._id))
@@ -1065,6 +1067,7 @@ namespace IXVATO.API.Services
                             subCat.UpdatedDate = DateTime.Now;
                             subCat.IsDeleted = false;
                             subCat.IsDefault = true;
+                            subCat.IsMobileAPP = true;
                             _category.InsertOne(subCat);
                             if (!String.IsNullOrEmpty(subCat._id))
                             {

@@ -32,6 +32,7 @@ namespace IXVATO.API.Services
 
         private readonly string senderID = string.Empty;
         private readonly string applicationKEY = string.Empty;
+        private readonly string fcmUrl = string.Empty;
 
         public NotificationService(ISTTDetailDatabaseSettings settings,IConfiguration configuration)
         {
@@ -42,10 +43,11 @@ namespace IXVATO.API.Services
             _userCompany = database.GetCollection<UserCompany>(settings.UserCompanyCollectionName);
             _configuration = configuration;
 
-            // FCM sender id and key come from configuration once at construction; a missing key
-            // leaves these null and FireDateWiseAllNotification then sends with empty credentials.
+            // FCM send URL, sender id and key come from configuration once at construction; a missing
+            // key leaves these null and FireDateWiseAllNotification then sends with empty credentials.
             senderID = _configuration.GetValue<string>("FcmNotification:SenderId");
             applicationKEY = _configuration.GetValue<string>("FcmNotification:ApplicationKey");
+            fcmUrl = _configuration.GetValue<string>("FcmNotification:Url");
         }
 
         public List<Notification> GetAllNotification(string userCompanyID)
@@ -241,7 +243,7 @@ namespace IXVATO.API.Services
                 }
                 var deviceToken = FcmToken;
 
-                WebRequest tRequest = WebRequest.Create("https://fcm.googleapis.com/fcm/send");
+                WebRequest tRequest = WebRequest.Create(fcmUrl);
                 tRequest.Method = "post";
                 tRequest.ContentType = "application/json";
                 // The data block carries targetType, targetId and userCompanyID so the app can

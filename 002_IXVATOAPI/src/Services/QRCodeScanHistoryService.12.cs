@@ -59,7 +59,7 @@ namespace IXVATO.API.Services
                             // goes on if at least one scan in the window targets this variant.
                             if (qrCodeArticleVariantList != null && qrCodeArticleVariantList.Count() > 0)
                             {
-                                var qrCodeArticleVariantListGroup = qrCodeList.GroupBy(x => x.QrCodeID).Select(g => new { QrCodeID = g.Key, TotalCount = g.Count() });
+                                var qrCodeArticleVariantListGroup = qrCodeArticleVariantList.GroupBy(x => x.QrCodeID).Select(g => new { QrCodeID = g.Key, TotalCount = g.Count() });
                                 // PageCount caps how many distinct QR codes are resolved, not how
                                 // many labels come back. Several codes can merge into one label
                                 // entry, so the result can be shorter than PageCount. A PageCount
@@ -187,12 +187,10 @@ namespace IXVATO.API.Services
                                         }
                                     }
                                 }
-                                // The collected list only decides whether this branch continues.
-                                // The grouping below runs over the full window query, not over
-                                // this list.
+                                // The grouping below runs over this collected list.
                                 if (qrCodeArticleList != null && qrCodeArticleList.Count > 0)
                                 {
-                                    var qrCodeArticleProductListGroup = qrCodeList.GroupBy(x => x.QrCodeID).Select(g => new { QrCodeID = g.Key, TotalCount = g.Count() });
+                                    var qrCodeArticleProductListGroup = qrCodeArticleList.GroupBy(x => x.QrCodeID).Select(g => new { QrCodeID = g.Key, TotalCount = g.Count() });
                                     var TopQrCodeArticleProductList = qrCodeArticleProductListGroup.OrderByDescending(m => m.TotalCount).Take(PageCount).ToList();
                                     if (TopQrCodeArticleProductList != null && TopQrCodeArticleProductList.Count > 0)
                                     {

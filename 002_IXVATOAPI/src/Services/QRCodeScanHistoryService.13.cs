@@ -124,7 +124,7 @@ namespace IXVATO.API.Services
                                 }
                             }
                             // Only the first matching variant QR resource is used. Scans are tied
-                            // to it through their TargetID equal to the resource's _id. If no
+                            // to it through their QrCodeID equal to the resource's _id. If no
                             // resource matches, every count stays zero while the variant details
                             // are still returned.
                             var QrCodeResourceDetail = _qrCodeResource.Find(x => x.IsDeleted == false && x.UserCompanyID == userCompanyID && x.TargetID == ProductVariantId && x.TargetType.ToLower() == "productqrcodeattributes").FirstOrDefault();
@@ -133,7 +133,7 @@ namespace IXVATO.API.Services
                                 // This filters the already date-bounded and company-bounded query.
                                 // The extra condition is sent to the database together with those
                                 // filters.
-                                var qrCodeScanHistoryDetail = _qrCodeScanHistoryList.Where(x => x.TargetID == QrCodeResourceDetail._id).ToList();
+                                var qrCodeScanHistoryDetail = _qrCodeScanHistoryList.Where(x => x.QrCodeID == QrCodeResourceDetail._id).ToList();
                                 if (qrCodeScanHistoryDetail != null && qrCodeScanHistoryDetail.Count > 0)
                                 {
                                     TotalScanCount = qrCodeScanHistoryDetail.Count;

@@ -53,9 +53,9 @@ namespace IXVATO.API.Services
                         var qrCodeResourceDetail = _qrCodeResource.Find(x => x.IsDeleted == false && x.UserCompanyID == userCompanyID && x.TargetID == ProductVariantId && x.TargetType.ToLower() == "productqrcodeattributes").FirstOrDefault();
                         if (qrCodeResourceDetail != null && !string.IsNullOrEmpty(qrCodeResourceDetail._id))
                         {
-                            // On this path a scan is matched by its TargetID against the resource
-                            // id. The other two paths match scans by QrCodeID instead.
-                            var lstScaningHistory = applicationDBContext.Where(x => x.TargetID == qrCodeResourceDetail._id).ToList();
+                            // On this path a scan is matched by its QrCodeID against the resource
+                            // id.
+                            var lstScaningHistory = applicationDBContext.Where(x => x.QrCodeID == qrCodeResourceDetail._id).ToList();
                             if (lstScaningHistory != null && lstScaningHistory.Count > 0)
                             {
                                 // Grouping, sorting and Take all run in memory on the loaded

@@ -23,6 +23,8 @@ namespace IXVATO.API.Services
         private readonly IMongoCollection<Label> _label;
         private readonly IMongoCollection<Category> _category;
         private readonly IMongoCollection<Vendor> _vendor;
+        private readonly IMongoCollection<UserCompany> _userCompany;
+        private readonly IMongoCollection<UserPackageFeature> _userPackageFeature;
         private readonly IMapper _mapper;
 
         public QRCodeScanHistoryService(ISTTDetailDatabaseSettings settings, IMapper mapper)
@@ -37,6 +39,8 @@ namespace IXVATO.API.Services
             _label = database.GetCollection<Label>(settings.LabelCollectionName);
             _category = database.GetCollection<Category>(settings.CategoryCollectionName);
             _vendor = database.GetCollection<Vendor>(settings.VendorCollectionName);
+            _userCompany = database.GetCollection<UserCompany>(settings.UserCompanyCollectionName);
+            _userPackageFeature = database.GetCollection<UserPackageFeature>(settings.UserPackageFeatureCollectionName);
             _mapper = mapper;
         }
         /// <summary>
@@ -80,7 +84,7 @@ namespace IXVATO.API.Services
                             var QrCodeResourceDetail = _qrCodeResource.Find(x => x.IsDeleted == false && x.UserCompanyID == userCompanyID && x.TargetID == ProductVariantId && x.TargetType.ToLower() == "productqrcodeattributes").FirstOrDefault();
                             if (QrCodeResourceDetail != null && !string.IsNullOrEmpty(QrCodeResourceDetail._id))
                             {
-                                var scanHistItemsess = QRCodeScanHistory.Where(x => x.TargetID == QrCodeResourceDetail._id);
+                                var scanHistItemsess = QRCodeScanHistory.Where(x => x.QrCodeID == QrCodeResourceDetail._id);
                                 // The country match is case-insensitive. Scans with a null or
                                 // empty country never match.
                                 var scanHistItemses = scanHistItemsess.Where(x => x.Country != null && x.Country != "" && x.Country.ToLower() == CountryName.ToLower());

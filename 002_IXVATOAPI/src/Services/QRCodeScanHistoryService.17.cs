@@ -91,7 +91,7 @@ namespace IXVATO.API.Services
                                     // The scans are loaded into memory here. From here on,
                                     // counting and grouping happen in the client, not the
                                     // database.
-                                    var ListPreQRCodeScanHistory = ListQRCodeScanHistory3.Where(x => x.TargetID == qrCodeResourceDetail._id).ToList();
+                                    var ListPreQRCodeScanHistory = ListQRCodeScanHistory3.Where(x => x.QrCodeID == qrCodeResourceDetail._id).ToList();
                                     if (ListPreQRCodeScanHistory != null && ListPreQRCodeScanHistory.Count > 0)
                                     {
                                         // Since every scan kept here shares the same QrCodeID,

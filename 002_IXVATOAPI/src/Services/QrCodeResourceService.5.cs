@@ -128,6 +128,14 @@ namespace IXVATO.API.Services
                     objQrCode.Email = item.Email;
                     // End - Email
 
+                    // Start - HouseNo, Street, Postcode, City, OfficeNo
+                    objQrCode.HouseNo = item.HouseNo;
+                    objQrCode.Street = item.Street;
+                    objQrCode.Postcode = item.Postcode;
+                    objQrCode.City = item.City;
+                    objQrCode.OfficeNo = item.OfficeNo;
+                    // End - HouseNo, Street, Postcode, City, OfficeNo
+
                     //Start - CategoryID
                     if (!string.IsNullOrEmpty(item.CategoryID))
                     {

@@ -169,11 +169,11 @@ namespace IXVATO.API.Services
                     {
                         long TotalScans = 0;
                         long TotalIXVATOWallet = 0;
-                        TotalScans = Qrcodescan.Where(x => x.UpdatedDate.Date < startdate.Date && x.UpdatedDate.Date > enddate.Date).Count();
+                        TotalScans = Qrcodescan.Where(x => x.UpdatedDate.Date >= startdate.Date && x.UpdatedDate.Date <= enddate.Date).Count();
                         // A scan counts toward the wallet total only if it is inside the same date
                         // window as TotalScans and IsSavedToIXVATO is set, so the wallet figure never
                         // exceeds TotalScans.
-                        TotalIXVATOWallet = Qrcodescan.Where(x => (x.UpdatedDate.Date < startdate.Date && x.UpdatedDate.Date > enddate.Date) ? x.IsSavedToIXVATO : false).Count();
+                        TotalIXVATOWallet = Qrcodescan.Where(x => (x.UpdatedDate.Date >= startdate.Date && x.UpdatedDate.Date <= enddate.Date) ? x.IsSavedToIXVATO : false).Count();
                         superadminqrcodeandscanddto.TotalScans = TotalScans;
                         superadminqrcodeandscanddto.TotalIXVATOWallet = TotalIXVATOWallet;
 
@@ -181,7 +181,7 @@ namespace IXVATO.API.Services
                     if (qrcodeResource.Count > 0)
                     {
                         long TotalQrcode = 0;
-                        TotalQrcode = qrcodeResource.Where(x => x.UpdatedDate.Date < startdate.Date && x.UpdatedDate.Date > enddate.Date).Count();
+                        TotalQrcode = qrcodeResource.Where(x => x.UpdatedDate.Date >= startdate.Date && x.UpdatedDate.Date <= enddate.Date).Count();
                         superadminqrcodeandscanddto.TotalQrcode = TotalQrcode;
                     }
                 }
@@ -298,7 +298,7 @@ namespace IXVATO.API.Services
                     {
                         // Unlike the scan report, QR codes are filtered here on CreatedDate, not
                         // UpdatedDate.
-                        var qrcodeList = qrcodeResourceList.Where(x => x.CreatedDate.Date < startdate.Date && x.CreatedDate.Date > enddate.Date).ToList();
+                        var qrcodeList = qrcodeResourceList.Where(x => x.CreatedDate.Date >= startdate.Date && x.CreatedDate.Date <= enddate.Date).ToList();
                         if (qrcodeList.Count > 0)
                         {
 
@@ -492,7 +492,7 @@ namespace IXVATO.API.Services
                     List<QRCodeScanHistory>? qrcodescan = await _qrCodeScan.AsQueryable().Where(x => x.IsDeleted == false).OrderBy(x => x.CreatedDate).ToListAsync();
                     if (qrcodescan.Count > 0)
                     {
-                        var qrcodeSScanList = qrcodescan.Where(x => x.CreatedDate.Date < startdate.Date && x.CreatedDate.Date > enddate.Date).ToList();
+                        var qrcodeSScanList = qrcodescan.Where(x => x.CreatedDate.Date >= startdate.Date && x.CreatedDate.Date <= enddate.Date).ToList();
                         if (qrcodeSScanList.Count > 0)
                         {
 
@@ -587,7 +587,7 @@ namespace IXVATO.API.Services
                     List<QRCodeScanHistory>? qrcodescan = await _qrCodeScan.AsQueryable().Where(x => x.IsDeleted == false && x.IsSavedToIXVATO == true).OrderBy(x => x.CreatedDate).ToListAsync();
                     if (qrcodescan.Count > 0)
                     {
-                        var qrcodeSScanList = qrcodescan.Where(x => x.CreatedDate.Date < startdate.Date && x.CreatedDate.Date > enddate.Date).ToList();
+                        var qrcodeSScanList = qrcodescan.Where(x => x.CreatedDate.Date >= startdate.Date && x.CreatedDate.Date <= enddate.Date).ToList();
                         if (qrcodeSScanList.Count > 0)
                         {
 

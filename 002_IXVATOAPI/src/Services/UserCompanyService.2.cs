@@ -233,6 +233,90 @@ namespace IXVATO.API.Services
             return objModel;
         }
 
+        public UserCompanyDto AppGetFullUserDetailByID(string id)
+        {
+            UserCompanyDto objModel = new UserCompanyDto();
+            try
+            {
+                // Read as the entity and copied here: a UserCompanyDto projection in the query needs
+                // a class map for the Dto, whose Id and _id both claim the element name _id.
+                UserCompany n = _userCompany.Find(x => x.IsDeleted == false && x._id == id).FirstOrDefault();
+                if (n != null && !string.IsNullOrEmpty(n._id))
+                {
+                    UserCompanyDto retval = new UserCompanyDto()
+                    {
+                        _id = n._id,
+                        Id = n._id,
+                        Name = n.Name,
+                        LastName = n.LastName,
+                        Email = n.Email,
+                        IndustryType = n.IndustryType,
+                        RegistrationType = n.RegistrationType,
+                        ProfilePicture = n.ProfilePicture,
+                        LogoPath = n.LogoPath,
+                        Description = n.Description,
+                        ContactNo = n.ContactNo,
+                        Website = n.Website,
+                        HouseNo = n.HouseNo,
+                        Street = n.Street,
+                        Postcode = n.Postcode,
+                        City = n.City,
+                        State = n.State,
+                        Country = n.Country,
+                        Gender = n.Gender,
+                        DOB = n.DOB,
+                        RegistrationMethod = n.RegistrationMethod,
+                        UserType = n.UserType,
+                        RoleId = n.RoleId,
+                        CreatedBy = n.CreatedBy,
+                        UpdatedBy = n.UpdatedBy,
+                        CreatedDate = n.CreatedDate,
+                        UpdatedDate = n.UpdatedDate,
+                        IsDeleted = n.IsDeleted,
+                        UUID = n.UUID,
+                        IsPublishedLogo = n.IsPublishedLogo,
+                        ParentID = n.ParentID,
+                        TransactionID = n.TransactionID,
+                        IsPayment = n.IsPayment,
+                        IsActive = n.IsActive,
+                        IsWeb = n.IsWeb,
+                        IsCancelAccount = n.IsCancelAccount
+                    };
+                    if (!string.IsNullOrEmpty(retval.RoleId))
+                    {
+                        Role role = _roleDetail.Find(x => x.IsDeleted == false && x._id == retval.RoleId).FirstOrDefault();
+                        if (role != null)
+                        {
+                            retval.RoleDetail = _mapper.Map<RoleDto>(role);
+                        }
+                    }
+                    if (!string.IsNullOrEmpty(retval.IndustryType))
+                    {
+                        GenericListing IndustryDetail = _genericListing.Find(x => x._id == retval.IndustryType && x.IsDeleted == false).FirstOrDefault();
+                        if (IndustryDetail != null)
+                        {
+                            retval.IndustryTypeDetail = _mapper.Map<GenericListingDto>(IndustryDetail);
+                        }
+                    }
+                    if (!string.IsNullOrEmpty(retval.Country))
+                    {
+                        GenericListing CountryDetail = _genericListing.Find(x => x._id == retval.Country && x.IsDeleted == false).FirstOrDefault();
+                        if (CountryDetail != null)
+                        {
+                            retval.CountryDetail = _mapper.Map<GenericListingDto>(CountryDetail);
+                        }
+                    }
+                    objModel = retval;
+                }
+            }
+            catch (Exception)
+            {
+                objModel = new UserCompanyDto();
+            }
+
+            return objModel;
+        }
+
         public async Task<UserCompany> AuthCreateUserCompany(AuthUserModel objAuthUserModel)
         {
             UserCompany userCompanyDetail = new UserCompany();

@@ -167,6 +167,80 @@ namespace IXVATO.API.Services
         }
         #endregion
 
+        #region App Create User Company
+
+        public UserCompany AppCreateUserCompany(UserCompanyDto objUserCompany)
+        {
+            UserCompany userCompanyDetail = new UserCompany();
+            try
+            {
+                var RoleData = _roleDetail.Find(x => x.RoleName.ToLower() == "mobileuser" && x.IsDeleted == false).FirstOrDefault();
+                if (RoleData != null)
+                {
+                    if (!string.IsNullOrEmpty(objUserCompany.Country))
+                    {
+                        var CountryData = _genericListing.Find(x => x._id == objUserCompany.Country && x.IsDeleted == false).FirstOrDefault();
+                        if (CountryData != null)
+                        {
+                            userCompanyDetail.Country = objUserCompany.Country;
+                            userCompanyDetail.CountryDetail = CountryData;
+                        }
+                    }
+
+                    if (!string.IsNullOrEmpty(objUserCompany.IndustryType))
+                    {
+                        var IndustryTypeData = _genericListing.Find(x => x._id == objUserCompany.IndustryType && x.IsDeleted == false).FirstOrDefault();
+                        if (IndustryTypeData != null)
+                        {
+                            userCompanyDetail.IndustryType = objUserCompany.IndustryType;
+                            userCompanyDetail.IndustryTypeDetail = IndustryTypeData;
+                        }
+                    }
+
+                    userCompanyDetail.RoleId = RoleData._id;
+                    userCompanyDetail.RoleDetail = RoleData;
+                    userCompanyDetail.Name = objUserCompany.Name;
+                    userCompanyDetail.LastName = objUserCompany.LastName;
+                    userCompanyDetail.Email = objUserCompany.Email;
+                    userCompanyDetail.RegistrationType = objUserCompany.RegistrationType;
+                    userCompanyDetail.Password = objUserCompany.Password;
+                    userCompanyDetail.ProfilePicture = objUserCompany.ProfilePicture;
+                    userCompanyDetail.LogoPath = objUserCompany.LogoPath;
+                    userCompanyDetail.Description = objUserCompany.Description;
+                    userCompanyDetail.ContactNo = objUserCompany.ContactNo;
+                    userCompanyDetail.Website = objUserCompany.Website;
+                    userCompanyDetail.HouseNo = objUserCompany.HouseNo;
+                    userCompanyDetail.Street = objUserCompany.Street;
+                    userCompanyDetail.Postcode = objUserCompany.Postcode;
+                    userCompanyDetail.City = objUserCompany.City;
+                    userCompanyDetail.State = objUserCompany.State;
+                    userCompanyDetail.Gender = objUserCompany.Gender;
+                    userCompanyDetail.DOB = objUserCompany.DOB;
+                    userCompanyDetail.RegistrationMethod = objUserCompany.RegistrationMethod;
+                    userCompanyDetail.UserType = objUserCompany.UserType;
+                    userCompanyDetail.CreatedBy = objUserCompany.CreatedBy;
+                    userCompanyDetail.CreatedDate = DateTime.Now;
+                    userCompanyDetail.UpdatedBy = objUserCompany.UpdatedBy;
+                    userCompanyDetail.UpdatedDate = DateTime.Now;
+                    userCompanyDetail.UUID = objUserCompany.UUID;
+                    userCompanyDetail.IsDeleted = false;
+                    userCompanyDetail.ParentID = objUserCompany.ParentID;
+                    userCompanyDetail.TransactionID = objUserCompany.TransactionID;
+                    userCompanyDetail.IsPayment = objUserCompany.IsPayment;
+                    userCompanyDetail.IsPublishedLogo = objUserCompany.IsPublishedLogo;
+
+                    _userCompany.InsertOne(userCompanyDetail);
+                }
+            }
+            catch (Exception ex)
+            {
+                userCompanyDetail = new UserCompany();
+            }
+
+            return userCompanyDetail;
+        }
+        #endregion
+
         #region Update User Company
 
         public UserCompany AppUpdateUserCompany(string id, UserCompanyDto objUserCompany)
@@ -348,6 +422,42 @@ namespace IXVATO.API.Services
                 sResult = false;
             }
             return sResult;
+        }
+        #endregion
+
+        #region Get User Company By ID
+        public UserCompanyDto AppGetUserCompanyByID(string id)
+        {
+            UserCompanyDto objModel = new UserCompanyDto();
+            try
+            {
+                UserCompany objDetail = _userCompany.Find(x => x.IsDeleted == false && x._id == id).FirstOrDefault();
+                if (objDetail != null)
+                {
+                    objModel = _mapper.Map<UserCompanyDto>(objDetail);
+                }
+            }
+            catch (Exception ex)
+            {
+                objModel = new UserCompanyDto();
+            }
+            return objModel;
+        }
+        #endregion
+
+        #region Get User By Email
+        public UserCompany GetUserByEmail(UserCompanyDto objUserCompany)
+        {
+            UserCompany objDetail = new UserCompany();
+            try
+            {
+                objDetail = _userCompany.Find(x => x.IsDeleted == false && x.Email.ToLower() == objUserCompany.Email.ToLower() && x.Password == objUserCompany.Password).FirstOrDefault();
+            }
+            catch (Exception ex)
+            {
+                objDetail = new UserCompany();
+            }
+            return objDetail;
         }
         #endregion
 

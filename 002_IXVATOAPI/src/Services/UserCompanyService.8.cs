@@ -90,6 +90,7 @@ namespace IXVATO.API.Services
                     {
                         item.IsCancelAccount = false;
                         _userCompany.ReplaceOne(m => m._id == item._id, item);
+                        retval = true;
                     }
                 }
             }

@@ -880,6 +880,7 @@ namespace IXVATO.API.Services
                         userPackageFeatureDetail.UpdatedDate = DateTime.Now;
                         var filterTicketVersion = Builders<UserPackageFeature>.Filter.Eq(m => m._id, userPackageFeatureDetail._id);
                         _userPackageFeature.ReplaceOne(filterTicketVersion, userPackageFeatureDetail);
+                        returnRespose = true;
                     }
                 }
             }
@@ -914,6 +915,7 @@ namespace IXVATO.API.Services
                         userPackageFeatureDetail.UpdatedDate = DateTime.Now;
                         var filterTicketVersion = Builders<UserPackageFeature>.Filter.Eq(m => m._id, userPackageFeatureDetail._id);
                         _userPackageFeature.ReplaceOne(filterTicketVersion, userPackageFeatureDetail);
+                        returnRespose = true;
                     }
                 }
             }

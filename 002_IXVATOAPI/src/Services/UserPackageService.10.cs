@@ -23,7 +23,7 @@ namespace IXVATO.API.Services
     {
         #region "FRONT"
 
-        public async Task<UserPackage> SavePackage(UserPackageDto userPackage)
+        public async Task<UserPackage> AppCreateUserPackageNew(UserPackageDto userPackage)
         {
             UserPackage userPackageY = new UserPackage();
             try

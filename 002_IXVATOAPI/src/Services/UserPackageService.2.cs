@@ -91,6 +91,68 @@ namespace IXVATO.API.Services
             return retval;
         }
         /// <summary>
+        /// App (IsWeb false) copy of SubscriptionsCancel: cancels the company's active, unlocked app
+        /// plan, its feature row and its Stripe subscription, and turns off the account.
+        /// </summary>
+        public async Task<bool> AppSubsCriptionsCancel(string UserCompanyId)
+        {
+            bool retval = false;
+            try
+            {
+                var userPackageDetail = _userPackage.Find(x => x.IsDeleted == false && x.IsWeb == false && x.IsLocked == false && x.IsActive == true && x.UserCompanyID == UserCompanyId).FirstOrDefault();
+                if (userPackageDetail != null)
+                {
+                    var UserPackagePayment = await _userPackagePayment.Find(x => x.IsDeleted == false && x._id == userPackageDetail.UserPackagePaymentID).FirstOrDefaultAsync();
+                    if (UserPackagePayment != null && !string.IsNullOrEmpty(UserPackagePayment._id))
+                    {
+                        var notificationDetail = _notification.Find(x => x.IsDeleted == false && x.IsRead == false && x.UserCompanyID == userPackageDetail.UserCompanyID && x.TargetID == userPackageDetail._id).FirstOrDefault();
+                        if (notificationDetail != null && !string.IsNullOrEmpty(notificationDetail._id))
+                        {
+                            notificationDetail.IsDeleted = true;
+                            notificationDetail.UpdatedBy = userPackageDetail.UserCompanyID;
+                            notificationDetail.UpdatedDate = DateTime.Now;
+                            _notification.ReplaceOne(x => x._id == notificationDetail._id, notificationDetail);
+                        }
+
+                        var userDetails = _userCompany.Find(x => x.IsDeleted == false && x.IsActive == true && x._id == UserCompanyId).FirstOrDefault();
+                        if (userDetails != null)
+                        {
+                            userDetails.IsActive = false;
+                            userDetails.UpdatedDate = DateTime.Now;
+                            userDetails.UpdatedBy = UserCompanyId;
+                            _userCompany.ReplaceOne(x => x._id == userDetails._id, userDetails);
+                        }
+                        userPackageDetail.IsActive = false;
+                        userPackageDetail.UpdatedBy = UserCompanyId;
+                        userPackageDetail.UpdatedDate = DateTime.Now;
+
+                        var userPackageFetaureDetail = _userPackageFeature.Find(x => x.IsDeleted == false && x.IsWeb == false && x.IsActive == true && x.UserCompanyId == UserCompanyId && x.UserPackageId == userPackageDetail._id).FirstOrDefault();
+                        if (userPackageFetaureDetail != null)
+                        {
+                            userPackageFetaureDetail.IsActive = false;
+                            userPackageFetaureDetail.UpdatedBy = UserCompanyId;
+                            userPackageFetaureDetail.UpdatedDate = DateTime.Now;
+                            _userPackageFeature.ReplaceOne(x => x._id == userPackageFetaureDetail._id, userPackageFetaureDetail);
+                        }
+                        _userPackage.ReplaceOne(x => x._id == userPackageDetail._id, userPackageDetail);
+                        if (!string.IsNullOrEmpty(UserPackagePayment.SubscriptionsID))
+                        {
+                            retval = await this.StripeSubscriptionsCancel(UserPackagePayment.SubscriptionsID);
+                        }
+                        else
+                        {
+                            retval = true;
+                        }
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                retval = false;
+            }
+            return retval;
+        }
+        /// <summary>
         /// Writes account identifiers onto the Stripe subscription as metadata. Returns an empty
         /// string whether the update succeeds or throws, so the result cannot tell the caller which
         /// happened.

@@ -483,5 +483,27 @@ namespace IXVATO.API.Services
             }
             return retVal;
         }
+        /// <summary>
+        /// True once the company's active, unlocked, non-deleted package is the given system
+        /// package (and, when a price id is given, that price), that is when the purchase of it has
+        /// gone through.
+        /// </summary>
+        public bool IsCheckUserPackageUpgradeOrNot(string userCompanyID, string systemPackageId, string systemPackagePriceID)
+        {
+            bool retVal = false;
+            try
+            {
+                var userPackageData = _userPackage.Find(x => x.IsDeleted == false && x.IsLocked == false && x.IsActive == true && x.UserCompanyID == userCompanyID && x.SystemPackageId == systemPackageId).FirstOrDefault();
+                if (userPackageData != null && !string.IsNullOrEmpty(userPackageData._id) && (string.IsNullOrEmpty(systemPackagePriceID) || userPackageData.SystemPackagePriceId == systemPackagePriceID))
+                {
+                    retVal = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                retVal = false;
+            }
+            return retVal;
+        }
     }
 }

@@ -15,7 +15,7 @@ namespace IXVATO.API.Services
 {
     public partial class UserPackageService
     {
-        public async Task<UserPackage> UserPackagePayment(UserPackageDto userPackage)
+        public async Task<UserPackage> AppCreateUserPackageCashNew(UserPackageDto userPackage)
         {
             UserPackage userPackageData = new UserPackage();
             try
