@@ -364,7 +364,7 @@ route('POST', '/v1/subscriptions/:id', (p, id) => {
 route('DELETE', '/v1/subscriptions/:id', (p, id) => {
   const sub = get('subscription', id, 'subscription', 'subscription');
   if (sub.status === 'canceled') throw invalid(`No such subscription: '${id}'. It has been canceled.`, 'id', 'resource_missing');
-  Object.assign(sub, { status: 'canceled', canceled_at: now(), ended_at: now(), cancellation_details: { reason: 'cancellation_requested', comment: null, feedback: null } });
+  Object.assign(sub, { status: 'canceled', canceled_at: now(), ended_at: now(), cancellation_details: { reason: 'cancellation_requested', comment: (p.cancellation_details && p.cancellation_details.comment) || null, feedback: null } });
   const invoice = table('invoice').get(sub.latest_invoice);
   if (invoice && invoice.status === 'open') invoice.status = 'void';
   return sub;

@@ -66,6 +66,19 @@ namespace IXVATO.API.Tests
             return token;
         }
 
+        /// <summary>
+        /// Registers a web company through the sign-up the web app calls after an Auth0 sign-in
+        /// (POST api/UserCompany/AuthCreateUserCompany): its Stripe customer, admin user, free trial
+        /// package with its features and welcome mail. Answers the company's _id.
+        /// </summary>
+        public async Task<string> RegisterCompany(string email)
+        {
+            HttpClient client = await Client();
+            var response = await client.PostAsJsonAsync("api/UserCompany/AuthCreateUserCompany", new { Email = email, Name = email.Split('@')[0], Auth0ID = "auth0|" + email });
+            response.EnsureSuccessStatusCode();
+            return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetString();
+        }
+
         /// <summary>A client signed in, acting for the company in the userCompanyID header.</summary>
         public async Task<HttpClient> Client(string userCompanyID = null)
         {

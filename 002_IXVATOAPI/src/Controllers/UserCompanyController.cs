@@ -1387,7 +1387,7 @@ namespace IXVATO.API.Controllers
                 var stripeEvent = EventUtility.ConstructEvent(
                     json,
                     Request.Headers["Stripe-Signature"],
-                    "whsec_YOUR_WEBHOOK_SECRET",
+                    configuration.GetValue<string>("Stripe:endpointSecretKey"),
                     300,
                     true
                 );

@@ -238,8 +238,6 @@ namespace IXVATO.API.Services
             UserCompanyDto objModel = new UserCompanyDto();
             try
             {
-                // Read as the entity and copied here: a UserCompanyDto projection in the query needs
-                // a class map for the Dto, whose Id and _id both claim the element name _id.
                 UserCompany n = _userCompany.Find(x => x.IsDeleted == false && x._id == id).FirstOrDefault();
                 if (n != null && !string.IsNullOrEmpty(n._id))
                 {
