@@ -2,7 +2,6 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
-using IXVATO.API.Entities;
 using Microsoft.WindowsAzure.Storage;
 using Microsoft.WindowsAzure.Storage.Blob;
 using MongoDB.Bson;
@@ -19,38 +18,61 @@ namespace IXVATO.API.Tests
     {
         private const string A = "api/ArticleProduct/";
         private const string S = "api/ArticleProductSegment/";
-        // Shipped lookup entries (seed/GenericListing.json) and the default web package with a price.
-        private const string Eur = "65c100000000000000000001", Gbp = "65c100000000000000000002";
+        // Shipped lookup entries (seed/GenericListing.json) and the default web and app packages with a price.
+        private const string Eur = "65c100000000000000000001", Gbp = "65c100000000000000000002", Germany = "65c100000000000000000016";
         private const string ProductType = "65c100000000000000000004", ServiceType = "65c100000000000000000005";
         private const string WebPackage = "65c900000000000000000001", WebPackagePrice = "65c900000000000000000101";
+        private const string AppPackage = "65c900000000000000000002", AppPackagePrice = "65c900000000000000000104";
 
         private readonly ApiFactory factory;
         public ArticleTests(ApiFactory factory) => this.factory = factory;
 
         private static string NewId() => ObjectId.GenerateNewId().ToString();
+        private static string NewEmail(string name) => $"{name.ToLowerInvariant()}-{Guid.NewGuid():N}@article.test";
 
         /// <summary>
-        /// A signed-in client for a new company (no sub-companies). Registration
-        /// (UserCompanyController) is not in the build yet, so the company is put in place as
-        /// signing up leaves it.
+        /// A signed-in client for a company of the web sign-up (its Stripe customer and trial
+        /// package; no sub-companies), its profile then filled in through api/UserCompany/Update.
         /// </summary>
         private async Task<(HttpClient client, string company)> Company(string name = "Ada")
         {
-            string id = NewId();
-            factory.Database.GetCollection<UserCompany>("UserCompany").InsertOne(new UserCompany
-            { _id = id, Name = name, LastName = "Lovelace", Email = $"{id}@example.test", RoleId = "65a000000000000000000001", Country = "65c100000000000000000016" });
+            string email = NewEmail(name), id = await factory.RegisterCompany(email);
+            HttpClient client = await factory.Client(id);
+            client.DefaultRequestHeaders.Add("subUserCompanyID", "[]");
+            Assert.Equal("Success", Str(await Put(client, $"api/UserCompany/Update?id={id}", new { Email = email, Name = name, LastName = "Lovelace", Country = Germany }), "responseType"));
+            return (client, id);
+        }
+
+        /// <summary>A signed-in client for a mobile user of the app sign-up (api/UserCompany/APPAuthCreateUserCompany), on its app trial.</summary>
+        private async Task<(HttpClient client, string user)> AppUser(string name = "Mo")
+        {
+            string email = NewEmail(name);
+            string id = Str(await Post(await factory.Client(), "api/UserCompany/APPAuthCreateUserCompany", new { Email = email, Name = name, Auth0ID = "auth0|" + email, FCMToken = "fcm-" + name }), "_id");
             HttpClient client = await factory.Client(id);
             client.DefaultRequestHeaders.Add("subUserCompanyID", "[]");
             return (client, id);
         }
 
-        /// <summary>The trial that signing up starts, then a package bought for cash: the program's own purchase path.</summary>
-        private static async Task BuyPackage(HttpClient client, string company)
+        /// <summary>
+        /// Leaves a company without a usable package: its sign-up trial cancelled
+        /// (api/UserPackage/[App]UserPackageCancel: no storage left), then removed
+        /// (api/UserPackage/Delete), since a cancelled package still counts as paid for deletes.
+        /// </summary>
+        private static async Task EndTrial(HttpClient client, string company, bool app = false)
         {
-            Assert.Equal("Success", Str(await Get(client, $"api/UserPackage/CreateFreeUserPackage?UserCompanyId={company}"), "responseType"));
-            Assert.Equal("Success", Str(await Post(client, "api/UserPackage/CreateCashPayment",
-                new { UserCompanyID = company, SystemPackageId = WebPackage, SystemPackagePriceId = WebPackagePrice, IsWeb = true }), "responseType"));
+            string prefix = app ? "App" : "";
+            string trial = Id((await Get(client, $"api/UserCompany/{prefix}GetUserCompanyDetailWithSystemPackageDetail")).GetProperty("userPackageDetail"));
+            Assert.True((await Get(client, $"api/UserPackage/{prefix}UserPackageCancel?UserCompanyId={company}")).GetBoolean());
+            Assert.Equal("Success", Str(await Delete(client, $"api/UserPackage/Delete?id={trial}"), "responseType"));
         }
+
+        /// <summary>
+        /// The default web or app package bought for cash in the web or the app: the program's own
+        /// purchase path.
+        /// </summary>
+        private static async Task BuyPackage(HttpClient client, string company, bool app = false) =>
+            Assert.Equal("Success", Str(await Post(client, app ? "api/UserPackage/AppCreateCashPayment" : "api/UserPackage/CreateCashPayment",
+                new { UserCompanyID = company, SystemPackageId = app ? AppPackage : WebPackage, SystemPackagePriceId = app ? AppPackagePrice : WebPackagePrice, IsWeb = !app, IsCash = true }), "responseType"));
 
         private static async Task<JsonElement> Read(HttpResponseMessage response)
         {
@@ -201,7 +223,8 @@ namespace IXVATO.API.Tests
             string scan = Id(await Post(client, "api/QRCodeScanHistory/AppCreateQrCodeScanHistoryWithOutUserCompanyId", new { QrCodeID = Id(code), City = "Kiel" }));
             string shortLink = Collection("ShortUrl").Find(new BsonDocument("Shortguid", Str(code, "codeString"))).Single()["_id"].ToString();
 
-            // Without a paid package nothing is deleted.
+            // Without a usable package nothing is deleted.
+            await EndTrial(client, company);
             Assert.False((await Delete(client, A + $"Delete?id={lamp}")).GetBoolean());
             await Delete(client, A + "MultipleDelete", new[] { chair, stool });
             Assert.False((await Delete(client, S + $"Delete?id={segment}")).GetBoolean());
@@ -339,7 +362,8 @@ namespace IXVATO.API.Tests
             await Post(client, "api/Attribute/Create", new { ArticleID = kettle, UserCompanyID = company, AttributeName = "Colour" });
             await Post(client, "api/AttributeValueMap/Create", new { ArticleID = kettle, UserCompanyID = company, AttributeValue1 = "Steel", SKU = "K-S" });
 
-            // Without a package the product and its sections are made, but no file: storage is checked first.
+            // Without a usable package the product and its sections are made, but no file: storage is checked first.
+            await EndTrial(client, company);
             string first = Id(await Get(client, A + $"GenerateProductFromArticle?id={kettle}"));
             Assert.Empty(Files(first));
 
@@ -372,7 +396,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task MobileWallet()
         {
-            var (app, user) = await Company("Mo");
+            var (app, user) = await AppUser("Mo");
             var kettle = await Wallet(app, user, null, new { UserCompanyID = user, ArticleName = "Kettle", IsMyWishList = true, Remarks = "kitchen" });
             string kettleId = Id(kettle), category = Str(kettle, "categoryID");
             Assert.Equal((true, "UnCategorised", true, "EUR", "Product"), (kettle.GetProperty("isCustomerWallet").GetBoolean(), Str(kettle.GetProperty("categorydetail"), "name"),
@@ -400,9 +424,10 @@ namespace IXVATO.API.Tests
             Assert.Empty(Names(await Get(app, A + "AppGetAllWishList")));
 
             // Removing items needs a paid package.
+            await EndTrial(app, user, app: true);
             Assert.Equal("Error", Str(await Delete(app, A + $"AppDelete?id={kettleId}"), "responseType"));
             Assert.Equal("Error", Str(await Delete(app, A + $"AppWalletDeleteByCategoryId?categoryId={category}"), "responseType"));
-            await BuyPackage(app, user);
+            await BuyPackage(app, user, app: true);
             Assert.Equal("Success", Str(await Delete(app, A + $"AppDelete?id={kettleId}"), "responseType"));
             Assert.Equal(new[] { "Toaster" }, Names(await Get(app, A + "AppArticleProduct")));
             Assert.Equal("Success", Str(await Delete(app, A + $"AppWalletDeleteByCategoryId?categoryId={category}"), "responseType"));
@@ -415,7 +440,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task WarrantyRemindersAreReplaced()
         {
-            var (app, user) = await Company();
+            var (app, user) = await AppUser();
             DateTime expiry = DateTime.UtcNow.Date.AddDays(3).AddHours(10);
             string drill = Id(await Wallet(app, user, null, new { UserCompanyID = user, ArticleName = "Drill", ArticleServerDateTime = expiry, WarrantyExpiryType = "daily", IsNotificationFire = true, IsOn = true }));
             DateTime[] Reminders()
@@ -451,8 +476,8 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task CopyAWalletItemIntoMyWallet()
         {
-            var (owner, ownerId) = await Company("Owner");
-            var (me, myId) = await Company("Me");
+            var (owner, ownerId) = await AppUser("Owner");
+            var (me, myId) = await AppUser("Me");
             string item = Id(await Wallet(owner, ownerId, null, new { UserCompanyID = ownerId, ArticleName = "Espresso Maker", Remarks = "a gift", RegularPrice = 120 }));
             string segment = Id(await Post(owner, S + "Create", new { ArticleID = item, Title = "Manual" }));
             await Link(owner, ownerId, segment, "guide");
@@ -478,7 +503,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task OldScanLinksBecomeShortCodes()
         {
-            var (app, user) = await Company();
+            var (app, user) = await AppUser();
             string mapId = NewId();
             string scanned = Id(await Wallet(app, user, null, new { UserCompanyID = user, ArticleName = "Radio", OldScanURL = $"https://scan.example/p/scan?mapId={mapId}" }));
             string unknown = Id(await Wallet(app, user, null, new { UserCompanyID = user, ArticleName = "Clock", OldScanURL = $"https://scan.example/p/scan?mapId={NewId()}" }));
@@ -525,6 +550,7 @@ namespace IXVATO.API.Tests
             var files = await Get(client, S + $"SegmentFileById?segmentid={id}");
             Assert.Equal((image, "label"), (Str(files.GetProperty("articleSegmentImage")[0], "filePath"), Str(files.GetProperty("articleExternalLinkList")[0], "name")));
 
+            await EndTrial(client, company);
             Assert.False((await Delete(client, S + $"Delete?id={id}")).GetBoolean());
             await BuyPackage(client, company);
             Assert.True((await Delete(client, S + $"Delete?id={id}")).GetBoolean());

@@ -18,17 +18,19 @@ namespace IXVATO.API.Tests
         public CatalogTests(ApiFactory factory) => this.factory = factory;
 
         /// <summary>
-        /// A signed-in client for a new company. Registration (UserCompanyController) is not in the
-        /// build yet, so a company that the code must find is put in place as signing up leaves it.
+        /// A new company of the web sign-up (its Stripe customer, free trial package and first app
+        /// settings), a client signed in for it, and its name (the email's local part).
         /// </summary>
-        private async Task<(string company, HttpClient client)> Company(bool registered = false)
+        private async Task<(string company, HttpClient client, string name)> Company()
         {
-            string company = ObjectId.GenerateNewId().ToString();
-            if (registered)
-                await factory.Database.GetCollection<BsonDocument>("UserCompany").InsertOneAsync(new BsonDocument
-                    { { "_id", ObjectId.Parse(company) }, { "Name", "Shop " + company }, { "IsDeleted", false } });
-            return (company, await factory.Client(company));
+            string name = "shop-" + Guid.NewGuid().ToString("N")[..12];
+            string company = await factory.RegisterCompany(name + "@catalog.test");
+            return (company, await factory.Client(company), name);
         }
+
+        /// <summary>An article of the company, made through api/ArticleProduct/Create; answers its id.</summary>
+        private static async Task<string> Article(HttpClient c, string company, string name) =>
+            Id(await Post(c, "api/ArticleProduct/Create", new { ArticleName = name, ArticleNumber = name.ToUpperInvariant(), UserCompanyID = company }));
 
         private static async Task<JsonElement> Read(HttpResponseMessage response)
         {
@@ -84,7 +86,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task WebCategories()
         {
-            var (company, client) = await Company(registered: true);
+            var (company, client, shop) = await Company();
             var shoes = await Post(client, "api/Category/CreateCategory", new { Name = "Shoes", UserCompanyID = company, SubCategoryList = new[] { "Boots", "Sneakers" } });
             var shirts = await Post(client, "api/Category/Create", new { Name = "Shirts", UserCompanyID = company });
 
@@ -101,7 +103,7 @@ namespace IXVATO.API.Tests
             var second = page.GetProperty("categoryList").EnumerateArray().Single();
             Assert.Equal("Shoes", Str(second, "name"));
             Assert.Equal(2, second.GetProperty("sr").GetInt32());
-            Assert.Equal("Shop " + company, Str(second, "ownerName"));
+            Assert.Equal(shop, Str(second, "ownerName"));
             Assert.Equal(new[] { "Boots", "Sneakers" }, Names(second.GetProperty("subCategoryModelList")));
 
             // Renaming keeps a sub-category by id, adds a new one and drops the one left out.
@@ -132,7 +134,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task DeletingACategoryMovesItsArticlesAndQrCodesToTheDefaultCategory()
         {
-            var (company, client) = await Company(registered: true);
+            var (company, client, _) = await Company();
             // A QR code without a category gives the company its default "UnCategorised".
             await Post(client, "api/QrCodeResourceController/Create", new { QrCodeType = "Url", Name = "loose", Website = "http://a.test", UserCompanyID = company });
             var hats = await Post(client, "api/Category/CreateCategory", new { Name = "Hats", UserCompanyID = company, SubCategoryList = new[] { "Caps" } });
@@ -162,7 +164,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task AppWalletCategories()
         {
-            var (company, client) = await Company(registered: true);
+            var (company, client, _) = await Company();
             string receipts = Id(await Post(client, "api/Category/AppCreateCategory", new { Name = "Receipts", UserCompanyID = company, SubCategoryList = new[] { "Groceries", "Fuel" } }));
             string warranties = Id(await Post(client, "api/Category/AppCreateCategory", new { Name = "Warranties", UserCompanyID = company }));
 
@@ -214,7 +216,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task Certificates()
         {
-            var (company, client) = await Company(registered: true);
+            var (company, client, shop) = await Company();
             var iso = await Post(client, "api/Certificate/Create", new { Name = "ISO 9001", Website = "http://iso.test", UserCompanyID = company });
             var fair = await Post(client, "api/Certificate/Create", new { Name = "Fair Trade", Website = "http://ft.test", UserCompanyID = company });
             Assert.True((await Get(client, "api/Certificate/CheckCertificate?certificateName=iso 9001")).GetBoolean());
@@ -228,10 +230,10 @@ namespace IXVATO.API.Tests
             var page = await Get(client, "api/Certificate/SearchPagination?sortingColumnName=name&ascDesc=desc&pageNo=1&pageSize=10&certificateName=iso");
             Assert.Equal(2, page.GetProperty("totalcount").GetInt32());
             var hit = page.GetProperty("certificateList").EnumerateArray().Single();
-            Assert.Equal((document, "Shop " + company, 1), (Str(hit, "documentPath"), Str(hit, "ownerName"), hit.GetProperty("sr").GetInt32()));
+            Assert.Equal((document, shop, 1), (Str(hit, "documentPath"), Str(hit, "ownerName"), hit.GetProperty("sr").GetInt32()));
 
             // An article's chosen certificates are marked in the web list.
-            string article = ObjectId.GenerateNewId().ToString();
+            string article = await Article(client, company, "jacket");
             await Post(client, "api/FileUpload/UpdateArticleCertificate", new { articleId = article, fileType = "ArticleProductCertificate", certificateId = new[] { Id(fair) }, userCompanyID = company });
             var marked = await Get(client, $"api/Certificate/GetAllCertificateweb?ArticaleID={article}");
             Assert.Equal(new[] { false, true }, marked.EnumerateArray().Select(c => c.GetProperty("isCertificateselect").GetBoolean()));
@@ -263,7 +265,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task Labels()
         {
-            var (company, client) = await Company(registered: true);
+            var (company, client, shop) = await Company();
             var organic = await Post(client, "api/Label/Create", new { Name = "Organic", Description = "bio", UserCompanyID = company });
             var vegan = await Post(client, "api/Label/Create", new { Name = "Vegan", Description = "plants", UserCompanyID = company });
             Assert.True((await Get(client, "api/Label/CheckLabel?labelName=ORGANIC")).GetBoolean());
@@ -273,7 +275,7 @@ namespace IXVATO.API.Tests
             string logo = Str((await Send(client, HttpMethod.Post, "api/FileUpload/Create", Form(new[] { ("targetId", Id(organic)), ("fileType", "label") }, ("files", "bio.png", "bio")))) [0], "filePath");
             var page = await Get(client, "api/Label/SearchPagination?sortingColumnName=name&ascDesc=desc&pageNo=1&pageSize=10");
             Assert.Equal(new[] { "Vegan", "Organic" }, Names(page.GetProperty("labelList")));
-            Assert.Equal((logo, "Shop " + company), (Str(page.GetProperty("labelList")[1], "logoPath"), Str(page.GetProperty("labelList")[1], "ownerName")));
+            Assert.Equal((logo, shop), (Str(page.GetProperty("labelList")[1], "logoPath"), Str(page.GetProperty("labelList")[1], "ownerName")));
             var none = await Get(client, "api/Label/SearchPagination?pageNo=1&pageSize=10&labelName=zzz");
             Assert.Equal(2, none.GetProperty("totalCount").GetInt32());
             Assert.Empty(none.GetProperty("labelList").EnumerateArray());
@@ -294,7 +296,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task Vendors()
         {
-            var (company, client) = await Company(registered: true);
+            var (company, client, _) = await Company();
             const string germany = "65c100000000000000000016"; // shipped in seed/GenericListing.json
             var acme = await Post(client, "api/Vendor/Create", new { Name = "Acme", Email = "a@acme.test", Country = germany, City = "Berlin", Street = "Main", HouseNumber = "1", PostCode = "10115", UserCompanyID = company });
             var bolt = await Post(client, "api/Vendor/Create", new { Name = "Bolt", Email = "b@bolt.test", UserCompanyID = company });
@@ -313,8 +315,9 @@ namespace IXVATO.API.Tests
             Assert.Equal("Sr,Vendor_Name,Vendor_Email,Vendor_Website,Contact_Number,Vendor_Address,Vendor_Description,Added_Date,Created_Date,Owner_Name", csv[0]);
             Assert.StartsWith("1,Acme,a@acme.test,,,\"1, Main, Berlin - 10115, ", csv[1]);
 
-            // A vendor goes with its logo; a company the program does not know deletes nothing.
-            var (stranger, strangerClient) = await Company();
+            // A vendor goes with its logo; a company the program does not know (no sign-up) deletes nothing.
+            string stranger = ObjectId.GenerateNewId().ToString();
+            HttpClient strangerClient = await factory.Client(stranger);
             var other = await Post(strangerClient, "api/Vendor/Create", new { Name = "Other", UserCompanyID = stranger });
             Assert.False((await Delete(strangerClient, $"api/Vendor/Delete?id={Id(other)}")).GetBoolean());
             Assert.True((await Delete(client, $"api/Vendor/Delete?id={Id(acme)}")).GetBoolean());
@@ -328,7 +331,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task LookupLists()
         {
-            var (company, client) = await Company();
+            var (company, client, _) = await Company();
             // The shipped lists that other jobs look up by category or name.
             Assert.Equal(new[] { "EUR", "GBP", "USD" }, Names(await Get(client, "api/GenericListing/GetAdminAllCurrencyList"), "label"));
             Assert.Equal(new[] { "€", "£", "$" }, Names(await Get(client, "api/GenericListing/GetPackageCurrencyList"), "otherName"));
@@ -357,8 +360,11 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task CustomerSettings()
         {
-            var (company, client) = await Company();
-            // Nothing to change before the company has settings.
+            var (company, client, _) = await Company();
+            // The sign-up gives the company its first settings; once they are deleted there is nothing to change.
+            var signUp = await Get(client, "api/CustomerSetting/ByUserCompanyId");
+            Assert.Equal(("touchtoscan", "mute"), (Str(signUp, "openingAPPNextPage"), Str(signUp, "qrCodeScanAction")));
+            Assert.True((await Delete(client, $"api/CustomerSetting/Delete?id={Id(signUp)}")).GetBoolean());
             Assert.Equal("Error", Str(await Get(client, $"api/CustomerSetting/UpdateUponScan?userCompanyID={company}&typeName=Mute"), "responseType"));
 
             // Push notifications and opening scanned links start switched on.
@@ -383,10 +389,12 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task ExternalLinks()
         {
-            var (company, client) = await Company();
-            string segment = ObjectId.GenerateNewId().ToString();
+            var (company, client, _) = await Company();
+            string article = await Article(client, company, "kettle");
+            string segment = Id(await Post(client, "api/ArticleProductSegment/Create", new { ArticleID = article, Title = "Manual" }));
+            string other = Id(await Post(client, "api/ArticleProductSegment/Create", new { ArticleID = article, Title = "Shop" }));
             var manual = await Post(client, "api/ExternalLink/Create", new { Name = "Manual", LinkURL = "http://m.test", ArticleSegmentID = segment, UserCompanyID = company });
-            await Post(client, "api/ExternalLink/Create", new { Name = "Shop", LinkURL = "http://s.test", ArticleSegmentID = ObjectId.GenerateNewId().ToString(), UserCompanyID = company });
+            await Post(client, "api/ExternalLink/Create", new { Name = "Shop", LinkURL = "http://s.test", ArticleSegmentID = other, UserCompanyID = company });
             Assert.Equal(Id(manual), Id(await Get(client, $"api/ExternalLink/ByArticleSegmentID?articleSegmentId={segment}")));
 
             Assert.Equal(Id(manual), await PutText(client, $"api/ExternalLink/Update?id={Id(manual)}", new { _id = Id(manual), Name = "User manual", LinkURL = "http://m.test/v2", ArticleSegmentID = segment, UserCompanyID = company }));
@@ -403,8 +411,8 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task FilesInBlobStorage()
         {
-            var (company, client) = await Company(registered: true);
-            string target = ObjectId.GenerateNewId().ToString();
+            var (company, client, _) = await Company();
+            string target = await Article(client, company, "boot");
             var created = await Send(client, HttpMethod.Post, "api/FileUpload/Create",
                 Form(new[] { ("targetId", target), ("fileType", "ArticleImage"), ("displayOrder", "2"), ("alt", "front") }, ("files", "front.png", "front"), ("files", "back.png", "back")));
             string[] paths = Names(created, "filePath");
@@ -447,7 +455,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task BlobRoutes()
         {
-            var (_, client) = await Company();
+            var (_, client, _) = await Company();
             var added = await client.PostAsync("api/FileUpload/AddAllBlobFileAsync", Form(new (string, string)[0], ("files", "a.txt", "alpha")));
             string name = await added.Content.ReadAsStringAsync();
             Assert.EndsWith(".txt", name);
@@ -470,18 +478,12 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task StorageUsedIsCountedAgainstThePackage()
         {
-            var (company, client) = await Company(registered: true);
-            string target = ObjectId.GenerateNewId().ToString();
+            var (company, client, _) = await Company();
+            string target = await Article(client, company, "camera");
             object Upload(string path, long size) => new { TargetID = target, TargerType = "ArticleImage", FileList = new[] { new { data = Convert.ToBase64String(Encoding.UTF8.GetBytes("photo")), path, size } } };
             var rows = factory.Database.GetCollection<BsonDocument>("FileUpload");
 
-            // Without a package the app's uploads are refused and nothing is stored.
-            foreach (string route in new[] { "AppCreate", "AppCreateWithOutFileSize" })
-                Assert.Equal("Storage Error", Str(await Post(client, $"api/FileUpload/{route}", Upload("/phone/p.jpg", 5)), "responseType"));
-            Assert.Equal(0, rows.CountDocuments(new BsonDocument("TargetID", target)));
-
-            // The free package, through the program's own route; every stored byte then counts.
-            Assert.Equal("Success", Str(await Get(client, $"api/UserPackage/CreateFreeUserPackage?UserCompanyId={company}"), "responseType"));
+            // On the sign-up's trial package every stored byte counts, up to the plan's limit.
             long Used() => factory.Database.GetCollection<BsonDocument>("UserPackageFeature").Find(new BsonDocument("UserCompanyId", company)).Single()["DataStorageCountUsed"].ToInt64();
             var web = await Send(client, HttpMethod.Post, "api/FileUpload/Create", Form(new[] { ("targetId", target), ("fileType", "ArticleImage") }, ("files", "web.png", "web-picture")));
             Assert.Equal(11, Used());
@@ -496,6 +498,12 @@ namespace IXVATO.API.Tests
             Assert.Equal(new[] { "web-picture", "photo", "photo" }, await Task.WhenAll(Names(stored, "filePath").Select(Blob)));
             Assert.Equal("Success", Str(await Delete(client, $"api/FileUpload/AppDelete?id={Id(web[0])}"), "responseType"));
             Assert.Equal(10, Used());
+
+            // Without a usable package (the trial cancelled through api/UserPackage) the app's uploads are refused and nothing is stored.
+            Assert.True((await Get(client, $"api/UserPackage/UserPackageCancel?UserCompanyId={company}")).GetBoolean());
+            foreach (string route in new[] { "AppCreate", "AppCreateWithOutFileSize" })
+                Assert.Equal("Storage Error", Str(await Post(client, $"api/FileUpload/{route}", Upload("/phone/p.jpg", 5)), "responseType"));
+            Assert.Equal(3, rows.CountDocuments(new BsonDocument("TargetID", target)));
         }
 
         // ---- 10. Attributes, values and variants -----------------------------------------------
@@ -503,7 +511,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task Variants()
         {
-            var (company, client) = await Company(registered: true);
+            var (company, client, _) = await Company();
             var combos = await Post(client, "api/Attribute/GenerateAttributeCombination", new[] { new { name = "Color", otherList = new[] { "Red", "Blue", "Green" } }, new { name = "Size", otherList = new[] { "S", "M" } } });
             Assert.Equal(new[] { "Red/S", "Red/M", "Blue/S", "Blue/M", "Green/S", "Green/M" },
                 combos.GetProperty("attributeCombinationList").EnumerateArray().Select(c => Str(c, "attributeValue1") + "/" + Str(c, "attributeValue2")));
@@ -561,8 +569,8 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task AttributesValuesAndValueMaps()
         {
-            var (company, client) = await Company();
-            string article = ObjectId.GenerateNewId().ToString();
+            var (company, client, _) = await Company();
+            string article = await Article(client, company, "scarf");
             var material = await Post(client, "api/Attribute/Create", new { AttributeName = "Material", ArticleID = article, UserCompanyID = company });
             Assert.Equal(Id(material), await PutText(client, $"api/Attribute/Update?id={Id(material)}", new { _id = Id(material), AttributeName = "Fabric", ArticleID = article, UserCompanyID = company }));
             Assert.Equal("Fabric", Str(await Get(client, $"api/Attribute/ById?id={Id(material)}"), "attributeName"));

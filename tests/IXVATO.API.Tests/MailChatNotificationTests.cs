@@ -67,23 +67,30 @@ namespace IXVATO.API.Tests
         private static async Task<List<JsonElement>> Pushes(string token) =>
             (await standIns.GetFromJsonAsync<JsonElement>($"http://127.0.0.1:8082/fcm/messages?to={token}")).EnumerateArray().ToList();
 
+        /// <summary>An app user as the app's sign-up makes one: trial package, and settings that allow pushes.</summary>
+        private async Task<string> AppUser(string email, string fcmToken = null) =>
+            Str(await (await (await factory.Client()).PostAsJsonAsync("api/UserCompany/APPAuthCreateUserCompany", new { Email = email, Name = "Sam", Auth0ID = "auth0|" + email, FCMToken = fcmToken })).Content.ReadFromJsonAsync<JsonElement>(), "_id");
+
         /// <summary>
-        /// A company and its products as the sign-up and catalog jobs of other issues leave them
-        /// (their routes are not part of this issue), written straight into the test database.
+        /// A web company as signing up makes it, named Acme Shop on its profile, and a client acting for it.
+        /// The trial gives no chat users, so it buys for cash a plan with two, made by the catalogue route.
         /// </summary>
-        private string Insert(string collection, BsonDocument document)
+        private async Task<(string, HttpClient)> Shop(string email)
         {
-            document["_id"] = ObjectId.GenerateNewId();
-            document["IsDeleted"] = false;
-            factory.Database.GetCollection<BsonDocument>(collection).InsertOne(document);
-            return document["_id"].ToString();
+            string company = await factory.RegisterCompany(email);
+            HttpClient web = await factory.Client(company), admin = await factory.Client();
+            Assert.Equal("Success", Str(await (await web.PutAsJsonAsync($"api/UserCompany/Update?id={company}", new { Email = email, Name = "Acme", LastName = "Shop" })).Content.ReadFromJsonAsync<JsonElement>(), "responseType"));
+            string plan = Str(await (await admin.PostAsJsonAsync("api/SystemPackage/CreateNewPackage", new { CategoryId = "plans", PackageName = "Chat " + Marker(), IsWeb = true, IsMonthly = true,
+                IsChatEnabled = true, NoOfChatUser = 2, PackagePriceList = new[] { new { CurrencyID = "65c100000000000000000001", Price = 9m } } })).Content.ReadFromJsonAsync<JsonElement>(), "_id");
+            string price = Str((await admin.GetFromJsonAsync<JsonElement>($"api/SystemPackage/GetPackageDetailWithCurrencyList?systemPackageId={plan}")).GetProperty("currencyList")[0], "value");
+            Assert.Equal("Success", Str(await (await web.PostAsJsonAsync("api/UserPackage/CreateCashPayment", new { UserCompanyID = company, SystemPackageId = plan, SystemPackagePriceId = price, IsWeb = true, IsCash = true })).Content.ReadFromJsonAsync<JsonElement>(), "responseType"));
+            return (company, web);
         }
 
-        private string Company(string email, bool isWeb = true, string fcmToken = null) =>
-            Insert("UserCompany", new BsonDocument { { "Name", "Acme" }, { "LastName", "Shop" }, { "Email", email }, { "ParentID", "" }, { "IsWeb", isWeb }, { "FCMToken", fcmToken == null ? BsonNull.Value : new BsonString(fcmToken) } });
-
-        private string Product(string companyId, string name, bool wallet = false) =>
-            Insert("ArticleProduct", new BsonDocument { { "UserCompanyID", companyId }, { "ArticleName", name }, { "IsProduct", true }, { "IsCustomerWallet", wallet } });
+        /// <summary>A product of the company's catalog (web) or an item of the user's wallet (app), made by its route.</summary>
+        private static async Task<string> Product(HttpClient client, string name, string walletOf = null) =>
+            Str(await (await client.PostAsJsonAsync(walletOf == null ? "api/ArticleProduct/Create" : "api/ArticleProduct/AppCreate",
+                new { UserCompanyID = walletOf, ArticleName = name, IsProduct = true })).Content.ReadFromJsonAsync<JsonElement>(), "_id");
 
         // ---- 1. SMTP settings ------------------------------------------------------------------
 
@@ -168,7 +175,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task ContactAndHelpIsMailedWithItsAttachmentsSaved()
         {
-            string company = "company-" + Guid.NewGuid().ToString("N"), marker = Marker();
+            string marker = Marker(), company = await factory.RegisterCompany($"{Marker()}@acme.example");
             HttpClient client = await factory.Client(company);
             // The second attachment has no extension: the code skips it.
             var response = await (await client.PostAsJsonAsync("api/EmailQueue/Create", ContactMail(company, marker,
@@ -222,13 +229,13 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task SentMailLog()
         {
-            string marker = Marker();
+            string marker = Marker(), other = await factory.RegisterCompany($"{Marker()}@other.example");
             await (await factory.Client()).PostAsJsonAsync("api/EmailQueue/SendMailOfContactAndHelp", ContactMail("", marker));
             string id = Str((await SystemLog()).Single(e => Str(e, "body").Contains(marker)), "_id");
 
             var entry = JsonDocument.Parse(await AsSystem("GET", $"api/EmailQueue/ById?id={id}")).RootElement;
             Assert.Equal("Contact and help request", Str(entry, "subject"));
-            Assert.Equal(HttpStatusCode.NoContent, (await (await factory.Client("another-company")).GetAsync($"api/EmailQueue/ById?id={id}")).StatusCode);
+            Assert.Equal(HttpStatusCode.NoContent, (await (await factory.Client(other)).GetAsync($"api/EmailQueue/ById?id={id}")).StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, (await (await factory.Client()).GetAsync("api/EmailQueue")).StatusCode);
 
             Assert.Equal(id, await AsSystem("PUT", $"api/EmailQueue/Update?id={id}", new { _id = id, UserCompanyID = "", To = "help@ixvato.local", Subject = "resent", TryCount = 2 }));
@@ -236,9 +243,9 @@ namespace IXVATO.API.Tests
             Assert.Equal(2, entry.GetProperty("tryCount").GetInt32());
             Assert.Equal("resent", Str(entry, "subject"));
             // Another company's id in the body finds nothing to change.
-            Assert.Equal("", await AsSystem("PUT", $"api/EmailQueue/Update?id={id}", new { _id = id, UserCompanyID = "another-company", Subject = "x" }));
+            Assert.Equal("", await AsSystem("PUT", $"api/EmailQueue/Update?id={id}", new { _id = id, UserCompanyID = other, Subject = "x" }));
 
-            Assert.Equal("false", await (await (await factory.Client("another-company")).DeleteAsync($"api/EmailQueue/Delete?id={id}")).Content.ReadAsStringAsync());
+            Assert.Equal("false", await (await (await factory.Client(other)).DeleteAsync($"api/EmailQueue/Delete?id={id}")).Content.ReadAsStringAsync());
             Assert.Equal("true", await AsSystem("DELETE", $"api/EmailQueue/Delete?id={id}"));
             Assert.Equal("false", await AsSystem("DELETE", $"api/EmailQueue/Delete?id={id}"));
             Assert.DoesNotContain(await SystemLog(), e => Str(e, "_id") == id);
@@ -290,10 +297,10 @@ namespace IXVATO.API.Tests
         public async Task EmailChatBetweenScannerAndCompany()
         {
             string marker = Marker(), scanner = $"{marker}@example.com";
-            string company = Company($"owner-{marker}@acme.example");
-            string product = Product(company, "Smart Ring 3.0");
-            string card = Insert("QrCodeResource", new BsonDocument { { "UserCompanyID", company }, { "Name", "Business card" } });
-            HttpClient app = factory.CreateClient(), web = await factory.Client(company);
+            var (company, web) = await Shop($"owner-{marker}@acme.example");
+            string product = await Product(web, "Smart Ring 3.0");
+            string card = Str(await (await web.PostAsJsonAsync("api/QrCodeResourceController/Create", new { UserCompanyID = company, QrCodeType = "url", TargetType = "PersonalQrCode", Name = "Business card", Website = "http://acme.example", IsPublished = true })).Content.ReadFromJsonAsync<JsonElement>(), "_id");
+            HttpClient app = factory.CreateClient();
 
             var first = await (await app.PostAsJsonAsync("api/emailChatMessage/CreateEmailChatMessageByEndUser", EndUserMessage(product, "product", scanner, "Does it fit size 9?", copyToMe: true))).Content.ReadFromJsonAsync<JsonElement>();
             Assert.True(first.GetProperty("issucces").GetBoolean());
@@ -342,9 +349,9 @@ namespace IXVATO.API.Tests
         public async Task EmailChatExportsAndDeletes()
         {
             string marker = Marker(), scanner = $"{marker}@example.com";
-            string company = Company($"owner-{marker}@acme.example");
-            string product = Product(company, "Smart Ring 3.0"), other = Product(company, "Watch");
-            HttpClient app = factory.CreateClient(), web = await factory.Client(company);
+            var (company, web) = await Shop($"owner-{marker}@acme.example");
+            string product = await Product(web, "Smart Ring 3.0"), other = await Product(web, "Watch");
+            HttpClient app = factory.CreateClient();
             await app.PostAsJsonAsync("api/emailChatMessage/CreateEmailChatMessageByEndUser", EndUserMessage(product, "product", scanner, "Does it fit size 9?"));
             await app.PostAsJsonAsync("api/emailChatMessage/CreateEmailChatMessageByEndUser", EndUserMessage(product, "product", scanner, "And size 10?"));
             await app.PostAsJsonAsync("api/emailChatMessage/CreateEmailChatMessageByEndUser", EndUserMessage(other, "product", scanner, "Waterproof?"));
@@ -386,17 +393,17 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task NotificationInbox()
         {
-            string user = "user-" + Guid.NewGuid().ToString("N");
+            string user = await AppUser($"{Marker()}@example.com"), other = await AppUser($"{Marker()}@example.com");
             HttpClient client = await factory.Client(user);
             string id = Str(await (await client.PostAsJsonAsync("api/Notification/Create", new { UserCompanyID = user, Title = "Welcome", Description = "Hello", TargetType = "INFO" })).Content.ReadFromJsonAsync<JsonElement>(), "_id");
             await client.PostAsJsonAsync("api/Notification/Create", new { UserCompanyID = user, Title = "Old news", IsRead = true });
 
             Assert.Equal(2, (await client.GetFromJsonAsync<JsonElement>("api/Notification")).GetArrayLength());
             Assert.Equal("1", await client.GetStringAsync("api/Notification/AppGetUnReadCountByUserID"));
-            Assert.Equal(0, (await (await factory.Client("another-user")).GetFromJsonAsync<JsonElement>("api/Notification")).GetArrayLength());
+            Assert.Equal(0, (await (await factory.Client(other)).GetFromJsonAsync<JsonElement>("api/Notification")).GetArrayLength());
 
             // Another user's id in the body changes nothing; the owner marks it read.
-            Assert.Equal("Error", Str(await (await client.PutAsJsonAsync($"api/Notification/Update?id={id}", new { UserCompanyID = "another-user", Title = "x", IsRead = true })).Content.ReadFromJsonAsync<JsonElement>(), "responseType"));
+            Assert.Equal("Error", Str(await (await client.PutAsJsonAsync($"api/Notification/Update?id={id}", new { UserCompanyID = other, Title = "x", IsRead = true })).Content.ReadFromJsonAsync<JsonElement>(), "responseType"));
             Assert.Equal("1", await client.GetStringAsync("api/Notification/AppGetUnReadCountByUserID"));
             Assert.Equal("Success", Str(await (await client.PutAsJsonAsync($"api/Notification/Update?id={id}", new { UserCompanyID = user, Title = "Welcome", Description = "Hello again", IsRead = true })).Content.ReadFromJsonAsync<JsonElement>(), "responseType"));
             var read = await client.GetFromJsonAsync<JsonElement>($"api/Notification/ById?id={id}");
@@ -432,11 +439,9 @@ namespace IXVATO.API.Tests
         public async Task DueNotificationsArePushedToAppUsersWhoAllowPushes()
         {
             string allows = Marker(), refuses = Marker();
-            string appUser = Company($"{allows}@example.com", isWeb: false, fcmToken: allows);
-            string quietUser = Company($"{refuses}@example.com", isWeb: false, fcmToken: refuses);
+            string appUser = await AppUser($"{allows}@example.com", allows), quietUser = await AppUser($"{refuses}@example.com", refuses);
             HttpClient client = await factory.Client();
-            await client.PostAsJsonAsync("api/CustomerSetting/Create", new { UserCompanyID = appUser, Email = $"{allows}@example.com" });
-            await client.PostAsJsonAsync("api/CustomerSetting/Create", new { UserCompanyID = quietUser, Email = $"{refuses}@example.com" });
+            // Sign-up left each its settings with pushes allowed; one turns them off.
             await client.GetAsync($"api/CustomerSetting/UpdateIsPushNotification?userCompanyID={quietUser}&isPushNotification=false");
 
             // Due is this very minute; keep clear of the minute's end.
@@ -490,9 +495,9 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task RemindersGenerateTheirNotifications()
         {
-            string user = Company($"{Marker()}@example.com", isWeb: false);
-            string coffee = Product(user, "Coffee machine", wallet: true);
+            string user = await AppUser($"{Marker()}@example.com");
             HttpClient client = await factory.Client(user);
+            string coffee = await Product(client, "Coffee machine", walletOf: user);
             var repeat = await RepeatOptions(client);
 
             DateTime daily = Ahead(2), yearly = Ahead(400);
@@ -514,7 +519,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(2, (await client.GetFromJsonAsync<JsonElement>("api/AlarmReminder")).GetArrayLength());
             Assert.Equal(2, (await client.GetFromJsonAsync<JsonElement>($"api/AlarmReminder/GetAllByTargetId?TargetId={coffee}")).GetArrayLength());
             Assert.Contains(Str(await client.GetFromJsonAsync<JsonElement>($"api/AlarmReminder/ByTargetID?targetId={coffee}"), "_id"), new[] { dailyId, yearlyId });
-            Assert.Equal(0, (await (await factory.Client("another-user")).GetFromJsonAsync<JsonElement>("api/AlarmReminder")).GetArrayLength());
+            Assert.Equal(0, (await (await factory.Client(await AppUser($"{Marker()}@example.com"))).GetFromJsonAsync<JsonElement>("api/AlarmReminder")).GetArrayLength());
 
             // The app's search is by product name.
             var found = await (await client.PostAsJsonAsync("api/AlarmReminder/AppAlarmReminderSearch?searchString=COFFEE&byDate=asc", new string[0])).Content.ReadFromJsonAsync<JsonElement>();
@@ -529,9 +534,9 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task RemindersAreChangedSwitchedOffAndDeleted()
         {
-            string user = Company($"{Marker()}@example.com", isWeb: false);
-            string coffee = Product(user, "Coffee machine", wallet: true);
+            string user = await AppUser($"{Marker()}@example.com");
             HttpClient client = await factory.Client(user);
+            string coffee = await Product(client, "Coffee machine", walletOf: user);
             var repeat = await RepeatOptions(client);
             string first = Str(await (await client.PostAsJsonAsync("api/AlarmReminder/Create", Reminder(user, "Descale", repeat["Daily"], coffee, Ahead(1)))).Content.ReadFromJsonAsync<JsonElement>(), "_id");
             string second = Str(await (await client.PostAsJsonAsync("api/AlarmReminder/Create", Reminder(user, "Service", repeat["Monthly"], coffee, Ahead(40)))).Content.ReadFromJsonAsync<JsonElement>(), "_id");

@@ -3,6 +3,7 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using MongoDB.Bson;
 using MongoDB.Driver;
 
@@ -65,20 +66,33 @@ namespace IXVATO.API.Tests
         }
 
         /// <summary>
-        /// A company as sign-up ("User accounts", not in the build yet) leaves it, written straight into
-        /// the test database; with a Stripe customer when sign-up would have made one.
+        /// A company as sign-up makes it: on the web (api/UserCompany/AuthCreateUserCompany) or in the
+        /// app (APPAuthCreateUserCompany), each with its Stripe customer and its free trial package.
         /// </summary>
-        private async Task<(string id, string email, HttpClient client)> Company(bool isWeb = true, bool stripeCustomer = false, string parentId = null)
+        private async Task<(string id, string email, HttpClient client)> Company(bool isWeb = true)
         {
-            string id = ObjectId.GenerateNewId().ToString(), email = $"{id}@example.test";
-            string customer = stripeCustomer ? S(await Stripe("/v1/customers", HttpMethod.Post, new() { { "email", email }, { "description", "Ada" } }), "id") : null;
-            Db("UserCompany").InsertOne(new BsonDocument
-            {
-                { "_id", ObjectId.Parse(id) }, { "Name", "Ada" }, { "LastName", "Lovelace" }, { "Email", email }, { "Street", "Main Street 1" },
-                { "City", "Berlin" }, { "State", "BE" }, { "IsWeb", isWeb }, { "IsActive", true }, { "IsDeleted", false },
-                { "ParentID", (BsonValue)parentId ?? BsonNull.Value }, { "StripeCustomerID", (BsonValue)customer ?? BsonNull.Value },
-            });
+            string email = $"ada-{Guid.NewGuid():N}@example.test";
+            string id = isWeb ? await factory.RegisterCompany(email)
+                : S(await Post(await factory.Client(), "api/UserCompany/APPAuthCreateUserCompany", new { Email = email, Name = "Ada", Auth0ID = "auth0|" + email, FCMToken = "fcm-" + email }), "_id");
             return (id, email, await factory.Client(id));
+        }
+
+        /// <summary>A web company left without a usable package: its trial cancelled through UserPackageCancel.</summary>
+        private async Task<(string id, string email, HttpClient client)> Cancelled()
+        {
+            var company = await Company();
+            Assert.True((await Get(company.client, $"api/UserPackage/UserPackageCancel?UserCompanyId={company.id}")).GetBoolean());
+            return company;
+        }
+
+        /// <summary>A sub-user of the company through the sub-login route (its Auth0 user and Stripe customer).</summary>
+        private async Task<string> SubUser(string parent)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, "api/UserCompany/CreateSubLogInUser") { Content = JsonContent.Create(new { Email = $"sub-{Guid.NewGuid():N}@example.test", Name = "Sub", Password = "Secret-1", ParentID = parent, IsWeb = true }) };
+            request.Headers.Add("accesstoken", await factory.Token());
+            var created = await Json(await (await factory.Client(parent)).SendAsync(request));
+            Success(created);
+            return S(created, "_id");
         }
 
         /// <summary>A package made through the catalogue route; answers its id and its price row id per currency.</summary>
@@ -107,18 +121,45 @@ namespace IXVATO.API.Tests
             UserCompanyID = company, SystemPackageId = package, SystemPackagePriceId = price, UserPackagePaymentID = paymentId, IsWeb = isWeb, IsCash = true,
         };
 
-        /// <summary>
-        /// The free package, then a package bought for cash. The free package is deleted first: it
-        /// has no payment record, so the cancel that a later purchase makes could not end it.
-        /// Answers the cash package's id.
-        /// </summary>
-        private async Task<string> StartOnCash(string company, HttpClient client, string package, string price, bool isWeb = true)
+        /// <summary>A package bought for cash (web or app route); the purchase ends the running package. Answers the new package's id.</summary>
+        private async Task<string> BuyForCash(string company, HttpClient client, string package, string price, bool isWeb = true)
         {
-            string free = S(await Get(client, $"api/UserPackage/CreateFreeUserPackage?UserCompanyId={company}"), "_id");
-            Success(await Json(await client.DeleteAsync($"api/UserPackage/Delete?id={free}")));
-            var cash = await Post(client, "api/UserPackage/CreateCashPayment", Cash(company, package, price, isWeb));
+            var cash = await Post(client, isWeb ? "api/UserPackage/CreateCashPayment" : "api/UserPackage/AppCreateCashPayment", Cash(company, package, price, isWeb));
             Success(cash);
             return S(cash, "_id");
+        }
+
+        /// <summary>
+        /// A payment record with a Stripe coupon, made the program's way: a company with paid time left
+        /// opens Checkout for the package (the coupon is what is left); Stripe, played here because the
+        /// stand-in takes no payment, opens the subscription with the session's coupon and the metadata the
+        /// program gave the session, and posts its first invoice, paid and signed, to the webhook.
+        /// </summary>
+        private async Task<string> CouponPayment(string package, string price)
+        {
+            var (company, _, client) = await Company();
+            await BuyForCash(company, client, package, price);
+            var session = await Stripe($"/v1/checkout/sessions/{S(await Post(client, "api/create-checkout-session/Create", new { UserID = company, PackageID = package, PackagePriceID = price, Isautorenewal = true }), "_id")}?expand[0]=line_items");
+            string coupon = S(session.GetProperty("discounts")[0], "coupon");
+            var subscription = await Stripe("/v1/subscriptions", HttpMethod.Post, new()
+            {
+                { "customer", S(session, "customer") }, { "items[0][price]", S(session.GetProperty("line_items").GetProperty("data")[0].GetProperty("price"), "id") }, { "discounts[0][coupon]", coupon },
+                { "metadata[PackageID]", package }, { "metadata[PackagePriceID]", price }, { "metadata[Isautorenewal]", "True" }, { "metadata[COUPON_ID]", coupon }, { "metadata[UserID]", company },
+            });
+            var invoice = JsonNode.Parse((await Stripe($"/v1/invoices/{S(subscription, "latest_invoice")}")).GetRawText());
+            invoice["status"] = "paid";
+            string payload = new JsonObject
+            {
+                ["id"] = "evt_" + Guid.NewGuid().ToString("N"), ["object"] = "event", ["api_version"] = global::Stripe.StripeConfiguration.ApiVersion, ["created"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
+                ["data"] = new JsonObject { ["object"] = invoice }, ["livemode"] = false, ["pending_webhooks"] = 1, ["request"] = new JsonObject { ["id"] = null, ["idempotency_key"] = null }, ["type"] = "invoice.payment_succeeded",
+            }.ToJsonString();
+            var signed = await Json(await standIns.PostAsJsonAsync(factory.Configuration["Stripe:ApiBase"] + "/_stand-in/sign", new { payload, secret = factory.Configuration["Stripe:endpointSecretKey"] }));
+            var request = new HttpRequestMessage(HttpMethod.Post, "api/UserCompany/RPWebhookCustomerSubscription") { Content = new StringContent(payload, Encoding.UTF8, "application/json") };
+            request.Headers.Add("Stripe-Signature", S(signed, "header"));
+            Assert.Equal(HttpStatusCode.OK, (await (await factory.Client()).SendAsync(request)).StatusCode);
+            var payment = Rows("UserPackagePayment", new BsonDocument("SubscriptionsID", S(subscription, "id"))).Single();
+            Assert.Equal(coupon, payment["StripeCouponID"].AsString);
+            return payment["_id"].ToString();
         }
 
         private List<BsonDocument> Packages(string company, bool? active = null, string status = null)
@@ -224,17 +265,17 @@ namespace IXVATO.API.Tests
             Assert.Contains(app, Ids(await Get(admin, "api/SystemPackage/AppGetAllPackageList")));
             Assert.DoesNotContain(FreeApp, Ids(await Get(admin, "api/SystemPackage/AppGetAllPackageListWithOutDefault")));
 
-            // With the company's active package marked: none before it buys, Starter after.
+            // With the company's active package marked: none on its sign-up trial (the default package is not listed), Starter after it buys.
             var (company, _, client) = await Company();
             Assert.All((await Get(client, "api/SystemPackage/GetAllPackageListWithActivePackage?IsMonthly=true")).EnumerateArray(), p => Assert.False(p.GetProperty("isActive").GetBoolean()));
-            await StartOnCash(company, client, starter, starterPrices[EUR]);
+            await BuyForCash(company, client, starter, starterPrices[EUR]);
             var marked = (await Get(client, "api/SystemPackage/GetAllPackageListWithActivePackage?IsMonthly=true")).EnumerateArray().ToList();
             Assert.True(marked.Single(p => S(p, "_id") == starter).GetProperty("isActive").GetBoolean());
             Assert.Equal(2, marked.Single(p => S(p, "_id") == starter).GetProperty("currencyList").GetArrayLength());
             Assert.Empty((await Get(admin, "api/SystemPackage/GetAllPackageListWithActivePackage?IsMonthly=true")).EnumerateArray());
 
             var (appCompany, _, appClient) = await Company(isWeb: false);
-            await StartOnCash(appCompany, appClient, app, appPrices[EUR], isWeb: false);
+            await BuyForCash(appCompany, appClient, app, appPrices[EUR], isWeb: false);
             Assert.True((await Get(appClient, "api/SystemPackage/AppGetAllPackageListWithActivePackage?IsMonthly=true")).EnumerateArray().Single(p => S(p, "_id") == app).GetProperty("isActive").GetBoolean());
         }
 
@@ -245,9 +286,9 @@ namespace IXVATO.API.Tests
         {
             var (pro, proPrices) = await Package(Unique("Pro"), true, true, false, (EUR, 29.99m), (GBP, 25m));
             var (basic, basicPrices) = await Package(Unique("Basic"), true, true, false, (EUR, 19.99m));
-            var (company, _, client) = await Company(stripeCustomer: true);
+            var (company, _, client) = await Company();
             string customer = Row("UserCompany", company)["StripeCustomerID"].AsString;
-            await StartOnCash(company, client, basic, basicPrices[EUR]);
+            await BuyForCash(company, client, basic, basicPrices[EUR]);
 
             // The session is for the package's Stripe price, with what is left of the paid package
             // taken off once; it stays open and unpaid, and no package is bought by opening it.
@@ -270,8 +311,8 @@ namespace IXVATO.API.Tests
             Assert.Equal(499, (await Stripe($"/v1/coupons/{S(cheaper.GetProperty("discounts")[0], "coupon")}")).GetProperty("amount_off").GetInt32());
             Assert.Equal(0, cheaper.GetProperty("amount_total").GetInt32());
 
-            // A company with nothing paid gets no coupon.
-            var (fresh, _, freshClient) = await Company(stripeCustomer: true);
+            // A company with nothing paid (on its free trial) gets no coupon.
+            var (fresh, _, freshClient) = await Company();
             var plain = await Stripe($"/v1/checkout/sessions/{S(await Post(freshClient, "api/create-checkout-session/Create", new { UserID = fresh, PackageID = pro, PackagePriceID = proPrices[GBP] }), "_id")}");
             Assert.Equal((0, 2500, "gbp"), (plain.GetProperty("discounts").GetArrayLength(), plain.GetProperty("amount_total").GetInt32(), S(plain, "currency")));
 
@@ -303,9 +344,12 @@ namespace IXVATO.API.Tests
             var (gold, goldPrices) = await Package(Unique("Gold"), true, true, false, (EUR, 19.99m));
             var (platinum, platinumPrices) = await Package(Unique("Platinum"), true, true, false, (EUR, 39.99m));
             var (company, email, client) = await Company();
+            var trial = Packages(company).Single();
+            string customer = Row("UserCompany", company)["StripeCustomerID"].AsString;
 
-            // For cash: a paid package with its payment record and the package's limits.
-            string cash = await StartOnCash(company, client, gold, goldPrices[EUR]);
+            // For cash: the sign-up trial ends (at Stripe too); a paid package with its payment record and the package's limits.
+            string cash = await BuyForCash(company, client, gold, goldPrices[EUR]);
+            Assert.Equal((false, "canceled"), (Row("UserPackage", trial["_id"].ToString())["IsActive"].AsBoolean, S(await Stripe($"/v1/subscriptions/{trial["StripeSubscriptionId"].AsString}"), "status")));
             var cashPackage = Row("UserPackage", cash);
             Assert.Equal((gold, goldPrices[EUR], true, "Paid", true, 19.99m), (cashPackage["SystemPackageId"].AsString, cashPackage["SystemPackagePriceId"].AsString, cashPackage["IsActive"].AsBoolean, cashPackage["PaymentStatus"].AsString, cashPackage["IsCash"].AsBoolean, cashPackage["Price"].ToDecimal()));
             Assert.True(Row("UserPackagePayment", cashPackage["UserPackagePaymentID"].AsString)["IsCash"].AsBoolean);
@@ -319,14 +363,14 @@ namespace IXVATO.API.Tests
             Error(await Post(client, "api/UserPackage/Create", Card(company, platinum, ObjectId.GenerateNewId().ToString())));
 
             // By card: the cash package ends, the new one is paid through a Stripe subscription on
-            // the company's new Stripe customer, with the card as its default; 35 months are set up ahead.
+            // the company's Stripe customer from sign-up, with the card as its default; 35 months are set up ahead.
             var bought = await Post(client, "api/UserPackage/Create", Card(company, platinum, platinumPrices[EUR]));
             Success(bought);
             string card = S(bought, "_id");
             Assert.False(Row("UserPackage", cash)["IsActive"].AsBoolean);
             Assert.Equal(new[] { card }, Packages(company, active: true).Select(p => p["_id"].ToString()));
             var payment = Row("UserPackagePayment", Row("UserPackage", card)["UserPackagePaymentID"].AsString);
-            string customer = Row("UserCompany", company)["StripeCustomerID"].AsString;
+            Assert.Equal(customer, Row("UserCompany", company)["StripeCustomerID"].AsString);
             var subscription = await Stripe($"/v1/subscriptions/{payment["SubscriptionsID"].AsString}");
             Assert.Equal((customer, "incomplete", Row("SystemPackagePrice", platinumPrices[EUR])["PriceID"].AsString), (S(subscription, "customer"), S(subscription, "status"), S(subscription.GetProperty("items").GetProperty("data")[0].GetProperty("price"), "id")));
             Assert.Equal((card, company, platinum), (S(subscription.GetProperty("metadata"), "UserPackageID"), S(subscription.GetProperty("metadata"), "UserCompanyID"), S(subscription.GetProperty("metadata"), "SystemPackageID")));
@@ -346,7 +390,7 @@ namespace IXVATO.API.Tests
             HttpClient admin = await factory.Client();
             var (gold, goldPrices) = await Package(Unique("Gold"), true, true, false, (EUR, 19.99m));
             var (company, email, client) = await Company();
-            await StartOnCash(company, client, gold, goldPrices[EUR]);
+            await BuyForCash(company, client, gold, goldPrices[EUR]);
             object Order(bool isCash) => new
             {
                 CategoryId = "custom", PackageName = Unique("Custom"), IsCustom = true, IsWeb = true, IsMonthly = true, IsCash = isCash, UserID = company,
@@ -396,9 +440,9 @@ namespace IXVATO.API.Tests
             Error(await Json(await client.DeleteAsync($"api/UserPackagePayment/Delete?userPackagePaymentID={S(dropped, "createdBy")}")));
 
             // The maintenance pass clears coupon ids on the payment records.
-            Db("UserPackagePayment").UpdateOne(new BsonDocument("_id", ObjectId.Parse(paymentId)), new BsonDocument("$set", new BsonDocument("StripeCouponID", "OLDCOUPON")));
+            string couponPayment = await CouponPayment(gold, goldPrices[EUR]);
             Success(await Json(await admin.PutAsync("api/UserPackagePayment/UpdateAllUserPackagePaymentIsCash", null)));
-            Assert.Equal("", Row("UserPackagePayment", paymentId)["StripeCouponID"].AsString);
+            Assert.Equal("", Row("UserPackagePayment", couponPayment)["StripeCouponID"].AsString);
         }
 
         // ---- 7. Mobile purchase and cancel -------------------------------------------------------------
@@ -409,12 +453,12 @@ namespace IXVATO.API.Tests
             var (app, appPrices) = await Package(Unique("App Plus"), false, true, false, (EUR, 4.99m));
             var (web, webPrices) = await Package(Unique("Web only"), true, true, false, (EUR, 9.99m));
             var (company, email, client) = await Company(isWeb: false);
-            string first = await StartOnCash(company, client, app, appPrices[EUR], isWeb: false);
+            var trial = Packages(company).Single();
 
-            // For cash in the app: the running app package ends, the new one is paid.
+            // For cash in the app: the running app package (the sign-up trial) ends, at Stripe too; the new one is paid.
             var cash = await Post(client, "api/UserPackage/AppCreateCashPayment", Cash(company, app, appPrices[EUR], isWeb: false));
             Success(cash);
-            Assert.False(Row("UserPackage", first)["IsActive"].AsBoolean);
+            Assert.Equal((false, "canceled"), (Row("UserPackage", trial["_id"].ToString())["IsActive"].AsBoolean, S(await Stripe($"/v1/subscriptions/{trial["StripeSubscriptionId"].AsString}"), "status")));
             Assert.Equal((true, "Paid", false), (Row("UserPackage", S(cash, "_id"))["IsActive"].AsBoolean, Row("UserPackage", S(cash, "_id"))["PaymentStatus"].AsString, Row("UserPackage", S(cash, "_id"))["IsWeb"].AsBoolean));
 
             // A web package cannot be bought in the app.
@@ -426,7 +470,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(new[] { S(card, "_id") }, Packages(company, active: true).Select(p => p["_id"].ToString()));
             string subscription = Row("UserPackagePayment", Row("UserPackage", S(card, "_id"))["UserPackagePaymentID"].AsString)["SubscriptionsID"].AsString;
             Assert.Equal(Row("UserCompany", company)["StripeCustomerID"].AsString, S(await Stripe($"/v1/subscriptions/{subscription}"), "customer"));
-            Assert.Equal(3, (await Mails(email, "Your package has been changed", 3)).Count);
+            Assert.Equal(2, (await Mails(email, "Your package has been changed", 2)).Count);
 
             // Cancel: the app package, its features and its Stripe subscription end; the mail goes out.
             Assert.True((await Get(client, $"api/UserPackage/AppUserPackageCancel?UserCompanyId={company}")).GetBoolean());
@@ -446,7 +490,7 @@ namespace IXVATO.API.Tests
         {
             var (gold, goldPrices) = await Package(Unique("Gold"), true, true, false, (EUR, 19.99m));
             var (company, email, client) = await Company();
-            await StartOnCash(company, client, gold, goldPrices[EUR]);
+            await BuyForCash(company, client, gold, goldPrices[EUR]);
             string card = S(await Post(client, "api/UserPackage/Create", Card(company, gold, goldPrices[EUR])), "_id");
             string subscription = Row("UserPackagePayment", Row("UserPackage", card)["UserPackagePaymentID"].AsString)["SubscriptionsID"].AsString;
 
@@ -469,7 +513,8 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task FreePackageAndRenewal()
         {
-            var (company, _, client) = await Company();
+            // The 14-day free package, for a company left without one (its sign-up trial cancelled).
+            var (company, _, client) = await Cancelled();
             var free = await Get(client, $"api/UserPackage/CreateFreeUserPackage?UserCompanyId={company}");
             Success(free);
             var package = Row("UserPackage", S(free, "_id"));
@@ -493,7 +538,7 @@ namespace IXVATO.API.Tests
 
             // Renewal needs the company header and something to renew.
             Error(await Get(await factory.Client(), "api/UserPackage/AutoRenewalUserPackage"));
-            Error(await Get((await Company()).client, "api/UserPackage/AutoRenewalUserPackage"));
+            Error(await Get((await Cancelled()).client, "api/UserPackage/AutoRenewalUserPackage"));
         }
 
         // ---- 10. Package status ------------------------------------------------------------------------
@@ -503,11 +548,12 @@ namespace IXVATO.API.Tests
         {
             var (gold, goldPrices) = await Package(Unique("Gold"), true, true, false, (EUR, 19.99m), (GBP, 17.99m));
             var (company, _, client) = await Company();
-            string cash = await StartOnCash(company, client, gold, goldPrices[EUR]);
-            var (other, _, otherClient) = await Company();
-            var (sub, _, subClient) = await Company(parentId: company);
+            string trial = Packages(company).Single()["_id"].ToString();
+            string cash = await BuyForCash(company, client, gold, goldPrices[EUR]);
+            var (other, _, otherClient) = await Cancelled();
+            HttpClient subClient = await factory.Client(await SubUser(company));
 
-            Assert.Equal(new[] { cash }, (await Get(client, "api/UserPackage")).EnumerateArray().Select(p => S(p, "_id")));
+            Assert.Equal(new[] { trial, cash }, (await Get(client, "api/UserPackage")).EnumerateArray().Select(p => S(p, "_id")));
             Assert.Equal(cash, S(await Get(client, $"api/UserPackage/GetActiveUserPackageById?id={cash}"), "_id"));
             Assert.Null(S(await Get(otherClient, $"api/UserPackage/GetActiveUserPackageById?id={cash}"), "_id"));
             var active = await Get(client, $"api/UserPackage/GetActivePackageByUserId?id={company}");
@@ -539,8 +585,7 @@ namespace IXVATO.API.Tests
             Assert.DoesNotContain((await Get(client, "api/UserPackage")).EnumerateArray(), p => S(p, "_id") == cash);
 
             // The maintenance pass clears coupon ids on the payment records (and reports "not updated").
-            string payment = stored["UserPackagePaymentID"].AsString;
-            Db("UserPackagePayment").UpdateOne(new BsonDocument("_id", ObjectId.Parse(payment)), new BsonDocument("$set", new BsonDocument("StripeCouponID", "OLDCOUPON")));
+            string payment = await CouponPayment(gold, goldPrices[EUR]);
             await Json(await client.PutAsync("api/UserPackage/UpdateAllUserPackageSystemPackagePriceId", null));
             Assert.Equal("", Row("UserPackagePayment", payment)["StripeCouponID"].AsString);
         }
@@ -552,10 +597,11 @@ namespace IXVATO.API.Tests
         {
             string name = Unique("Gold");
             var (gold, goldPrices) = await Package(name, true, true, false, (EUR, 19.99m));
-            var (company, _, client) = await Company();
-            string cash = await StartOnCash(company, client, gold, goldPrices[EUR]);
+            var (company, email, client) = await Company();
+            Success(await Json(await client.PutAsJsonAsync($"api/UserCompany/Update?id={company}", new { Email = email, Name = "Ada", LastName = "Lovelace", Street = "Main Street 1", City = "Berlin", State = "BE" })));
+            string cash = await BuyForCash(company, client, gold, goldPrices[EUR]);
 
-            // The paid package is invoiced; the free one is not.
+            // The paid package is invoiced; the free trial is not.
             var invoice = (await Get(client, "api/UserPackage/GetUserInvoices")).EnumerateArray().Single();
             Assert.Equal((cash, name, 19.99m, "eur", "€", true, 1), (S(invoice, "userPackageID"), S(invoice, "packageName"), invoice.GetProperty("amount").GetDecimal(), S(invoice, "currencyName"), S(invoice, "currencyOtherName"), invoice.GetProperty("isCash").GetBoolean(), invoice.GetProperty("sr").GetInt32()));
 
@@ -577,7 +623,7 @@ namespace IXVATO.API.Tests
         public async Task PlanLimits()
         {
             var (company, _, client) = await Company();
-            string free = S(await Get(client, $"api/UserPackage/CreateFreeUserPackage?UserCompanyId={company}"), "_id");
+            string free = Packages(company).Single()["_id"].ToString();   // the sign-up's free trial
             var features = (await Get(client, "api/UserPackageFeature")).EnumerateArray().ToList();
             Assert.Equal((free, 104857600L, 0L), (S(features.Single(), "userPackageId"), features.Single().GetProperty("dataStorageCount").GetInt64(), features.Single().GetProperty("dataStorageCountUsed").GetInt64()));
             async Task<bool> Check(string route, HttpClient c = null) => (await Get(c ?? client, $"api/UserPackageFeature/{route}")).GetBoolean();
@@ -611,13 +657,14 @@ namespace IXVATO.API.Tests
                 Assert.True(expected == await Check($"{route}?{q}"), route);
 
             // A sub-account draws on its parent's storage, articles and ads, not on counts of its own.
-            var (sub, _, _) = await Company(parentId: company);
+            string sub = await SubUser(company);
             Assert.True(await Check($"CheckStorageLimit?UserCompanyId={sub}&UserFileSize=1000"));
             Assert.True(await Check($"AppCheckArticleProductSavingCount?UserCompanyId={sub}"));
             Assert.False(await Check($"CheckAPDynamicQrCodeCount?UserCompanyId={sub}"));
 
-            // A feature row made for another package copies that package's limits; made inactive it grants nothing.
-            var (other, _, otherClient) = await Company();
+            // A feature row made for another package copies that package's limits; made inactive it grants
+            // nothing (to a company whose trial was cancelled, so no other row grants anything).
+            var (other, _, otherClient) = await Cancelled();
             var made = await Post(otherClient, "api/UserPackageFeature/Create", new { UserPackageId = ObjectId.GenerateNewId().ToString(), SystemPackageId = FreeApp, UserCompanyId = other, IsActive = false });
             Success(made);
             Assert.Equal((true, 0), (Row("UserPackageFeature", S(made, "_id"))["IsAdsAllow"].AsBoolean, Row("UserPackageFeature", S(made, "_id"))["DataStorageCountUsed"].ToInt32()));

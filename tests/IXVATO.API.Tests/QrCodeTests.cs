@@ -2,7 +2,6 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
-using IXVATO.API.Entities;
 using Microsoft.WindowsAzure.Storage;
 using MongoDB.Bson;
 using MongoDB.Driver;
@@ -19,24 +18,28 @@ namespace IXVATO.API.Tests
 
         private static string NewId() => ObjectId.GenerateNewId().ToString();
 
+        private static string NewEmail() => $"ada-{Guid.NewGuid():N}@qr.test";
+
         /// <summary>
-        /// A signed-up company and a client acting for it. Sign-up (UserCompanyController) is not in
-        /// the build yet, so its record is written here as sign-up would leave it.
+        /// A company signed up on the web (its free trial package with its features), its owner's
+        /// name filled in on its profile (api/UserCompany/Update), and a client acting for it.
         /// </summary>
         private async Task<(HttpClient client, string company)> Company()
         {
-            string id = NewId();
-            factory.Database.GetCollection<UserCompany>("UserCompany").InsertOne(new UserCompany { _id = id, Name = "Ada", LastName = "Lovelace", Email = $"{id}@example.test" });
-            return (await factory.Client(id), id);
+            string email = NewEmail(), id = await factory.RegisterCompany(email);
+            HttpClient client = await factory.Client(id);
+            Assert.Equal("Success", Str(await Put(client, $"api/UserCompany/Update?id={id}", new { Email = email, Name = "Ada", LastName = "Lovelace" }), "responseType"));
+            return (client, id);
         }
 
-        /// <summary>The company's free web package, as the program gives it (api/UserPackage/CreateFreeUserPackage).</summary>
-        private static async Task FreePackage(HttpClient client, string company) =>
-            Assert.Equal("Success", Str((await Get(client, $"api/UserPackage/CreateFreeUserPackage?UserCompanyId={company}")).Value, "responseType"));
+        /// <summary>An article, or a product, of the company, made through api/ArticleProduct.</summary>
+        private static async Task<string> Article(HttpClient client, string name, bool isProduct = true) =>
+            Id(await Post(client, "api/ArticleProduct/Create", new { ArticleNumber = name.ToUpperInvariant(), ArticleName = name, IsProduct = isProduct }));
 
+        /// <summary>The usage counts of the company's active package.</summary>
         private (int, int, int, int, long) Used(string company)
         {
-            var f = Docs("UserPackageFeature", "UserCompanyId", company).Single();
+            var f = Docs("UserPackageFeature", "UserCompanyId", company).Single(d => d["IsActive"].AsBoolean);
             return (f["StaticQrCodeCountUsed"].AsInt32, f["DynamicQrCodeCountUsed"].AsInt32, f["APDynamicQrCodeCountUsed"].AsInt32, f["BulkQrCodeCountUsed"].AsInt32, f["DataStorageCountUsed"].ToInt64());
         }
 
@@ -82,7 +85,6 @@ namespace IXVATO.API.Tests
         public async Task PersonalQrCodeFromCreateToDelete()
         {
             var (client, company) = await Company();
-            await FreePackage(client, company);
             var created = await CreatePersonal(client, company, "url", "Shop", links: new[] { new { Name = "Menu", LinkURL = "http://shop.test/menu" } });
             string id = Id(created);
 
@@ -178,7 +180,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(new[] { "Gamma" }, await Names("qrCodeName=AMM"));
             Assert.Empty(await Names("categoryId=" + NewId()));
 
-            var other = WithSubUser(await factory.Client(NewId()));
+            var other = WithSubUser((await Company()).client);
             Assert.Empty((await Get(other, R + "SearchPagination?pageNo=1&pageSize=10")).Value.GetProperty("qrCodeListResource").EnumerateArray());
         }
 
@@ -186,12 +188,11 @@ namespace IXVATO.API.Tests
         public async Task MultipleDeleteTakesOnlyTheCompanysOwnCodes()
         {
             var (client, company) = await Company();
-            await FreePackage(client, company);
             string a = Id(await CreatePersonal(client, company, "Url", "A"));
             string b = Id(await CreatePersonal(client, company, "Url", "B", isStatic: true));
             Assert.Equal((1, 1, 0, 0, 0L), Used(company));
 
-            var stranger = await factory.Client(NewId());
+            var stranger = (await Company()).client;
             Assert.False((await Read(await stranger.DeleteAsync(R + $"Delete?id={a}"))).Value.GetBoolean());
             Assert.False(Doc("QrCodeResource", a)["IsDeleted"].AsBoolean);
 
@@ -207,7 +208,6 @@ namespace IXVATO.API.Tests
         public async Task DeletingAMyQrCodeRemovesItsImageFromBlobStorage()
         {
             var (client, company) = await Company();
-            await FreePackage(client, company);
             string id = Id(await CreatePersonal(client, company, "MyQR", "Card", isStatic: true));
             var form = new MultipartFormDataContent { { new StringContent(id), "targetId" }, { new StringContent("MyQrCodeImage"), "fileType" }, { new ByteArrayContent(Encoding.UTF8.GetBytes("png")), "file", "card.png" } };
             var upload = (await Read(await client.PostAsync("api/FileUpload/Create", form))).Value[0];
@@ -229,8 +229,7 @@ namespace IXVATO.API.Tests
         public async Task ArticleAndProductCodesWithShortLinks()
         {
             var (client, company) = await Company();
-            await FreePackage(client, company);
-            string product = NewId();
+            string product = await Article(client, "Shoe");
             string front = factory.Configuration["ForntUrl:IXVATOUrl"];
 
             var article = await Post(client, R + "CreateQrcodestring", new { UserCompanyID = company, TargetType = "ArticleQrCode", TargetID = product, MainTargetID = product });
@@ -263,13 +262,28 @@ namespace IXVATO.API.Tests
         public async Task BulkQuantityCountsAgainstTheCompanysPackage()
         {
             var (client, company) = await Company();
-            string id = Id(await Post(client, R + "CreateQrcodestringproduct", new { UserCompanyID = company, TargetType = "ProductQrCode", TargetID = NewId() }));
+            string id = Id(await Post(client, R + "CreateQrcodestringproduct", new { UserCompanyID = company, TargetType = "ProductQrCode", TargetID = await Article(client, "Soap") }));
             async Task<string> Bulk(string owner) => Str((await Get(client, R + $"UpdateQrCodeResourceBulkQrCodeQuantity?id={id}&bulkQrCodeQuantity=5&userCompanyID={owner}")).Value, "message");
+            async Task<bool> BulkLeft() => (await Get(client, $"api/UserPackageFeature/CheckBulkQrCodeCount?UserCompanyId={company}")).Value.GetBoolean();
             Assert.Equal("User company detail is not found.", await Bulk(NewId()));
+            Assert.False(await BulkLeft()); // the trial package gives no bulk codes
+
+            // Without a usable package: the trial cancelled through the program's own route.
+            Assert.True((await Get(client, $"api/UserPackage/UserPackageCancel?UserCompanyId={company}")).Value.GetBoolean());
             Assert.Equal("User package feature detail is not found.", await Bulk(company));
             Assert.Equal(0, Doc("QrCodeResource", id)["BulkQrCodeQuantity"].AsInt32);
 
-            await FreePackage(client, company);
+            // A plan with bulk codes from the catalogue, bought for cash.
+            HttpClient admin = await factory.Client();
+            string plan = Id(await Post(admin, "api/SystemPackage/CreateNewPackage", new
+            {
+                CategoryId = "plans", PackageName = "Bulk " + NewId(), IsWeb = true, IsMonthly = true, IsCustom = false, StaticQrCodeCount = 10, DynamicQrCodeCount = 10,
+                APDynamicQrCodeCount = 10, BulkQrCodeCount = 10, DataStorageCount = 1048576L, MonthlyScanCount = 100, CreatedBy = "admin",
+                PackagePriceList = new[] { new { CurrencyID = "65c100000000000000000001", Price = 9.99m } }, // EUR (seed/GenericListing.json)
+            }));
+            string price = Str((await Get(admin, $"api/SystemPackage/GetPackageDetailWithCurrencyList?systemPackageId={plan}")).Value.GetProperty("currencyList")[0], "value");
+            Assert.Equal("Success", Str(await Post(client, "api/UserPackage/CreateCashPayment", new { UserCompanyID = company, SystemPackageId = plan, SystemPackagePriceId = price, IsWeb = true, IsCash = true }), "responseType"));
+            Assert.True(await BulkLeft());
             Assert.Equal("Qrcode resource bulk qrcode quantity is updated successfully.", await Bulk(company));
             Assert.Equal(5, Doc("QrCodeResource", id)["BulkQrCodeQuantity"].AsInt32);
             Assert.Equal(5, Used(company).Item4);
@@ -335,7 +349,7 @@ namespace IXVATO.API.Tests
         public async Task PublicViewAndPassword()
         {
             var (client, company) = await Company();
-            string article = NewId();
+            string article = await Article(client, "Lamp", isProduct: false);
             string id = Id(await Post(client, R + "CreateQrcodestring", new { UserCompanyID = company, TargetType = "ArticleQrCode", TargetID = article }));
             HttpClient visitor = factory.CreateClient();
             Assert.Equal(article, Str((await Get(visitor, R + $"GetQrcodeQrCodeResourceWithOutUserCompanyId?id={id}")).Value, "targetID"));
@@ -364,7 +378,10 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task AppQrCodes()
         {
-            var (client, company) = await Company();
+            // A mobile user, signed up from the app (its free app package).
+            string email = NewEmail();
+            string company = Str(await Post(await factory.Client(), "api/UserCompany/APPAuthCreateUserCompany", new { Email = email, Name = "Ada", Auth0ID = "auth0|" + email, FCMToken = "fcm-ada" }), "_id");
+            HttpClient client = await factory.Client(company);
             Task<JsonElement> AppCreate(string typeId, string name) =>
                 Post(client, R + "AppCreate", new { UserCompanyID = company, QrCodeType = typeId, TargetType = "PersonalQrCode", Name = name, IsMobileApp = true });
             var one = await AppCreate("65c10000000000000000000c", "App one");
@@ -381,7 +398,7 @@ namespace IXVATO.API.Tests
             Assert.Equal("App one renamed", Str((await Get(client, R + $"AppByIdWithOutUserID?id={id}")).Value, "name"));
             Assert.Equal("Ada", Str(updated.GetProperty("userDetail"), "name"));
 
-            Assert.False((await Read(await (await factory.Client(NewId())).DeleteAsync(R + $"AppDelete?id={id}"))).Value.GetBoolean());
+            Assert.False((await Read(await (await Company()).client.DeleteAsync(R + $"AppDelete?id={id}"))).Value.GetBoolean());
             Assert.True((await Read(await client.DeleteAsync(R + $"AppDelete?id={id}"))).Value.GetBoolean());
             Assert.False((await Read(await client.DeleteAsync(R + $"AppDelete?id={id}"))).Value.GetBoolean());
             Assert.True(Doc("QrCodeResource", id)["IsDeleted"].AsBoolean);
@@ -393,7 +410,7 @@ namespace IXVATO.API.Tests
         public async Task BatchNumbersOfAProduct()
         {
             var (client, company) = await Company();
-            string product = NewId();
+            string product = await Article(client, "Tea");
             foreach (string batch in new[] { "LOT-9", "LOT-1", "LOT-9" })
                 Assert.Equal(batch, Str(await Post(client, "api/QrcodeBatchNumber/Create", new { ProductID = product, BatchNumber = batch, CreatedBy = company }), "batchNumber"));
             Assert.Equal(3, Docs("QrcodeBatchNumber", "ProductID", product).Count);
@@ -446,7 +463,7 @@ namespace IXVATO.API.Tests
             Assert.False((await Post(client, "api/defaultTheme/CreateOrUpdateDefaultTheme", new { _id = NewId(), ThemeName = "ghost" })).GetBoolean());
             Assert.Equal(HttpStatusCode.BadRequest, (await (await factory.Client()).PostAsJsonAsync("api/defaultTheme/CreateOrUpdateDefaultTheme", new { ThemeName = "x" })).StatusCode);
 
-            string product = NewId();
+            string product = await Article(client, "Mug");
             Assert.True((await Post(client, "api/productQrcodeTheme/CreateOrUpdateProductQrcodeTheme", new { ArticleProductId = product, DefaultThemeId = theme, Color1 = "#003" })).GetBoolean());
             HttpClient visitor = factory.CreateClient();
             var productTheme = (await Get(visitor, $"api/productQrcodeTheme/GetProductQrcodeThemeByArticleProductId?ArticleProductId={product}")).Value;

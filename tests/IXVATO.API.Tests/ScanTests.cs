@@ -18,6 +18,26 @@ namespace IXVATO.API.Tests
         private const string Scans = "api/QRCodeScanHistory";
 
         private static string NewId() => ObjectId.GenerateNewId().ToString();
+        private static string Email(string name = "scan") => $"{name}-{Guid.NewGuid():N}@scan.test";
+
+        /// <summary>A company signed up on the web (with its trial package) and a client acting for it.</summary>
+        private async Task<(string id, HttpClient client)> Company(string email = null)
+        {
+            string id = await factory.RegisterCompany(email ?? Email());
+            return (id, await factory.Client(id));
+        }
+
+        /// <summary>A user signed up in the mobile app (api/UserCompany/APPAuthCreateUserCompany); answers its id.</summary>
+        private async Task<string> AppUser()
+        {
+            string email = Email("app");
+            var user = await (await factory.Client()).PostAsJsonAsync("api/UserCompany/APPAuthCreateUserCompany", new { Email = email, Name = "App", Auth0ID = "auth0|" + email, FCMToken = "fcm-" + email });
+            return (await user.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("_id").GetString();
+        }
+
+        /// <summary>The company's profile as its profile screen saves it (api/UserCompany/Update).</summary>
+        private static async Task Profile(HttpClient client, string id, object profile) =>
+            Assert.Equal("Success", Outcome(await (await client.PutAsJsonAsync($"api/UserCompany/Update?id={id}", profile)).Content.ReadFromJsonAsync<JsonElement>()));
 
         private IMongoCollection<BsonDocument> Collection(string name) => factory.Database.GetCollection<BsonDocument>(name);
 
@@ -28,15 +48,15 @@ namespace IXVATO.API.Tests
             Collection(collection).Find(new BsonDocument("_id", ObjectId.Parse(id))).First()["TotalScans"].AsInt32;
 
         /// <summary>
-        /// A company's personal QR code, made through the QR code routes: created, then given its
-        /// landing-page target (its own id) and short code as the web page does.
+        /// A company's personal QR code, made through the web's QR code routes (counted in its
+        /// package): created, then given its landing-page target (its own id) and short code as the
+        /// web page does.
         /// </summary>
         private async Task<string> PersonalCode(HttpClient client, string company, string name, string categoryId = null, string subCategoryId = null)
         {
-            string urlType = Collection("GenericListing").Find(new BsonDocument { { "Category", "QrCodeType" }, { "Name", "Url" } }).First()["_id"].AsObjectId.ToString();
-            var created = await (await client.PostAsJsonAsync("api/QrCodeResourceController/AppCreate", new
+            var created = await (await client.PostAsJsonAsync("api/QrCodeResourceController/Create", new
             {
-                UserCompanyID = company, QrCodeType = urlType, TargetType = "PersonalQrCode", Name = name, IsMobileApp = false,
+                UserCompanyID = company, QrCodeType = "Url", TargetType = "PersonalQrCode", Name = name, Website = "http://shop.test", IsPublished = true,
                 CategoryID = categoryId, SubCategoryID = subCategoryId,
             })).Content.ReadFromJsonAsync<JsonElement>();
             string id = created.GetProperty("_id").GetString();
@@ -73,8 +93,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task ScansAreRecordedFromTheScanPageAndWhole()
         {
-            string company = NewId();
-            HttpClient client = await factory.Client(company);
+            var (company, client) = await Company();
             string door = await PersonalCode(client, company, "Shop door");
             string menu = await PersonalCode(client, company, "Menu");
 
@@ -136,11 +155,14 @@ namespace IXVATO.API.Tests
             string chair = await Post("api/ArticleProduct/Create", new { UserCompanyID = company, ArticleName = "Chair", ArticleNumber = "C" + number, LabelID = acme, IsProduct = isProduct });
             string lamp = await Post("api/ArticleProduct/Create", new { UserCompanyID = company, ArticleName = "Lamp", ArticleNumber = "L" + number, LabelID = other, IsProduct = isProduct });
             string red = await Post("api/AttributeValueMap/Create", new { UserCompanyID = company, ArticleID = table, AttributeValue1 = "Red" });
-            string kind = isProduct ? "product" : "article";
-            Task<string> Code(string type, string target, string vendor) =>
-                Post("api/QrCodeResourceController/AppCreate", new { UserCompanyID = company, TargetType = kind + type, TargetID = target, VendorId = vendor, Name = "code" });
+            // The codes as the web makes them for an article or a product (and for a variant).
+            Task<string> Code(string target, string vendor, string article = null) => Post(isProduct ? "api/QrCodeResourceController/CreateQrcodestringproduct" : "api/QrCodeResourceController/CreateQrcodestring", new
+            {
+                UserCompanyID = company, TargetType = (isProduct ? "productqrcode" : "articleqrcode") + (article == null ? "" : "attributes"), TargetID = target,
+                MainTargetID = article ?? target, CombinationId = article == null ? null : target, VendorId = vendor,
+            });
             return new CatalogIds(acme, other, nordwood, southwood, table, chair, lamp, red,
-                await Code("qrcode", table, nordwood), await Code("qrcodeattributes", red, nordwood), await Code("qrcode", chair, nordwood), await Code("qrcode", lamp, southwood));
+                await Code(table, nordwood), await Code(red, nordwood, table), await Code(chair, nordwood), await Code(lamp, southwood));
         }
 
         private record CatalogIds(string Acme, string Other, string Nordwood, string Southwood, string Table, string Chair, string Lamp, string Red,
@@ -168,8 +190,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task ArticleReports()
         {
-            string company = NewId();
-            HttpClient client = await factory.Client(company);
+            var (company, client) = await Company();
             var c = await Catalog(client, company, isProduct: false);
             await ScanCatalog(client, c);
             string report = $"{Scans}/ArticleScanningAnalyticReport?{CatalogRange}";
@@ -214,8 +235,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task ProductReports()
         {
-            string company = NewId();
-            HttpClient client = await factory.Client(company);
+            var (company, client) = await Company();
             var c = await Catalog(client, company, isProduct: true);
             await ScanCatalog(client, c);
             string report = $"{Scans}/ProductScanningAnalyticReport?{CatalogRange}";
@@ -261,8 +281,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task CompanyDashboard()
         {
-            string company = NewId();
-            HttpClient client = await factory.Client(company);
+            var (company, client) = await Company();
             var (shops, subs) = await Category(client, company, "Shops", "Bakery", "Butcher");
             string bread = await PersonalCode(client, company, "Bread", shops, subs[0]);
             string meat = await PersonalCode(client, company, "Meat", shops, subs[1]);
@@ -311,21 +330,23 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task LandingPageBranding()
         {
-            // Registration (UserCompanyController) is not in the build yet, so the account and its
-            // sub-user are put in place as their rows; at first no plan is bought.
-            string owner = NewId(), subUser = NewId();
-            await Collection("UserCompany").InsertManyAsync(new[]
-            {
-                new BsonDocument { { "_id", ObjectId.Parse(owner) }, { "Name", "Anna" }, { "WhiteLabellingName", "Anna's Shop" }, { "LogoPath", "https://logo/anna.png" },
-                    { "IsPublishedBarding", true }, { "IsPublishedTagLine", false }, { "ParentID", "" }, { "IsDeleted", false } },
-                new BsonDocument { { "_id", ObjectId.Parse(subUser) }, { "Name", "Ben" }, { "WhiteLabellingName", "" }, { "LogoPath", "" },
-                    { "IsPublishedBarding", false }, { "IsPublishedTagLine", true }, { "ParentID", owner }, { "IsDeleted", false } },
-            });
-            HttpClient ownerClient = await factory.Client(owner), subClient = await factory.Client(subUser);
+            // The account with its logo, labelling name and publish flags, and a sub-user of it; at
+            // first it has its trial package, which gives neither white labelling nor branding.
+            string email = Email("anna");
+            var (owner, ownerClient) = await Company(email);
+            await Profile(ownerClient, owner, new { Email = email, Name = "Anna", LogoPath = "https://logo/anna.png" });
+            Assert.True(await ownerClient.GetFromJsonAsync<bool>($"api/UserCompany/UpdateWhiteLabelling?id={owner}&WhiteLabellingName={Uri.EscapeDataString("Anna's Shop")}&IsPublishedBarding=true&IsPublishedTagLine=false"));
+            var request = new HttpRequestMessage(HttpMethod.Post, "api/UserCompany/CreateSubLogInUser") { Content = JsonContent.Create(new { Email = Email("ben"), Name = "Ben", Password = "Secret-1", ParentID = owner, IsWeb = true }) };
+            request.Headers.Add("accesstoken", await factory.Token());
+            var created = await (await ownerClient.SendAsync(request)).Content.ReadFromJsonAsync<JsonElement>();
+            Assert.Equal("Success", Outcome(created));
+            string subUser = created.GetProperty("_id").GetString();
             string door = await PersonalCode(ownerClient, owner, "Door");
-            var catalog = await Catalog(subClient, subUser, isProduct: false);
-            string stranger = NewId();
-            string strangerCode = await PersonalCode(await factory.Client(stranger), stranger, "Gate");
+            var catalog = await Catalog(await factory.Client(subUser), subUser, isProduct: false);
+            // A code whose owner's account has since been deleted.
+            var (stranger, strangerClient) = await Company();
+            string strangerCode = await PersonalCode(strangerClient, stranger, "Gate");
+            Assert.True(await strangerClient.DeleteFromJsonAsync<bool>($"api/UserCompany/Delete?id={stranger}"));
 
             HttpClient page = factory.CreateClient();
             foreach (var (id, type) in new[] { (door, "personal"), (catalog.Table, "article") })
@@ -344,15 +365,14 @@ namespace IXVATO.API.Tests
             var branded = await page.GetFromJsonAsync<JsonElement>($"{Scans}/GetBrandingLogoandWhiteLabelling?id={catalog.Table}&rendername=details&ProductType=article");
             Assert.True(branded.GetProperty("isWhiteLabelling").GetBoolean());
             Assert.True(branded.GetProperty("isYourBranding").GetBoolean());
-            // A code whose owner has no account, or an id the page got wrong, has no branding.
+            // A code whose owner's account is deleted, or an id the page got wrong, has no branding.
             foreach (var url in new[] { $"id={strangerCode}&ProductType=personal", $"id={NewId()}&ProductType=personal" })
                 Assert.Null((await page.GetFromJsonAsync<JsonElement>($"{Scans}/GetBrandingLogoandWhiteLabelling?rendername=details&{url}")).GetProperty("userid").GetString());
         }
 
         /// <summary>
         /// A plan made through the package catalogue and bought for cash by the company, the way
-        /// the package routes sell one (the free plan first, which the purchase replaces).
-        /// Answers the plan's id.
+        /// the package routes sell one (the purchase replaces its trial package). Answers the plan's id.
         /// </summary>
         private async Task<string> BuyPlan(string company, string name, decimal price, bool whiteLabelling)
         {
@@ -365,8 +385,6 @@ namespace IXVATO.API.Tests
             })).Content.ReadFromJsonAsync<JsonElement>();
             string planId = plan.GetProperty("_id").GetString();
             string priceId = (await admin.GetFromJsonAsync<JsonElement>($"api/SystemPackage/GetPackageDetailWithCurrencyList?systemPackageId={planId}")).GetProperty("currencyList")[0].GetProperty("value").GetString();
-            string free = (await client.GetFromJsonAsync<JsonElement>($"api/UserPackage/CreateFreeUserPackage?UserCompanyId={company}")).GetProperty("_id").GetString();
-            await client.DeleteAsync($"api/UserPackage/Delete?id={free}");
             var bought = await (await client.PostAsJsonAsync("api/UserPackage/CreateCashPayment", new { UserCompanyID = company, SystemPackageId = planId, SystemPackagePriceId = priceId, IsWeb = true, IsCash = true })).Content.ReadFromJsonAsync<JsonElement>();
             Assert.Equal("Success", Outcome(bought));
             return planId;
@@ -382,8 +400,9 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task AppScanHistoryAndWallet()
         {
-            string owner = NewId(), user = NewId();
-            string menu = await PersonalCode(await factory.Client(owner), owner, "Menu");
+            var (owner, ownerClient) = await Company();
+            string menu = await PersonalCode(ownerClient, owner, "Menu");
+            string user = await AppUser();
             HttpClient app = await factory.Client(user);
             DateTime june1 = new DateTime(2024, 6, 1, 10, 0, 0, DateTimeKind.Utc), june3 = june1.AddDays(2);
             string first = (await App(app, "AppCreateQrCodeScanHistory", new { UserCompanyID = user, QrCodeID = menu, HistoryName = "Lunch", ScanDate = june1, City = "Berlin", Country = "Germany", DeviceOS = "Android" })).GetProperty("_id").GetString();
@@ -410,7 +429,7 @@ namespace IXVATO.API.Tests
             Assert.Equal("Brunch", read.GetProperty("historyName").GetString());
             Assert.True(read.GetProperty("isMywishlist").GetBoolean());
             // The owner's report counts the scan saved to the IXVATO wallet.
-            var report = await (await factory.Client(owner)).GetFromJsonAsync<JsonElement>($"{Scans}/PersonalQrCodeScanningAnalyticReport?{Range(june1, june1)}&PersonalQrCodeId={menu}");
+            var report = await ownerClient.GetFromJsonAsync<JsonElement>($"{Scans}/PersonalQrCodeScanningAnalyticReport?{Range(june1, june1)}&PersonalQrCodeId={menu}");
             Assert.Equal(1, report.GetProperty("totalIXVATOWalletSavedCount").GetInt32());
 
             var update = await (await app.PutAsJsonAsync($"{Scans}/AppUpdateQrCodeScanHistory?id={second}", new { UserCompanyID = user, HistoryName = "Late dinner", City = "Hamburg", Country = "Germany", IsMywishlist = true })).Content.ReadFromJsonAsync<JsonElement>();
@@ -418,7 +437,7 @@ namespace IXVATO.API.Tests
             Assert.Equal("Hamburg", (await App(app, $"AppbyID?id={second}")).GetProperty("city").GetString());
 
             // Another user can neither read, change nor delete this user's history.
-            HttpClient other = await factory.Client(NewId());
+            HttpClient other = await factory.Client(await AppUser());
             Assert.Null((await App(other, $"AppbyID?id={first}")).GetProperty("_id").GetString());
             Assert.Equal("Error", Outcome(await App(other, $"AppUpdateQrCodeScanHistoryIsWishList?id={first}&isMywishlist=false")));
             Assert.Equal("Error", Outcome(await App(other, $"AppDelete?id={first}")));
@@ -432,8 +451,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task Upkeep()
         {
-            string company = NewId();
-            HttpClient client = await factory.Client(company);
+            var (company, client) = await Company();
             string code = await PersonalCode(client, company, "Poster");
             DateTime day = new DateTime(2024, 7, 1);
             await ScanOn(client, code, day, "Berlin", "Germany", saved: true);
@@ -458,15 +476,16 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task PlatformReports()
         {
-            // Companies in Germany and the United Kingdom (registration is not in the build yet: their rows).
-            string german = NewId(), british = NewId();
-            HttpClient admin = await factory.Client("superadmin");
+            // Companies that signed up and gave Germany and the United Kingdom as their country, and a super admin.
             string Country(string name) => Collection("GenericListing").Find(new BsonDocument { { "Category", "Country" }, { "Name", name } }).First()["_id"].AsObjectId.ToString();
-            await Collection("UserCompany").InsertManyAsync(new[] { (german, "Germany"), (british, "United Kingdom") }.Select(c => new BsonDocument
-            {
-                { "_id", ObjectId.Parse(c.Item1) }, { "Name", c.Item2 }, { "Country", Country(c.Item2) }, { "CountryDetail", new BsonDocument("Name", c.Item2) }, { "ParentID", "" }, { "IsDeleted", false },
-            }));
-            HttpClient germanClient = await factory.Client(german), britishClient = await factory.Client(british);
+            string germanEmail = Email("de"), britishEmail = Email("uk");
+            var (german, germanClient) = await Company(germanEmail);
+            var (british, britishClient) = await Company(britishEmail);
+            await Profile(germanClient, german, new { Email = germanEmail, Name = "Germany", Country = Country("Germany") });
+            await Profile(britishClient, british, new { Email = britishEmail, Name = "United Kingdom", Country = Country("United Kingdom") });
+            string superAdminRole = Collection("Role").Find(new BsonDocument("RoleName", "superadmin")).First()["_id"].ToString();
+            var root = await (await factory.Client()).PostAsJsonAsync("api/UserCompany/Create", new { Email = Email("root"), Name = "Root", RoleId = superAdminRole, IsActive = true });
+            HttpClient admin = await factory.Client((await root.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("_id").GetString());
             // The screen sends the local midnight of each day as UTC (here one hour ahead).
             static string Day(DateTime d) => d.AddHours(-1).ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
             DateTime today = DateTime.UtcNow.Date;
@@ -520,8 +539,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task PersonalCodeReports()
         {
-            string company = NewId();
-            HttpClient client = await factory.Client(company);
+            var (company, client) = await Company();
             var (shops, subs) = await Category(client, company, "Shops", "Bakery", "Butcher");
             string bread = await PersonalCode(client, company, "Bread", shops, subs[0]);
             string cake = await PersonalCode(client, company, "Cake", shops, subs[0]);
@@ -568,7 +586,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(5, bakery.EnumerateArray().Sum(e => e.GetProperty("totalScanCount").GetInt32()));
 
             // Another company sees none of these scans; a report without its country or category is empty.
-            var other = await (await factory.Client(NewId())).GetFromJsonAsync<JsonElement>($"{Scans}/PersonalQrCodeScanningAnalyticReport?{range}");
+            var other = await (await Company()).client.GetFromJsonAsync<JsonElement>($"{Scans}/PersonalQrCodeScanningAnalyticReport?{range}");
             Assert.Equal(0, other.GetProperty("totalScanCount").GetInt32());
             Assert.Empty((await client.GetFromJsonAsync<JsonElement>($"{Scans}/PersonalLocationsCountryWiseReportScansDetails?{range}&CountryName=")).EnumerateArray());
             Assert.Empty((await client.GetFromJsonAsync<JsonElement>($"{Scans}/PersonalQrCodeCategoryWiseReportScansDetails?{range}&CategoryID=")).EnumerateArray());

@@ -169,7 +169,7 @@ namespace IXVATO.API.Services
                                         {
                                             var test = await SubscriptionsCancel(userDetail._id);
                                         }
-                                        var activeUserPackageFetaures = _userPackageFeature.Find(x => x.IsDeleted == false && x.IsWeb == false && x.IsActive == true && x.UserCompanyId == userPackage.UserCompanyID && x.UserPackageId == activeUserPackage._id).FirstOrDefault();
+                                        var activeUserPackageFetaures = _userPackageFeature.Find(x => x.IsDeleted == false && x.IsWeb == false && x.IsActive == true && x.UserCompanyId == userPackage.UserCompanyID && x.UserPackageId == (activeUserPackage == null ? null : activeUserPackage._id)).FirstOrDefault();
                                         if (activeUserPackageFetaures != null && !string.IsNullOrEmpty(activeUserPackageFetaures._id))
                                         {
                                             activeUserPackageFetaures.IsActive = false;
@@ -428,7 +428,7 @@ namespace IXVATO.API.Services
                                         {
                                             var test = await SubscriptionsCancel(userDetail._id);
                                         }
-                                        var activeUserPackageFetaures = _userPackageFeature.Find(x => x.IsDeleted == false && x.IsWeb == false && x.IsActive == true && x.UserCompanyId == userPackage.UserCompanyID && x.UserPackageId == activeUserPackage._id).FirstOrDefault();
+                                        var activeUserPackageFetaures = _userPackageFeature.Find(x => x.IsDeleted == false && x.IsWeb == false && x.IsActive == true && x.UserCompanyId == userPackage.UserCompanyID && x.UserPackageId == (activeUserPackage == null ? null : activeUserPackage._id)).FirstOrDefault();
                                         if (activeUserPackageFetaures != null && !string.IsNullOrEmpty(activeUserPackageFetaures._id))
                                         {
                                             activeUserPackageFetaures.IsActive = false;
