@@ -121,8 +121,9 @@ namespace IXVATO.API.Tests
             Assert.Equal(new[] { "Winter boots", "Sandals" }, Names(tree[0].GetProperty("subCategoryModelList")));
 
             string[] csv = Lines(await Text(client, "api/Category/Export", new[] { Id(shoes), Id(shirts) }));
-            Assert.Equal("Sr,Category Name, Sub Category Name, Created Date,", csv[0]);
+            Assert.Equal("Sr,Category Name, Sub Category Name, Created Date,Owner Name", csv[0]);
             Assert.StartsWith("1,Footwear,Winter boots,", csv[1]);
+            Assert.EndsWith($",{shop} ", csv[1]);
             Assert.Equal(",,Sandals,", csv[2]);
             Assert.StartsWith("2,T-Shirts,,", csv[3]);
 
@@ -247,6 +248,7 @@ namespace IXVATO.API.Tests
             string[] csv = Lines(await Text(client, "api/Certificate/Export", new[] { Id(iso), Id(fair) }));
             Assert.Equal("Sr,CertificateName,CertificateWebsite,Created_Date,Owner_Name", csv[0]);
             Assert.StartsWith("1,ISO 9001:2015,http://iso.test,", csv[1]);
+            Assert.EndsWith($",\"{shop} \"", csv[1]);
             Assert.StartsWith("2,Fair Trade,http://ft.test,", csv[2]);
 
             var generated = await Post(client, "api/Certificate/AppGenerateCertificate", new { Name = "Scanned", UserCompanyID = company });
@@ -285,6 +287,7 @@ namespace IXVATO.API.Tests
             string[] csv = Lines(await Text(client, "api/Label/Export", new[] { Id(organic), Id(vegan) }));
             Assert.Equal("Sr,Label_Name,LabelDescription,Created_Date,Owner_Name", csv[0]);
             Assert.StartsWith("2,Vegan,no animals,", csv[2]);
+            Assert.EndsWith($",\"{shop} \"", csv[2]);
 
             Assert.True((await Delete(client, $"api/Label/Delete?id={Id(organic)}")).GetBoolean());
             Assert.True((await Delete(client, "api/Label/MultipleDelete", new[] { Id(vegan) })).GetBoolean());
@@ -296,7 +299,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task Vendors()
         {
-            var (company, client, _) = await Company();
+            var (company, client, shop) = await Company();
             const string germany = "65c100000000000000000016"; // shipped in seed/GenericListing.json
             var acme = await Post(client, "api/Vendor/Create", new { Name = "Acme", Email = "a@acme.test", Country = germany, City = "Berlin", Street = "Main", HouseNumber = "1", PostCode = "10115", UserCompanyID = company });
             var bolt = await Post(client, "api/Vendor/Create", new { Name = "Bolt", Email = "b@bolt.test", UserCompanyID = company });
@@ -309,11 +312,13 @@ namespace IXVATO.API.Tests
             Assert.Equal(logo, Str(page.GetProperty("vendorList")[1], "logoPath"));
             Assert.Equal(new[] { "Bolt" }, Names((await Get(client, "api/Vendor/SearchPagination?pageNo=1&pageSize=10&vendorName=BO")).GetProperty("vendorList")));
 
-            await Put(client, $"api/Vendor/Update?id={Id(bolt)}", new { _id = Id(bolt), Name = "Bolt GmbH", Email = "b@bolt.test", UserCompanyID = company });
-            Assert.Equal("Bolt GmbH", Str(await Get(client, $"api/Vendor/ById?id={Id(bolt)}"), "name"));
+            await Put(client, $"api/Vendor/Update?id={Id(bolt)}", new { _id = Id(bolt), Name = "Bolt GmbH", Email = "b@bolt.test", Country = germany, UserCompanyID = company });
+            var updated = await Get(client, $"api/Vendor/ById?id={Id(bolt)}");
+            Assert.Equal(("Bolt GmbH", "Germany"), (Str(updated, "name"), Str(updated.GetProperty("countryDetail"), "name")));
             string[] csv = Lines(await Text(client, "api/Vendor/Export", new[] { Id(acme), Id(bolt) }));
             Assert.Equal("Sr,Vendor_Name,Vendor_Email,Vendor_Website,Contact_Number,Vendor_Address,Vendor_Description,Added_Date,Created_Date,Owner_Name", csv[0]);
-            Assert.StartsWith("1,Acme,a@acme.test,,,\"1, Main, Berlin - 10115, ", csv[1]);
+            Assert.StartsWith("1,Acme,a@acme.test,,,\"1, Main, Berlin - 10115, Germany\",", csv[1]);
+            Assert.EndsWith($",\"{shop} \"", csv[1]);
 
             // A vendor goes with its logo; a company the program does not know (no sign-up) deletes nothing.
             string stranger = ObjectId.GenerateNewId().ToString();
@@ -366,6 +371,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(("touchtoscan", "mute"), (Str(signUp, "openingAPPNextPage"), Str(signUp, "qrCodeScanAction")));
             Assert.True((await Delete(client, $"api/CustomerSetting/Delete?id={Id(signUp)}")).GetBoolean());
             Assert.Equal("Error", Str(await Get(client, $"api/CustomerSetting/UpdateUponScan?userCompanyID={company}&typeName=Mute"), "responseType"));
+            Assert.Equal("Error", Str(await Get(client, $"api/CustomerSetting/UpdateUponFirstPage?userCompanyID={company}&typeName=Wallet"), "responseType"));
 
             // Push notifications and opening scanned links start switched on.
             var setting = await Post(client, "api/CustomerSetting/Create", new { Email = "u@x.test", OpeningAPPNextPage = "wallet", QrCodeScanAction = "vibrate", IsAllowPushNotification = false, UserCompanyID = company });
@@ -421,18 +427,18 @@ namespace IXVATO.API.Tests
             Assert.Equal((company, "front.png", 5L, "front"), (front["UserCompanyID"].AsString, front["OriginalFileName"].AsString, front["FileSize"].ToInt64(), front["Alt"].AsString));
 
             // Display order decides the list order.
-            await Put(client, "api/FileUpload/UpdateDisplayOrder", new[] { new { _id = Id(created[0]), DisplayOrder = 5, UserCompanyID = company }, new { _id = Id(created[1]), DisplayOrder = 1, UserCompanyID = company } });
+            Assert.Equal("Success", Str(await Put(client, "api/FileUpload/UpdateDisplayOrder", new[] { new { _id = Id(created[0]), DisplayOrder = 5, UserCompanyID = company }, new { _id = Id(created[1]), DisplayOrder = 1, UserCompanyID = company } }), "responseType"));
             Assert.Equal(new[] { paths[1], paths[0] }, Names(await Get(client, $"api/FileUpload?targetID={target}&FileType=articleimage"), "filePath"));
 
-            // Update puts a new blob in place of the file of that target and type.
-            var updated = await Send(client, HttpMethod.Put, "api/FileUpload/Update?id=" + Id(created[0]), Form(new[] { ("targetId", target), ("fileType", "ArticleImage") }, ("files", "new.png", "new")));
-            Assert.Equal(Id(created[0]), Id(updated));
-            Assert.Equal(("new", null), (await Blob(Str(updated, "filePath")), await Blob(paths[0])));
+            // Update puts a new blob in place of the file named, not the first of that target and type.
+            var updated = await Send(client, HttpMethod.Put, "api/FileUpload/Update?id=" + Id(created[1]), Form(new[] { ("targetId", target), ("fileType", "ArticleImage") }, ("files", "new.png", "new")));
+            Assert.Equal(Id(created[1]), Id(updated));
+            Assert.Equal(("new", null, "front"), (await Blob(Str(updated, "filePath")), await Blob(paths[1]), await Blob(paths[0])));
             Assert.Equal("new.png", Str(await Get(client, $"api/FileUpload/ById?id={Id(updated)}"), "originalFileName"));
 
-            Assert.True((await Delete(client, $"api/FileUpload/Delete?id={Id(created[1])}")).GetBoolean());
-            Assert.Null(await Blob(paths[1]));
-            Assert.True(Stored("FileUpload", Id(created[1]))["IsDeleted"].AsBoolean);
+            Assert.True((await Delete(client, $"api/FileUpload/Delete?id={Id(created[0])}")).GetBoolean());
+            Assert.Null(await Blob(paths[0]));
+            Assert.True(Stored("FileUpload", Id(created[0]))["IsDeleted"].AsBoolean);
             Assert.Equal("Success", Str(await Delete(client, $"api/FileUpload/AppDelete?id={Id(updated)}"), "responseType"));
             Assert.Null(await Blob(Str(updated, "filePath")));
 
@@ -511,7 +517,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task Variants()
         {
-            var (company, client, _) = await Company();
+            var (company, client, shop) = await Company();
             var combos = await Post(client, "api/Attribute/GenerateAttributeCombination", new[] { new { name = "Color", otherList = new[] { "Red", "Blue", "Green" } }, new { name = "Size", otherList = new[] { "S", "M" } } });
             Assert.Equal(new[] { "Red/S", "Red/M", "Blue/S", "Blue/M", "Green/S", "Green/M" },
                 combos.GetProperty("attributeCombinationList").EnumerateArray().Select(c => Str(c, "attributeValue1") + "/" + Str(c, "attributeValue2")));
@@ -548,7 +554,7 @@ namespace IXVATO.API.Tests
             string[] csv = Lines(await Text(client, "api/AttributeValueMap/Export", new[] { red, green }));
             Assert.Equal("Sr, Product Name, Article Number, Category Name, Sub Category Name, Owner Name, Color, Total scans, Created Date", csv[0]);
             Assert.StartsWith("1, Sneaker, SN-1, ", csv[1]);
-            Assert.Contains(", Red, 0, ", csv[1]);
+            Assert.Contains($", {shop} , Red, 0, ", csv[1]);
             Assert.Contains(", Green, 0, ", csv[2]);
 
             // Saving the set again replaces the article's attributes, values and variants.

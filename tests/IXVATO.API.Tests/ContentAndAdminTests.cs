@@ -39,6 +39,8 @@ namespace IXVATO.API.Tests
             Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync($"{route}/Update?id={id}", body)).StatusCode);
             var read = await client.GetFromJsonAsync<JsonElement>($"{route}/ById?id={id}");
             Assert.Equal(field == null ? id : "changed", read.GetProperty(field == null ? "_id" : Camel(field)).GetString());
+            // The body has no CreatedDate: the stored one is kept.
+            Assert.NotEqual(1, read.GetProperty("createdDate").GetDateTime().Year);
 
             Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync($"{route}/Delete?id={id}")).StatusCode);
             list = await client.GetFromJsonAsync<JsonElement>(route);

@@ -187,6 +187,7 @@ namespace IXVATO.API.Tests
             Assert.Equal("help@ixvato.local", Str(mail.GetProperty("to")[0], "address"));
             Assert.Equal("Contact and help request", Str(mail, "subject"));
             Assert.Contains("From: Sam &lt;sam@example.com&gt;</p><p>About: Scanning</p><p>How do I scan? " + marker, Str(mail, "html"));
+            Assert.EndsWith(".txt", Str(Assert.Single(mail.GetProperty("attachments").EnumerateArray()), "filename"));
 
             var files = await client.GetFromJsonAsync<JsonElement>($"api/FileUpload?targetID={marker}&FileType=EmailQueueFile");
             var file = Assert.Single(files.EnumerateArray());
@@ -386,6 +387,9 @@ namespace IXVATO.API.Tests
             Assert.Equal("Success", Str(await (await web.PostAsJsonAsync("api/emailChatMessage/WebUserAllEmailMessageDelete", new[] { watch })).Content.ReadFromJsonAsync<JsonElement>(), "responseType"));
             Assert.Equal(0, (await web.GetFromJsonAsync<JsonElement>("api/emailChatMessage/WebemailChatUserListByUserCompanyID")).GetArrayLength());
             Assert.Equal(0, factory.Database.GetCollection<BsonDocument>("Emailchatmessage").CountDocuments(new BsonDocument { { "ToUserCompanyId", company }, { "IsDeleted", false } }));
+            // The scanner's next message about the product opens a new room, which the company sees.
+            await app.PostAsJsonAsync("api/emailChatMessage/CreateEmailChatMessageByEndUser", EndUserMessage(product, "product", scanner, "Still there?"));
+            Assert.NotEqual(ring, Str(Assert.Single((await web.GetFromJsonAsync<JsonElement>("api/emailChatMessage/WebemailChatUserListByUserCompanyID")).EnumerateArray()), "roomID"));
         }
 
         // ---- 7. Notification inbox, 8. push notifications -----------------------------------------
@@ -553,6 +557,9 @@ namespace IXVATO.API.Tests
             Assert.Equal("Success", Str(await (await client.PutAsync($"api/AlarmReminder/UpdateNotificationIsOn?id={first}&isPublish=false", null)).Content.ReadFromJsonAsync<JsonElement>(), "responseType"));
             Assert.False((await client.GetFromJsonAsync<JsonElement>($"api/AlarmReminder/ById?id={first}")).GetProperty("isOn").GetBoolean());
             Assert.Empty(await NotificationDates(client, first));
+            // Switched on again, it rings again.
+            await client.PutAsync($"api/AlarmReminder/UpdateNotificationIsOn?id={first}&isPublish=true", null);
+            Assert.Equal(new[] { weekly.AddDays(-7), weekly }, await NotificationDates(client, first));
 
             // Deleting one leaves the product's alarm set while another remains, then clears it.
             Assert.Equal(2, (await NotificationDates(client, second)).Count);
@@ -565,8 +572,10 @@ namespace IXVATO.API.Tests
             Assert.Equal(0, (await client.GetFromJsonAsync<JsonElement>("api/AlarmReminder")).GetArrayLength());
 
             // By target: one reminder goes at a time.
-            await client.PostAsJsonAsync("api/AlarmReminder/Create", Reminder(user, "Again", repeat["Daily"], coffee, Ahead(1)));
+            string again = Str(await (await client.PostAsJsonAsync("api/AlarmReminder/Create", Reminder(user, "Again", repeat["Daily"], coffee, Ahead(1)))).Content.ReadFromJsonAsync<JsonElement>(), "_id");
             Assert.Equal("true", await (await client.DeleteAsync($"api/AlarmReminder/DeletebyTargetId?id={coffee}")).Content.ReadAsStringAsync());
+            Assert.Empty(await NotificationDates(client, again));
+            Assert.False(AlarmSet(coffee));
             Assert.Equal("false", await (await client.DeleteAsync($"api/AlarmReminder/DeletebyTargetId?id={coffee}")).Content.ReadAsStringAsync());
 
             // The server time of every reminder is set to now.

@@ -104,7 +104,7 @@ namespace IXVATO.API.Controllers
                 if (objCategory != null && objCategory.Count > 0)
                 {
                     var csv = new StringBuilder();
-                    csv.AppendLine("Sr,Category Name, Sub Category Name, Created Date,");
+                    csv.AppendLine("Sr,Category Name, Sub Category Name, Created Date,Owner Name");
                     int incn = 0;
                     foreach (var item in objCategory)
                     {
@@ -116,7 +116,7 @@ namespace IXVATO.API.Controllers
                             {
                                 if (i == 0)
                                 {
-                                    csv.AppendLine($"{incn + 1},{item.Category_Name},{item.Sub_Category_List[i]},{date},{"Owner Name"} ");
+                                    csv.AppendLine($"{incn + 1},{item.Category_Name},{item.Sub_Category_List[i]},{date},{item.Owner_Name}");
                                 }
                                 else
                                 {
@@ -127,7 +127,7 @@ namespace IXVATO.API.Controllers
                         }
                         else
                         {
-                            csv.AppendLine($"{incn + 1},{item.Category_Name},{""},{date},{"Owner Name"} ");
+                            csv.AppendLine($"{incn + 1},{item.Category_Name},{""},{date},{item.Owner_Name}");
                             incn = incn + 1;
                         }
                     }

@@ -182,7 +182,7 @@ namespace IXVATO.API.Controllers
                 if (!string.IsNullOrEmpty(userCompanyID) && !string.IsNullOrEmpty(typeName))
                 {
                     var res = _customerSettingService.UpdateUponFirstPage(userCompanyID, typeName);
-                    if (res != null)
+                    if (res != null && !string.IsNullOrEmpty(res._id))
                     {
                         response._id = res._id;
                         response.ResponseType = "Success";

@@ -202,7 +202,7 @@ namespace IXVATO.API.Controllers
                     var emailSMTPObj = _emailSMTPService.GetEmailSMTPDetail();
                     if (emailSMTPObj != null && !string.IsNullOrEmpty(emailSMTPObj._id))
                     {
-                        EmailQueueRequest emailRequest = new EmailQueueRequest();
+                        EmailQueueModelsRequest emailRequest = new EmailQueueModelsRequest();
                         emailRequest.Hostname = emailSMTPObj.Hostname;
                         emailRequest.Port = emailSMTPObj.Port;
                         emailRequest.Username = emailSMTPObj.Username;
@@ -212,10 +212,12 @@ namespace IXVATO.API.Controllers
                         emailRequest.Subject = emailHtmlTemplate.Subject;
                         emailRequest.Body = emailHtmlTemplate.Body;
                         emailRequest.ToEmail = emailTo.Trim().ToString();
+                        emailRequest.ToEmailList.Add(emailRequest.ToEmail);
+                        emailRequest.FilePathList = objEmailQueue.FilePathList;
 
                         if (emailRequest != null)
                         {
-                            var responseStatus = _sendEmail.EmailSend(emailRequest);
+                            var responseStatus = _sendEmail.EmailSendAndAttachments(emailRequest);
                             if (responseStatus == "success")
                             {
                                 EmailQueue emailQueueObj = new EmailQueue();

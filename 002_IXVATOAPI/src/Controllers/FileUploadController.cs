@@ -188,7 +188,7 @@ namespace IXVATO.API.Controllers
                                 response = ress;
                                 if (!string.IsNullOrEmpty(TargetID) && !string.IsNullOrEmpty(response))
                                 {
-                                    FileUpload objFileUpload = _fileUploadService.GetFileUploadByFileType(Convert.ToString(Request.Headers["userCompanyID"]), TargetID, FileType);
+                                    FileUpload objFileUpload = !string.IsNullOrEmpty(id) ? _fileUploadService.GetFileUploadByID(id, Convert.ToString(Request.Headers["userCompanyID"])) : _fileUploadService.GetFileUploadByFileType(Convert.ToString(Request.Headers["userCompanyID"]), TargetID, FileType);
                                     if (objFileUpload != null && !string.IsNullOrEmpty(objFileUpload._id))
                                     {
                                         if (objFileUpload.FileSize > 0)
@@ -301,6 +301,10 @@ namespace IXVATO.API.Controllers
                     if (!string.IsNullOrEmpty(model._id))
                     {
                         bool response = _fileUploadService.UpdateDisplayOrderNumber(model);
+                        if (response)
+                        {
+                            objResponseModel.ResponseType = "Success";
+                        }
                     }  
                 
                 }

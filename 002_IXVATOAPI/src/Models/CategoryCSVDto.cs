@@ -18,5 +18,6 @@ namespace IXVATO.API.Models
         public string Category_Name { get; set; }
         public DateTime Created_Date { get; set; }
         public List<string> Sub_Category_List { get; set; }
+        public string Owner_Name { get; set; }
     }
 }

@@ -654,11 +654,7 @@ namespace IXVATO.API.Services
 
                 if (objAlarmReminder != null)
                 {
-                    objAlarmReminder.IsDeleted = true;
-                    objAlarmReminder.UpdatedBy = userCompanyID;
-                    objAlarmReminder.UpdatedDate = DateTime.Now;
-                    _alarmReminder.ReplaceOne(m => m._id == objAlarmReminder._id, objAlarmReminder);
-                    blnFlag = true;
+                    blnFlag = DeleteAlarmReminder(objAlarmReminder._id, userCompanyID);
                 }
             }
             catch (Exception ex)
@@ -695,6 +691,10 @@ namespace IXVATO.API.Services
                                     _notification.DeleteOne(x => x._id == item._id);
                             }
                         }
+                    }
+                    else
+                    {
+                        SaveAlarmReminderNotification(alarmReminderDetail);
                     }
                     blnFlag = true;
                 }

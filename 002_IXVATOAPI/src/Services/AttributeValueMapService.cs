@@ -271,7 +271,8 @@ namespace IXVATO.API.Services
                                     objExportResult.ResultList.Add("");
                                     objExportResult.ResultList.Add("");
                                 }
-                                objExportResult.ResultList.Add("Jordan Sample");
+                                var owner = _userCompany.Find(x => x.IsDeleted == false && x._id == objArticleProduct.UserCompanyID).FirstOrDefault();
+                                objExportResult.ResultList.Add(owner != null ? owner.Name + " " + owner.LastName : "");
                                 if (!string.IsNullOrEmpty(objAttributeValueMapp.AttributeValue1))
                                 {
                                     objExportResult.ResultList.Add(objAttributeValueMapp.AttributeValue1);

@@ -239,7 +239,8 @@ namespace IXVATO.API.Services
                         {
                             _Id=c._id,
                             Category_Name=c.Name,
-                            Created_Date=c.CreatedDate
+                            Created_Date=c.CreatedDate,
+                            Owner_Name=c.UserCompanyID
                         }
                         ).FirstOrDefault();
                         if(categoryDetail!=null)
@@ -249,6 +250,8 @@ namespace IXVATO.API.Services
                             {
                                 categoryDetail.Sub_Category_List = subcategoryname;
                             }
+                            var owner = _userCompany.Find(m => m.IsDeleted == false && m._id == categoryDetail.Owner_Name).FirstOrDefault();
+                            categoryDetail.Owner_Name = owner != null ? owner.Name + " " + owner.LastName : "";
                             categoryCSVlist.Add(categoryDetail);
                         }
                     }

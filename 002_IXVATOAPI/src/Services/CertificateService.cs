@@ -236,7 +236,8 @@ namespace IXVATO.API.Services
                             certificateCSV.CertificateName = certificate.Name;
                             certificateCSV.CertificateWebsite = certificate.Website;
                             certificateCSV.Created_Date = certificate.CreatedDate.ToString("dd/MM/yyyy");
-                            certificateCSV.Owner_Name = "Sam Placeholder";
+                            var owner = _userCompany.Find(x => x.IsDeleted == false && x._id == certificate.UserCompanyID).FirstOrDefault();
+                            certificateCSV.Owner_Name = owner != null ? owner.Name + " " + owner.LastName : "";
                             Certificatelist.Add(certificateCSV);
                         }
                     }

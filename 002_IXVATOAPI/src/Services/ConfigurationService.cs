@@ -89,14 +89,12 @@ namespace IXVATO.API.Services
                 {
                     objConfiguration.UpdatedBy = objConfiguration.UserCompanyID;
                     objConfiguration.UpdatedDate = DateTime.Now;
-                    // Audit creator and updater are copied from the stored record; this overrides
-                    // the UpdatedBy set two lines earlier.
+                    // Audit creator and creation date are kept from the stored record.
                     objConfiguration.CreatedBy = objDetail.CreatedBy;
-                    objConfiguration.UpdatedBy = objDetail.UpdatedBy;
+                    objConfiguration.CreatedDate = objDetail.CreatedDate;
                     objConfiguration.IsDeleted = false;
                     // The incoming object replaces the stored one whole; fields the caller left
-                    // out are lost, including the stored CreatedDate, which the caller's value
-                    // replaces.
+                    // out are lost.
                     _configurationDetail.ReplaceOne(x => x._id == objDetail._id && x.UserCompanyID == objDetail.UserCompanyID, objConfiguration);
                     strDetail = objConfiguration._id;
                 }

@@ -85,7 +85,7 @@ namespace IXVATO.API.Services
                             Emailchatmessage retval = new Emailchatmessage();
                             EmailchatMessageRoom emailchatMessageRoom = new EmailchatMessageRoom();
 
-                            var roomDetail = await _emailchatMessageRoom.Find(x => x.TargetID == request.TargetID && x.FromUserEmail == request.FromUserEmail).FirstOrDefaultAsync();
+                            var roomDetail = await _emailchatMessageRoom.Find(x => x.IsDeleted == false && x.TargetID == request.TargetID && x.FromUserEmail == request.FromUserEmail).FirstOrDefaultAsync();
                             if (roomDetail != null && roomDetail._id != null)
                             {
                                 retval.RoomID = roomDetail.RoomID;

@@ -148,12 +148,13 @@ namespace IXVATO.API.Services
                         Label objLabel = _label.AsQueryable().Where(c => c.IsDeleted == false && item == c._id).FirstOrDefault();
                         if (objLabel != null)
                         {
+                            UserCompany owner = _userCompany.Find(x => x.IsDeleted == false && x._id == objLabel.UserCompanyID).FirstOrDefault();
                             LabelCSVDto lstLabelCSV = new LabelCSVDto()
                             {
                                 Label_Name = objLabel.Name,
                                 LabelDescription = objLabel.Description,
                                 Created_Date = objLabel.CreatedDate.ToString("dd/MM/yyyy"),
-                                Owner_Name = "Jane Doe",
+                                Owner_Name = owner != null ? owner.Name + " " + owner.LastName : "",
                             };
                             lstLabel.Add(lstLabelCSV);
                         }

@@ -255,17 +255,18 @@ namespace IXVATO.API.Services
                         var vendorinformation = _vendor.AsQueryable().Where(c => c.IsDeleted == false && item == c._id).FirstOrDefault();
                         if (vendorinformation != null)
                         {
+                            var owner = _userCompany.Find(x => x.IsDeleted == false && x._id == vendorinformation.UserCompanyID).FirstOrDefault();
                             var ven = new VendorCSVDto
                             {
                                 Vendor_Name = vendorinformation.Name,
                                 Vendor_Email = vendorinformation.Email,
                                 Vendor_Website = vendorinformation.Website,
                                 Contact_Number = vendorinformation.ContactNumber,
-                                Vendor_Address = vendorinformation.HouseNumber + ", " + vendorinformation.Street + ", " + vendorinformation.City + " - " + vendorinformation.PostCode + ", " + vendorinformation.Country,
+                                Vendor_Address = vendorinformation.HouseNumber + ", " + vendorinformation.Street + ", " + vendorinformation.City + " - " + vendorinformation.PostCode + ", " + vendorinformation.CountryDetail?.Name,
                                 Vendor_Description = vendorinformation.Description,
                                 Added_Date = vendorinformation.AddedDate.ToString("dd/MM/yyyy"),
                                 Created_Date = vendorinformation.CreatedDate.ToString("dd/MM/yyyy"),
-                                Owner_Name = "Tom Cruise",
+                                Owner_Name = owner != null ? owner.Name + " " + owner.LastName : "",
                             };
                             vendorCSV.Add(ven);
                         }
@@ -412,6 +413,7 @@ namespace IXVATO.API.Services
                     objDetail.PostCode = objVendor.PostCode;
                     objDetail.City = objVendor.City;
                     objDetail.Country = objVendor.Country;
+                    objDetail.CountryDetail = _genericListing.Find(x => x._id == objVendor.Country && x.IsDeleted == false).FirstOrDefault();
                     objDetail.Description = objVendor.Description;
                     objDetail.Owner = objVendor.Owner;
                     objDetail.UpdatedBy = objVendor.UserCompanyID;
