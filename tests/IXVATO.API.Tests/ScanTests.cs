@@ -170,7 +170,7 @@ namespace IXVATO.API.Tests
 
         /// <summary>
         /// Scans of the catalogue's codes over 6 and 7 May 2024: Table 3 (Berlin 2, Paris), Red 2
-        /// (Berlin, Munich), Chair 3 (Berlin), Lamp 1 (Hamburg); and one of Table before.
+        /// (Berlin, Munich), Chair 3 (Berlin), Lamp 1 (Hamburg); and one of Table at noon the day before.
         /// </summary>
         private async Task ScanCatalog(HttpClient client, CatalogIds c)
         {
@@ -182,7 +182,7 @@ namespace IXVATO.API.Tests
             await ScanOn(client, c.RedCode, day2, "Munich", "Germany");
             for (int i = 0; i < 3; i++) await ScanOn(client, c.ChairCode, day2, "Berlin", "Germany");
             await ScanOn(client, c.LampCode, day1, "Hamburg", "Germany");
-            await ScanOn(client, c.TableCode, day1.AddDays(-5), "Berlin", "Germany");
+            await ScanOn(client, c.TableCode, day1.AddDays(-1), "Berlin", "Germany");
         }
 
         private static readonly string CatalogRange = Range(new DateTime(2024, 5, 6), new DateTime(2024, 5, 7));
@@ -263,7 +263,12 @@ namespace IXVATO.API.Tests
             Assert.Equal(3, Count(nordwood, "productName", "Chair"));
             Assert.Equal(2, Count(nordwood, "productName", "Red"));
             Assert.Equal(2, (await client.GetFromJsonAsync<JsonElement>($"{vendors}&ProductId={c.Table}")).GetArrayLength());
-            Assert.Equal(2, Count(await client.GetFromJsonAsync<JsonElement>($"{vendors}&ProductId={c.Table}&ProductVariantId={c.Red}"), "productName", "Red"));
+            // With a variant, the product's own codes count too; only Table has a picture.
+            var form = new MultipartFormDataContent { { new StringContent(c.Table), "targetId" }, { new StringContent("articleimage"), "fileType" }, { new ByteArrayContent(new byte[] { 1 }), "files", "table.png" } };
+            string picture = (await (await client.PostAsync("api/FileUpload/Create", form)).Content.ReadFromJsonAsync<JsonElement>())[0].GetProperty("filePath").GetString();
+            var withVariant = (await client.GetFromJsonAsync<JsonElement>($"{vendors}&ProductId={c.Table}&ProductVariantId={c.Red}")).EnumerateArray()
+                .Select(e => (e.GetProperty("productName").GetString(), e.GetProperty("totalScanCount").GetInt32(), e.GetProperty("productImagepath").GetString()));
+            Assert.Equal(new[] { ("Table", 3, picture), ("Red", 2, "") }, withVariant);
 
             string countries = $"{Scans}/ProductLocationsCountryWiseReportScansDetails?{CatalogRange}&CountryName=Germany";
             Assert.Equal(3, Count(await client.GetFromJsonAsync<JsonElement>($"{countries}&ProductId={c.Table}"), "cityName", "Berlin"));
@@ -273,6 +278,8 @@ namespace IXVATO.API.Tests
             Assert.Equal(3, Count(await client.GetFromJsonAsync<JsonElement>(cities), "productName", "Chair"));
             Assert.Equal(1, Count(await client.GetFromJsonAsync<JsonElement>($"{cities}&ProductId={c.Table}&ProductVariantId={c.Red}"), "productName", "Red"));
 
+            // A product's variant is not an article's: the article label report leaves it out.
+            Assert.Empty((await client.GetFromJsonAsync<JsonElement>($"{Scans}/ArticleLabelWiseReportScansDetails?{CatalogRange}&LabelID={c.Acme}")).EnumerateArray());
             // An article is not a product: its id gives an empty product report.
             var article = await Catalog(client, company, isProduct: false);
             Assert.Equal("", (await client.GetFromJsonAsync<JsonElement>($"{report}&ProductId={article.Table}")).GetProperty("productId").GetString());
@@ -301,6 +308,9 @@ namespace IXVATO.API.Tests
             Assert.Equal(8, Count(dashboard.GetProperty("bestPerformLabelWiseList"), "labelName", "Acme", "totalVendorScanCount"));
             Assert.Equal(8, Count(dashboard.GetProperty("bestPerformVendorWiseList"), "vendorName", "Nordwood", "totalVendorScanCount"));
             Assert.Equal(2, dashboard.GetProperty("timeWiseScanList").GetArrayLength());
+            // One day: Table and Bread twice each are 4 returning scans, in the day's point and in the extra one.
+            var oneDay = await client.GetFromJsonAsync<JsonElement>($"{Scans}/DashboardAnalytics?{Range(day1, day1)}");
+            Assert.Equal(new[] { 4, 4 }, oneDay.GetProperty("timeWiseScanList")[1].GetProperty("values").EnumerateArray().Select(v => v.GetProperty("y").GetInt32()));
 
             var byCategory = await client.GetFromJsonAsync<JsonElement>($"{Scans}/DashboardAnalyticsCategoryWiseScanning?{CatalogRange}&CategoryID={shops}");
             Assert.Equal(2, Count(byCategory, "subCategoryName", "Bakery"));
@@ -525,6 +535,9 @@ namespace IXVATO.API.Tests
             Assert.Equal(sales.GetProperty("totalSale").GetDecimal() / 10, sales.GetProperty("totalIncludedVAT").GetDecimal());
             var users = await admin.GetFromJsonAsync<JsonElement>($"api/SuperAdmin/SuperAdminDashboardUserDetails?{soon}");
             Assert.Equal(1, Count(users.GetProperty("superAdminPackageslist"), "packagesID", plan, "activeTotalUser"));
+            // Without dates every plan is listed, monthly ones marked as such.
+            var allTime = await admin.GetFromJsonAsync<JsonElement>("api/SuperAdmin/SuperAdminDashboardUserDetails");
+            Assert.True(allTime.GetProperty("superAdminPackageslist").EnumerateArray().Single(p => p.GetProperty("packagesID").GetString() == plan).GetProperty("isMonthly").GetBoolean());
             var byCountry = await admin.GetFromJsonAsync<JsonElement>($"api/SuperAdmin/SuperAdminPackageIDByCountryDetailAndUser?PackageID={plan}&{soon}");
             Assert.Equal(("Germany", 1, 50m), (byCountry[0].GetProperty("packageCountryName").GetString(), byCountry[0].GetProperty("totalUser").GetInt32(), byCountry[0].GetProperty("totalPriceValue").GetDecimal()));
             var buyers = await admin.GetFromJsonAsync<JsonElement>($"api/SuperAdmin/GetUserDetailbyCountryIdAndPackageId?PackageId={plan}&CountryId={Country("Germany")}&{soon}");
@@ -544,7 +557,7 @@ namespace IXVATO.API.Tests
             string bread = await PersonalCode(client, company, "Bread", shops, subs[0]);
             string cake = await PersonalCode(client, company, "Cake", shops, subs[0]);
             string meat = await PersonalCode(client, company, "Meat", shops, subs[1]);
-            DateTime day1 = new DateTime(2024, 5, 6), day2 = day1.AddDays(1), before = day1.AddDays(-3);
+            DateTime day1 = new DateTime(2024, 5, 6), day2 = day1.AddDays(1), before = day1.AddDays(-1);
             await ScanOn(client, bread, day1, "Berlin", "Germany", saved: true, os: "Android");
             await ScanOn(client, bread, day1, "Berlin", "Germany", os: "iOS");
             await ScanOn(client, bread, day2, "Munich", "Germany", os: "Android");

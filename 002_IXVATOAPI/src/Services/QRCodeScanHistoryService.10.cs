@@ -27,7 +27,7 @@ namespace IXVATO.API.Services
                 DateTime NextDate = Convert.ToDateTime(EndDate).Date.AddDays(1).Date;
                 // App scans and soft-deleted scans are excluded here, so every branch below
                 // inherits those filters.
-                ScansHistoryData1 = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID && m.IsMobileAPP == false && m.ScanDate > PreDate && m.ScanDate < NextDate);
+                ScansHistoryData1 = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID && m.IsMobileAPP == false && m.ScanDate.Date > PreDate && m.ScanDate.Date < NextDate);
                 if (!string.IsNullOrEmpty(CountryName))
                 {
                     if (!string.IsNullOrEmpty(ArticleId))

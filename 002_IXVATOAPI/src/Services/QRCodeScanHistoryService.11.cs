@@ -30,8 +30,8 @@ namespace IXVATO.API.Services
                 var startdate = Convert.ToDateTime(StartDate);
                 var enddate = Convert.ToDateTime(EndDate);
                 IQueryable<QRCodeScanHistory> QrScanHistory;
-                // The lower bound is midnight of the day before StartDate, and the comparison
-                // below is strict. Any time of day in StartDate is dropped by .Date.
+                // The lower bound is the day before StartDate, and the comparison below is strict
+                // on the date of the scan. Any time of day in StartDate is dropped by .Date.
                 DateTime PreDate = Convert.ToDateTime(StartDate).Date.AddDays(-1);
                 // The upper bound is midnight after EndDate with a strict "<", so the whole
                 // EndDate day is included whatever time EndDate carries. For an EndDate of day D
@@ -40,7 +40,7 @@ namespace IXVATO.API.Services
                 // Only rows that are not deleted, belong to the caller's company and were not
                 // recorded from the mobile app are considered. Later filters narrow this query
                 // further.
-                QrScanHistory = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID && m.IsMobileAPP == false && m.ScanDate > PreDate && m.ScanDate < NextDate);
+                QrScanHistory = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID && m.IsMobileAPP == false && m.ScanDate.Date > PreDate && m.ScanDate.Date < NextDate);
                 // Without a country nothing is queried and the method returns an empty list. There
                 // is no all-countries mode.
                 if (!string.IsNullOrEmpty(CountryName))

@@ -29,11 +29,10 @@ namespace IXVATO.API.Services
                 // ArgumentOutOfRangeException, which also ends in an empty result.
                 DateTime fromDate = Convert.ToDateTime(StartDate);
                 DateTime toDate = Convert.ToDateTime(EndDate);
-                // Both bounds are compared strictly, so the window runs from midnight at the start
-                // of the day before StartDate to midnight at the start of the day after EndDate.
-                // For example, StartDate "2023-03-10 15:00" and EndDate "2023-03-12" give ScanDate
-                // > 2023-03-09 00:00 and ScanDate < 2023-03-13 00:00. The time of day in either
-                // input is dropped.
+                // Both bounds are compared strictly with the date of the scan, so the window runs
+                // from the day of StartDate through the day of EndDate. For example, StartDate
+                // "2023-03-10 15:00" and EndDate "2023-03-12" take the scans of 10 to 12 March.
+                // The time of day in either input is dropped.
                 DateTime preDate = Convert.ToDateTime(StartDate).Date.AddDays(-1).Date;
                 DateTime nextDate = Convert.ToDateTime(EndDate).Date.AddDays(1).Date;
                 // With no LabelID, nothing is queried and the empty list is returned.
@@ -41,7 +40,7 @@ namespace IXVATO.API.Services
                 {
                     // Get Total Article and Item Scan List based on Label.
                     var qrCodeList = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID &&
-                                            m.IsMobileAPP == false && m.ScanDate > preDate && m.ScanDate < nextDate).AsQueryable();
+                                            m.IsMobileAPP == false && m.ScanDate.Date > preDate && m.ScanDate.Date < nextDate).AsQueryable();
                     // The ordering has no effect on the per-code counts taken later. Grouping and
                     // the descending sort on the count decide which codes are kept.
                     qrCodeList = qrCodeList.OrderBy(m => m.ScanDate);
@@ -328,7 +327,7 @@ namespace IXVATO.API.Services
                         var qrCodeArticleList = qrCodeList.Where(x => x.TargetType.ToLower()=="articleqrcode" || x.TargetType.ToLower() == "articleqrcodeattributes");
                         if (qrCodeArticleList != null && qrCodeArticleList.Count() > 0)
                         {
-                            var qrCodeArticleProductListGroup = qrCodeList.GroupBy(x => x.QrCodeID).Select(g => new { QrCodeID = g.Key, TotalCount = g.Count() });
+                            var qrCodeArticleProductListGroup = qrCodeArticleList.GroupBy(x => x.QrCodeID).Select(g => new { QrCodeID = g.Key, TotalCount = g.Count() });
                             var TopQrCodeArticleProductList = qrCodeArticleProductListGroup.OrderByDescending(m => m.TotalCount).Take(PageCount).ToList();
                             if (TopQrCodeArticleProductList != null && TopQrCodeArticleProductList.Count > 0)
                             {

@@ -64,13 +64,11 @@ namespace IXVATO.API.Services
                 retrunVisitor.key = "Returning visitors";
                 retrunVisitor.color = "#348fe2";
 
-                // The bounds are exclusive on both ends. PreDate is midnight of the day before
-                // StartDate and NextDate is midnight of the day after EndDate. So the query takes
-                // everything after that first midnight and before the second. For a single day D
-                // this means any scan later than midnight of D-1 and earlier than midnight of D+1.
-                // The per-day loops below filter again by calendar day, so only the totals and the
-                // country, OS and vendor figures see the wider window.
-                var _qrCodeScanHistoryList = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID && m.IsMobileAPP == false && m.ScanDate > PreDate && m.ScanDate < NextDate);
+                // The bounds are exclusive on both ends. PreDate is the day before StartDate and
+                // NextDate the day after EndDate, compared with the date of each scan, so the
+                // query takes the scans of StartDate through EndDate. The per-day loops below
+                // filter again by calendar day.
+                var _qrCodeScanHistoryList = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID && m.IsMobileAPP == false && m.ScanDate.Date > PreDate && m.ScanDate.Date < NextDate);
                 // Sorting by ScanDate makes every later in-memory grouping and Distinct follow
                 // chronological first appearance. The Take(PageCount) calls therefore keep the
                 // earliest-seen codes and countries. Changing this order changes which items

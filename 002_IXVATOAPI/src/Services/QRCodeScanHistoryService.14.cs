@@ -29,9 +29,9 @@ namespace IXVATO.API.Services
                 // into an empty list.
                 DateTime dtStartDate = Convert.ToDateTime(StartDate);
                 DateTime dtEndDate = Convert.ToDateTime(EndDate);
-                // The window bounds are whole days: midnight starting the day before StartDate,
-                // and midnight starting the day after EndDate. Both comparisons in the filter
-                // below are strict, so a scan stamped exactly at either midnight is left out.
+                // The window bounds are whole days: the day before StartDate and the day after
+                // EndDate. Both comparisons in the filter below are strict and take the date of
+                // the scan, so the scans of StartDate through EndDate are kept.
                 DateTime PreDate = Convert.ToDateTime(StartDate).Date.AddDays(-1).Date;
                 DateTime NextDate = Convert.ToDateTime(EndDate).Date.AddDays(1).Date;
 
@@ -39,7 +39,7 @@ namespace IXVATO.API.Services
                 // Only non-deleted, non-mobile scans of this company within the window are kept.
                 // This query is deferred, so nothing is read from MongoDB until a branch below
                 // calls ToList. Each branch adds its own filter on top of the ordered query.
-                var applicationDBContext = _qrCodeScan.AsQueryable().Where(x => x.IsDeleted == false && x.ProductUserCompanyID == userCompanyID && x.IsMobileAPP == false && x.ScanDate > PreDate && x.ScanDate < NextDate).OrderBy(m => m.ScanDate).AsQueryable();
+                var applicationDBContext = _qrCodeScan.AsQueryable().Where(x => x.IsDeleted == false && x.ProductUserCompanyID == userCompanyID && x.IsMobileAPP == false && x.ScanDate.Date > PreDate && x.ScanDate.Date < NextDate).OrderBy(m => m.ScanDate).AsQueryable();
                 // An empty ProductId selects the all-products path, and ProductVariantId is then
                 // ignored.
                 if (!string.IsNullOrEmpty(ProductId))

@@ -29,8 +29,7 @@ namespace IXVATO.API.Services
                 DateTime dtstartDate = Convert.ToDateTime(StartDate);
                 DateTime dtEndDate = Convert.ToDateTime(EndDate);
                 // The scan filter uses strict bounds on whole-day values. With start day D and end
-                // day E, ScanDate must be after midnight opening day D-1 and before midnight
-                // opening day E+1. A null StartDate converts to DateTime.MinValue, and AddDays(-1)
+                // day E, the date of ScanDate must be after day D-1 and before day E+1. A null StartDate converts to DateTime.MinValue, and AddDays(-1)
                 // on that value throws, which also ends in an empty list.
                 DateTime dtPreviousDate = Convert.ToDateTime(StartDate).Date.AddDays(-1).Date;
                 // The time part of EndDate is dropped before adding a day, so every scan on the
@@ -53,15 +52,13 @@ namespace IXVATO.API.Services
                         // its own request to the database, so the filters here apply to every
                         // branch. Scans from the mobile app, deleted scans and scans of other user
                         // companies never count.
-                        IQueryable<QRCodeScanHistory> objDetails = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID && m.IsMobileAPP == false && m.ScanDate > dtPreviousDate && m.ScanDate < dtNextDate).OrderBy(m => m.ScanDate);
+                        IQueryable<QRCodeScanHistory> objDetails = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID && m.IsMobileAPP == false && m.ScanDate.Date > dtPreviousDate && m.ScanDate.Date < dtNextDate).OrderBy(m => m.ScanDate);
                         // Only the first matching vendor file is used, and no ordering is given,
                         // so which one is picked is up to the database when several match. With no
                         // match, VendorLogo is set to an empty string further down.
                         FileUpload objVendorImage = _fileUpload.AsQueryable().Where(x => x.UserCompanyID == vendor.UserCompanyID && x.TargetID == vendor._id && x.FileType == "vendor" && x.IsDeleted == false).FirstOrDefault();
-                        // This path is declared once, outside every loop, and only assigned when
-                        // an image is found. An item with no image therefore reports the path left
-                        // by an earlier item in the same call, or an empty string if there is
-                        // none.
+                        // This path is emptied for each ranked code and only assigned when an image
+                        // is found, so an item with no image reports an empty string.
                         string stringProductImagepath = "";
                         // There are three modes. With a product and a variant, only that variant's
                         // codes and the product's own codes count. With a product and no variant,
@@ -88,11 +85,10 @@ namespace IXVATO.API.Services
                                     {
                                         foreach (var item in groupedScans)
                                         {
-                                            // This query only accepts variant codes. The
-                                            // productqrcode branch further down can never run in
-                                            // this mode, so scans of the product's own code are
-                                            // never counted when a variant is given.
-                                            var objQRCodeResourceDetail = _qrCodeResource.AsQueryable().Where(m => m._id == item.QrCodeID && m.IsDeleted == false && m.VendorId == vendor._id && (m.TargetType.ToLower() == "productqrcodeattributes")).FirstOrDefault();
+                                            stringProductImagepath = "";
+                                            // Both resource types are accepted here, so the
+                                            // product's own codes count beside the variant's.
+                                            var objQRCodeResourceDetail = _qrCodeResource.AsQueryable().Where(m => m._id == item.QrCodeID && m.IsDeleted == false && m.VendorId == vendor._id && (m.TargetType.ToLower() == "productqrcodeattributes" || m.TargetType.ToLower() == "productqrcode")).FirstOrDefault();
                                             if (objQRCodeResourceDetail != null && !string.IsNullOrEmpty(objQRCodeResourceDetail._id))
                                             {
                                                 // The query above compares TargetType in lower case,
@@ -235,10 +231,7 @@ namespace IXVATO.API.Services
                                                 }
                                                 else if (objQRCodeResourceDetail.TargetType == "productqrcode")
                                                 {
-                                                    // In the product-with-variant mode this branch is
-                                                    // never reached, since the query above only returns
-                                                    // variant resources. The checks are kept the same as
-                                                    // in the other modes.
+                                                    // The checks are kept the same as in the other modes.
                                                     if (!string.IsNullOrEmpty(objQRCodeResourceDetail.TargetID))
                                                     {
                                                         if (objQRCodeResourceDetail.TargetID == ProductId)
@@ -327,6 +320,7 @@ namespace IXVATO.API.Services
                                         {
                                             foreach (var item in groupedScans)
                                             {
+                                                stringProductImagepath = "";
                                                 // Both resource types are accepted here. The
                                                 // branches below compare TargetType in lower case,
                                                 // so casing does not cause a resource to be skipped
@@ -511,6 +505,7 @@ namespace IXVATO.API.Services
                             {
                                 foreach (var item in groupedScans)
                                 {
+                                    stringProductImagepath = "";
                                     // The lookup limits results to this vendor. A top-ranked code
                                     // that belongs to another vendor uses up a place but adds no
                                     // row.

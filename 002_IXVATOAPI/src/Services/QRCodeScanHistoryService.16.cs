@@ -67,7 +67,7 @@ namespace IXVATO.API.Services
                                                                     where m.IsDeleted == false
                                                                     && m.ProductUserCompanyID == userCompanyID
                                                                     && m.IsMobileAPP == false
-                                                                   && m.ScanDate > PreDate && m.ScanDate < NextDate
+                                                                   && m.ScanDate.Date > PreDate && m.ScanDate.Date < NextDate
 
                                                                    select m);
 

@@ -32,17 +32,16 @@ namespace IXVATO.API.Services
 
                 IQueryable<QRCodeScanHistory> ListQRCodeScanHistory1;
 
-                // The bounds are widened by one whole day on each side and compared strictly, so
-                // every scan on the start or end date is included whatever its time of day. For
-                // example, 2024-03-01 to 2024-03-05 keeps scans with ScanDate > 2024-02-29 00:00
-                // and < 2024-03-06 00:00. A scan at 00:00 exactly on the day before the start
-                // falls outside, while one at 00:30 that day falls inside.
+                // The bounds are widened by one whole day on each side and compared strictly with
+                // the date of each scan, so every scan on the start or end date is included
+                // whatever its time of day. For example, 2024-03-01 to 2024-03-05 keeps scans
+                // whose date is after 2024-02-29 and before 2024-03-06.
                 DateTime PreDate = Convert.ToDateTime(StartDate).Date.AddDays(-1);
                 DateTime NextDate = Convert.ToDateTime(EndDate).Date.AddDays(1);
                 // Only non-deleted scans of this company's QR codes that were not flagged as
                 // coming from the mobile app are counted. Everything after this point narrows this
                 // query.
-                ListQRCodeScanHistory1 = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID && m.IsMobileAPP == false && m.ScanDate > PreDate && m.ScanDate < NextDate);
+                ListQRCodeScanHistory1 = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID && m.IsMobileAPP == false && m.ScanDate.Date > PreDate && m.ScanDate.Date < NextDate);
 
                 // Without a country nothing is queried further and the result is always empty,
                 // even if products were scanned.

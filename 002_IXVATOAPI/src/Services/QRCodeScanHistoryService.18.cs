@@ -37,7 +37,7 @@ namespace IXVATO.API.Services
                 // This stays a deferred Mongo query. Count() below runs it once on the server, and
                 // each later ToList runs it again with extra filters. Only web scans of the
                 // caller's company that are not deleted are included.
-                IQueryable<QRCodeScanHistory> getScanHistoryInfo = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.IsMobileAPP == false && m.ProductUserCompanyID == userCompanyID && m.ScanDate > preDate && m.ScanDate < nextDate);
+                IQueryable<QRCodeScanHistory> getScanHistoryInfo = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.IsMobileAPP == false && m.ProductUserCompanyID == userCompanyID && m.ScanDate.Date > preDate && m.ScanDate.Date < nextDate);
 
                 getScanHistoryInfo = getScanHistoryInfo.AsQueryable().OrderBy(m => m.ScanDate);
                 // With no scans in the window every list stays empty and every total stays 0, but

@@ -40,12 +40,12 @@ namespace IXVATO.API.Services
                 if (!String.IsNullOrEmpty(userid))
                 {
                     scantable = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userid
-                    && m.IsMobileAPP == false && m.ScanDate > PreDate && m.ScanDate < NextDate);
+                    && m.IsMobileAPP == false && m.ScanDate.Date > PreDate && m.ScanDate.Date < NextDate);
                 }
                 else
                 {
                     scantable = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID
-                            && m.IsMobileAPP == false && m.ScanDate > PreDate && m.ScanDate < NextDate);
+                            && m.IsMobileAPP == false && m.ScanDate.Date > PreDate && m.ScanDate.Date < NextDate);
                 }
                 // Grouping by QrCodeID below does not depend on this ordering.
                 scantable = scantable.AsQueryable().OrderBy(m => m.ScanDate);

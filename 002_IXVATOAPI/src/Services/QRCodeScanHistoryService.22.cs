@@ -44,7 +44,7 @@ namespace IXVATO.API.Services
                             // Company and target filters run in the database; the date window is
                             // applied afterwards in memory.
                             var personalqrScanDetail = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID && m.IsMobileAPP == false && m.TargetID == qrCodeResourceDetail._id).ToList();
-                            var qrScanDetail = personalqrScanDetail.Where(m => m.ScanDate > PreDate && m.ScanDate < NextDate).OrderBy(m => m.ScanDate).ToList();
+                            var qrScanDetail = personalqrScanDetail.Where(m => m.ScanDate.Date > PreDate && m.ScanDate.Date < NextDate).OrderBy(m => m.ScanDate).ToList();
                             if (qrScanDetail != null && qrScanDetail.Count > 0)
                             {
                                 var categoryScanDetail = _category.AsQueryable().Where(m => m.IsDeleted == false && m._id == CategoryID && m.IsMobileAPP == false).FirstOrDefault();
@@ -137,7 +137,7 @@ namespace IXVATO.API.Services
                         if (personalQrScandetail != null && personalQrScandetail.Count > 0)
                         {
                             // Same whole-day window as above, applied in memory.
-                            var qrScanDetail = personalQrScandetail.Where(m => m.ScanDate > PreDate && m.ScanDate < NextDate).OrderBy(m => m.ScanDate).ToList();
+                            var qrScanDetail = personalQrScandetail.Where(m => m.ScanDate.Date > PreDate && m.ScanDate.Date < NextDate).OrderBy(m => m.ScanDate).ToList();
                             if (qrScanDetail != null && qrScanDetail.Count > 0)
                             {
                                 // Same per-code count and PageCount cut as in the single-code

@@ -45,13 +45,13 @@ namespace IXVATO.API.Services
                 if (!string.IsNullOrEmpty(userid))
                 {
                     execUp = (from m in _qrCodeScan.AsQueryable()
-                              where m.IsDeleted == false && m.ProductUserCompanyID == userid && m.IsMobileAPP == false && m.ScanDate > preDate && m.ScanDate < nextDate
+                              where m.IsDeleted == false && m.ProductUserCompanyID == userid && m.IsMobileAPP == false && m.ScanDate.Date > preDate && m.ScanDate.Date < nextDate
                               select m);
                 }
                 else
                 {
                     execUp = (from m in _qrCodeScan.AsQueryable()
-                              where m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID && m.IsMobileAPP == false && m.ScanDate > preDate && m.ScanDate < nextDate
+                              where m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID && m.IsMobileAPP == false && m.ScanDate.Date > preDate && m.ScanDate.Date < nextDate
                               select m);
                 }
                 // execUp stays a deferred MongoDB query. Every later Count, Where or group runs it
@@ -152,14 +152,12 @@ namespace IXVATO.API.Services
                                 {
                                     QrCodeScanHistoryTimeValue newValue = new QrCodeScanHistoryTimeValue();
                                     newValue.x = previousSeconds.Split('.').FirstOrDefault() + "000";
-                                    // Here y counts codes rather than scans. For counts 1, 1 and 3
-                                    // this gives new = 2 and returning = 1, unlike the sums used
-                                    // for the day's own point.
-                                    newValue.y = dayCodeCounts.Where(m => m.Value == 1).Count();
+                                    // Here y sums the scans as for the day's own point.
+                                    newValue.y = dayCodeCounts.Where(m => m.Value == 1).Sum(x => x.Value);
                                     newVisitors.values.Add(newValue);
                                     QrCodeScanHistoryTimeValue returningValue = new QrCodeScanHistoryTimeValue();
                                     returningValue.x = previousSeconds.Split('.').FirstOrDefault() + "000";
-                                    returningValue.y = dayCodeCounts.Where(m => m.Value > 1).Count();
+                                    returningValue.y = dayCodeCounts.Where(m => m.Value > 1).Sum(x => x.Value);
                                     returningVisitors.values.Add(returningValue);
                                 }
                             }

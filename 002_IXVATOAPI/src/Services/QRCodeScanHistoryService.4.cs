@@ -24,11 +24,11 @@ namespace IXVATO.API.Services
 					// either value is compared against ProductUserCompanyID.
 					if (!string.IsNullOrEmpty(userid))
 					{
-						QRCodeScanList = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userid && m.IsMobileAPP == false && m.ScanDate > PreDate && m.ScanDate < NextDate);
+						QRCodeScanList = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userid && m.IsMobileAPP == false && m.ScanDate.Date > PreDate && m.ScanDate.Date < NextDate);
 					}
 					else
 					{
-						QRCodeScanList = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID && m.IsMobileAPP == false && m.ScanDate > PreDate && m.ScanDate < NextDate);
+						QRCodeScanList = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID && m.IsMobileAPP == false && m.ScanDate.Date > PreDate && m.ScanDate.Date < NextDate);
 					}
 
 					// Countries are compared ignoring case; scans with a null or empty Country are

@@ -37,11 +37,11 @@ namespace IXVATO.API.Services
                     // against ProductUserCompanyID.
                     if (!string.IsNullOrEmpty(userid))
                     {
-                        response = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userid && m.IsMobileAPP== false && m.ScanDate > PreDate && m.ScanDate < NextDate);
+                        response = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userid && m.IsMobileAPP== false && m.ScanDate.Date > PreDate && m.ScanDate.Date < NextDate);
                     }
                     else
                     {
-                        response = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID && m.IsMobileAPP == false && m.ScanDate > PreDate && m.ScanDate < NextDate);
+                        response = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID && m.IsMobileAPP == false && m.ScanDate.Date > PreDate && m.ScanDate.Date < NextDate);
                     }
                     
                     // Country is compared case-insensitively, and scans with a null or empty

@@ -29,13 +29,13 @@ namespace IXVATO.API.Services
                     {
                         ScanDetail = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userid 
                         && m.IsMobileAPP == false
-                        && m.ScanDate > PreDate && m.ScanDate < NextDate);
+                        && m.ScanDate.Date > PreDate && m.ScanDate.Date < NextDate);
                     }
                     else
                     {
                         ScanDetail = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID 
                         && m.IsMobileAPP == false
-                        && m.ScanDate > PreDate && m.ScanDate < NextDate);
+                        && m.ScanDate.Date > PreDate && m.ScanDate.Date < NextDate);
                     }
 
                     ScanDetail = ScanDetail.AsQueryable().OrderBy(m => m.ScanDate);

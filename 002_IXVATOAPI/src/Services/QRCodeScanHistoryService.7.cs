@@ -45,11 +45,11 @@ namespace IXVATO.API.Services
 
                             // Only web scans are counted; scans flagged as coming from the mobile
                             // app are left out.
-                            PagingData = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == queryparams2.queryparams.userid && m.IsMobileAPP == false && m.ScanDate > queryparams2.PreDate && m.ScanDate < queryparams2.NextDate);
+                            PagingData = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == queryparams2.queryparams.userid && m.IsMobileAPP == false && m.ScanDate.Date > queryparams2.PreDate && m.ScanDate.Date < queryparams2.NextDate);
                         }
                         else
                         {
-                            PagingData = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == queryparams2.queryparams.userCompanyID && m.IsMobileAPP == false && m.ScanDate > queryparams2.PreDate && m.ScanDate < queryparams2.NextDate);
+                            PagingData = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == queryparams2.queryparams.userCompanyID && m.IsMobileAPP == false && m.ScanDate.Date > queryparams2.PreDate && m.ScanDate.Date < queryparams2.NextDate);
                         }
                         // This ordering has no effect on the grouped totals; the busiest-first
                         // order comes from the sort on TotalCount below.

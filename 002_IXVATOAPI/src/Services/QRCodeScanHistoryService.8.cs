@@ -68,7 +68,7 @@ namespace IXVATO.API.Services
                 ReportTime2.color = "#348fe2";
 
                 //Get QR Scan History List
-                var QRCodeScanList = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.IsMobileAPP == false && m.ProductUserCompanyID==userCompanyID&& m.ScanDate > PreDate.Date && m.ScanDate < NextDate.Date).AsQueryable();
+                var QRCodeScanList = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.IsMobileAPP == false && m.ProductUserCompanyID==userCompanyID&& m.ScanDate.Date > PreDate.Date && m.ScanDate.Date < NextDate.Date).AsQueryable();
                 // Sorting by ScanDate sets the order of first appearance later on. Distinct keeps
                 // that order, so Take(PageCount) on countries keeps the countries seen earliest,
                 // not the busiest ones.

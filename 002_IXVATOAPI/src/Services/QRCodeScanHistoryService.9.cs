@@ -37,9 +37,9 @@ namespace IXVATO.API.Services
                 // ends in the empty result from the catch block. The start is moved back one whole
                 // day and truncated to midnight.
                 DateTime adjustedStartDate = Convert.ToDateTime(StartDate).Date.AddDays(-1).Date;
-                // The end is moved forward one whole day and truncated to midnight. With the
-                // strict comparisons below, a scan at exactly midnight on either widened bound is
-                // excluded, while every later or earlier instant inside them is kept.
+                // The end is moved forward one whole day and truncated to midnight. The strict
+                // comparisons below take the date of each scan, so every scan from the start day
+                // through the end day is kept.
                 DateTime adjustedEndDate = Convert.ToDateTime(EndDate).Date.AddDays(1).Date;
 
                 // All matching scans for the company are loaded into memory in one query, and
@@ -47,7 +47,7 @@ namespace IXVATO.API.Services
                 // soft-deleted scans never count toward the report. Ordering by ScanDate does not
                 // affect the ranking, because the ranking comes from grouped counts.
                 var sampleData = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID && m.IsMobileAPP == false
-                     && m.ScanDate > adjustedStartDate && m.ScanDate < adjustedEndDate
+                     && m.ScanDate.Date > adjustedStartDate && m.ScanDate.Date < adjustedEndDate
                       ).OrderBy(m => m.ScanDate).ToList();
 
 

@@ -36,16 +36,16 @@ namespace IXVATO.API.Services
                     _qrcodeScanHist = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false
                     && m.ProductUserCompanyID == userid
                     && m.IsMobileAPP == false
-                    && m.ScanDate > PreDate
-                    && m.ScanDate < NextDate);
+                    && m.ScanDate.Date > PreDate
+                    && m.ScanDate.Date < NextDate);
                 }
                 else
                 {
                     _qrcodeScanHist = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false
                     && m.ProductUserCompanyID == productUserCompanyIDs
                     && m.IsMobileAPP == false
-                    && m.ScanDate > PreDate
-                    && m.ScanDate < NextDate);
+                    && m.ScanDate.Date > PreDate
+                    && m.ScanDate.Date < NextDate);
                 }
                 _qrcodeScanHist = _qrcodeScanHist.AsQueryable().OrderBy(m => m.ScanDate);
                 if (!string.IsNullOrEmpty(CategoryIDs))

@@ -119,8 +119,9 @@ namespace IXVATO.API.Services
                             obj.PackagesID = item._id;
                             obj.PackageName = item.PackageName;
                             obj.IsWeb = item.IsWeb;
+                            obj.IsMonthly = item.IsMonthly;
                             // The count is a server-side count of paid subscription records with
-                            // no date or activity filter. IsMonthly is not copied in this branch.
+                            // no date or activity filter.
                             obj.ActiveTotalUser = _userPackage.Find(x => x.PaymentStatus.ToLower() == "paid" && x.SystemPackageId == item._id).Count();
 
                             superadminPackageslist.Add(obj);
