@@ -226,7 +226,7 @@ namespace IXVATO.API.Tests
             // Without a usable package nothing is deleted.
             await EndTrial(client, company);
             Assert.False((await Delete(client, A + $"Delete?id={lamp}")).GetBoolean());
-            await Delete(client, A + "MultipleDelete", new[] { chair, stool });
+            Assert.False((await Delete(client, A + "MultipleDelete", new[] { chair, stool })).GetBoolean());
             Assert.False((await Delete(client, S + $"Delete?id={segment}")).GetBoolean());
             Assert.Equal((false, false, false, false), (Deleted("ArticleProduct", lamp), Deleted("ArticleProduct", chair), Deleted("ArticleProductSegment", segment), Deleted("FileUpload", Files(lamp)[0]["_id"].ToString())));
 
@@ -421,6 +421,8 @@ namespace IXVATO.API.Tests
             var updated = await Put(app, A + $"AppUpdate?id={kettleId}", new { _id = kettleId, UserCompanyID = user, ArticleName = "Kettle Pro", IsMyWishList = true });
             Assert.Equal(("Kettle Pro", "UnSubCategorised", category), (Str(updated, "articleName"), Str(updated.GetProperty("subCategoryDetail"), "name"), Str(updated.GetProperty("subCategoryDetail"), "parentID")));
             Assert.Equal("Success", Str(await Put(app, A + $"AppUpdateIsWishList?id={kettleId}", new { _id = kettleId, UserCompanyID = user, IsMyWishList = false }), "responseType"));
+            string missing = NewId();
+            Assert.Equal("Error", Str(await Put(app, A + $"AppUpdateIsWishList?id={missing}", new { _id = missing, UserCompanyID = user, IsMyWishList = true }), "responseType"));
             Assert.Empty(Names(await Get(app, A + "AppGetAllWishList")));
 
             // Removing items needs a paid package.
@@ -482,6 +484,12 @@ namespace IXVATO.API.Tests
             string segment = Id(await Post(owner, S + "Create", new { ArticleID = item, Title = "Manual" }));
             await Link(owner, ownerId, segment, "guide");
             await Upload(owner, item, "articleimage", "espresso image");
+            await Post(owner, "api/Attribute/SaveAttributeCombination", new
+            {
+                UserCompanyID = ownerId, ArticleID = item,
+                AttributeMappingList = new[] { new { name = "Colour", otherList = new[] { "Red", "Blue" } }, new { name = "Size", otherList = new[] { "S" } } },
+                AttributeCombinationList = new[] { new { AttributeValue1 = "Red", AttributeValue2 = "S" }, new { AttributeValue1 = "Blue", AttributeValue2 = "S" } },
+            });
 
             var copied = await Get(me, A + $"AppGenerateArticleProductByID?articleProductID={item}");
             Assert.Equal("Success", Str(copied, "responseType"));
@@ -494,6 +502,12 @@ namespace IXVATO.API.Tests
             Assert.Equal("Manual", Str(mySegment, "title"));
             Assert.Equal(new[] { ("guide", myId) }, Collection("ExternalLink").Find(new BsonDocument("ArticleSegmentID", Id(mySegment))).ToList().Select(l => (l["Name"].AsString, l["UserCompanyID"].AsString)));
             Assert.Equal(new[] { ("articleimage", myId) }, Files(mine).Select(f => (f["FileType"].AsString, f["UserCompanyID"].AsString)));
+            Assert.Equal("espresso image", await Blob(Files(mine).Single()["FilePath"].AsString));
+            // Each copied attribute keeps its own values; the variants are copied once.
+            var values = Collection("AttributeValue").Find(new BsonDocument("ArticleID", mine)).ToList();
+            var attributes = Collection("ArticleProductAttribute").Find(new BsonDocument("ArticleID", mine)).ToList().ToDictionary(a => a["_id"].ToString(), a => a["AttributeName"].AsString);
+            Assert.Equal(new[] { "Colour:Blue", "Colour:Red", "Size:S" }, values.Select(v => attributes[v["AttributeID"].AsString] + ":" + v["Value"].AsString).OrderBy(v => v));
+            Assert.Equal(2, Collection("AttributeValueMapping").CountDocuments(new BsonDocument("ArticleID", mine)));
 
             Assert.Equal("Sorry! Old article Product Detail is Not Found.", Str(await Get(me, A + $"AppGenerateArticleProductByID?articleProductID={NewId()}"), "message"));
         }

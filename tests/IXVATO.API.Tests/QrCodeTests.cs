@@ -255,6 +255,9 @@ namespace IXVATO.API.Tests
             var all = (await Get(client, R + $"GetAllQrcodeList?ProductID={product}")).Value.EnumerateArray().ToList();
             Assert.Equal(new[] { Id(expiring), Id(made), Id(article) }, all.Select(Id));
             Assert.Equal(new[] { 1, 2, 3 }, all.Select(e => e.GetProperty("sr").GetInt32()));
+            // Shown as the caller's own only to the company that owns them.
+            Assert.All(all, e => Assert.True(e.GetProperty("isshow").GetBoolean()));
+            Assert.All((await Get((await Company()).client, R + $"GetAllQrcodeList?ProductID={product}")).Value.EnumerateArray(), e => Assert.False(e.GetProperty("isshow").GetBoolean()));
             Assert.Equal(new[] { "B-1", "B-2" }, (await Get(client, R + $"GetallQrcodeBatchnumber?ProductID={product}")).Value.EnumerateArray().Select(e => Str(e, "batchnumber")).OrderBy(b => b));
         }
 
@@ -317,6 +320,12 @@ namespace IXVATO.API.Tests
             var shop = Docs("QrCodeResource", "Name", "Shop").Single(d => d["UserCompanyID"] == company);
             Assert.Equal(("Url", "Retail", "Stores", true), (shop["QrCodeTypeDetail"]["Name"].AsString, shop["CategoryDetail"]["Name"].AsString, shop["SubCategoryDetail"]["Name"].AsString, shop["IsCategoryStatic"].AsBoolean));
             Assert.Equal(shop["CategoryID"].AsString, shop["SubCategoryDetail"]["ParentID"].AsString);
+            Assert.Equal("PersonalQrCode", shop["TargetType"].AsString);
+
+            // A calendar sheet's codes get the shipped Calendar type.
+            await Import(client, "calender", Sheet("QrCode_Name|QrCode_Event_Name|Start_Date|End_Date|Location|QrCode_Desctiption|Is_All_Day_Event|Category_Name|Sub_Category_Name|Is_Category_Static|Total_Scan",
+                "Fair|Spring fair|2025-03-01|2025-03-02|Berlin|stands|true|Events|Fairs|static|0"));
+            Assert.Equal("Calendar", Docs("QrCodeResource", "Name", "Fair").Single(d => d["UserCompanyID"] == company)["QrCodeTypeDetail"]["Name"].AsString);
 
             var text = (await Import(client, "text", Sheet("QrCode_Name|QrCode_Desctiption|Category_Name|Sub_Category_Name|Is_Category_Static|Total_Scan",
                 "Memo|hello world|Notes|Misc|dynamic|2", "Blank|no scans|Notes|Misc|dynamic|"))).Value;
@@ -438,7 +447,11 @@ namespace IXVATO.API.Tests
             string before = Str(await Put(client, R + $"UpdateQrcodestring?id={dynamicId}", new { _id = dynamicId, TargetID = dynamicId }), "codeString");
             string staticId = Id(await CreatePersonal(client, company, "Text", "Static", isStatic: true));
             await Put(client, R + $"UpdateQrcodestring?id={staticId}", new { _id = staticId, TargetID = staticId, CodeString = "TEXT:Static" });
+            string productCode = Id(await Post(client, R + "CreateQrcodestringproduct", new { UserCompanyID = company, TargetType = "ProductQrCode", TargetID = await Article(client, "Soap") }));
             Assert.True((await Get(client, "api/ShortUrl/get/databaseupdate")).Value.GetBoolean());
+            // A product's code keeps pointing at the code itself, as when it was made.
+            var productLink = await ShortLink(client, Doc("QrCodeResource", productCode)["CodeString"].AsString);
+            Assert.Equal((productCode, true), (Str(productLink, "mapId"), Str(productLink, "longUrl").Contains($"mapId={productCode}&")));
             string after = Doc("QrCodeResource", dynamicId)["CodeString"].AsString;
             Assert.NotEqual(before, after);
             Assert.Equal(dynamicId, Str(await ShortLink(client, after), "mapId"));

@@ -278,11 +278,12 @@ namespace IXVATO.API.Tests
             Assert.Equal(3, Count(await client.GetFromJsonAsync<JsonElement>(cities), "productName", "Chair"));
             Assert.Equal(1, Count(await client.GetFromJsonAsync<JsonElement>($"{cities}&ProductId={c.Table}&ProductVariantId={c.Red}"), "productName", "Red"));
 
-            // A product's variant is not an article's: the article label report leaves it out.
-            Assert.Empty((await client.GetFromJsonAsync<JsonElement>($"{Scans}/ArticleLabelWiseReportScansDetails?{CatalogRange}&LabelID={c.Acme}")).EnumerateArray());
             // An article is not a product: its id gives an empty product report.
             var article = await Catalog(client, company, isProduct: false);
             Assert.Equal("", (await client.GetFromJsonAsync<JsonElement>($"{report}&ProductId={article.Table}")).GetProperty("productId").GetString());
+            // A product's variant is not an article's: with an article scanned too, the article label report leaves it out.
+            await ScanOn(client, article.TableCode, new DateTime(2024, 5, 6), "Berlin", "Germany");
+            Assert.Empty((await client.GetFromJsonAsync<JsonElement>($"{Scans}/ArticleLabelWiseReportScansDetails?{CatalogRange}&LabelID={c.Acme}")).EnumerateArray());
         }
 
         [Fact]

@@ -1140,8 +1140,7 @@ namespace IXVATO.API.Controllers
                     bool Result = false;
                     foreach (var item in id)
                     {
-                        await _articleProductService.DeleteArticleProduct(item, Convert.ToString(Request.Headers["userCompanyID"]));
-                        Result = true;
+                        Result = await _articleProductService.DeleteArticleProduct(item, Convert.ToString(Request.Headers["userCompanyID"]));
                     }
 
                     return Ok(Result);
@@ -2446,7 +2445,7 @@ namespace IXVATO.API.Controllers
             {
                 ArticleProduct objArticle = _mapper.Map<ArticleProduct>(objArticleProduct);
                 ArticleProduct objUpdateArticleProduct = _articleProductService.AppUpdateArticleProductIsWishList(objArticle);
-                if (objUpdateArticleProduct != null)
+                if (objUpdateArticleProduct != null && !string.IsNullOrEmpty(objUpdateArticleProduct._id))
                 {
                     objResponseModel._id = objUpdateArticleProduct._id;
                     objResponseModel.ResponseType = "Success";
@@ -2577,43 +2576,17 @@ namespace IXVATO.API.Controllers
             {
                 if (model != null && model.Count > 0)
                 {
-                    #region Stored File In Folder
+                    #region Copied File In Blob Storage
 
-                    string uploadFolder = _environment.WebRootPath + "\\FilesUpload\\";
                     foreach (var item in model)
                     {
-                        string uniqueFileName = Guid.NewGuid().ToString() + item.FileExtension;
-                        string copyFrom = uploadFolder + item.FileName;
-                        string copyTo = uploadFolder + uniqueFileName;
-                        FileStream fsNew = null;
-                        FileStream fsDel = null;
-                        try
-                        {
-                            fsNew = new FileStream(copyFrom, FileMode.Open, FileAccess.ReadWrite);
-                            fsDel = new FileStream(copyTo, FileMode.Create, FileAccess.ReadWrite);
-
-                            int bufferSize = 5242880; // 5 MB
-                            byte[] buffer = new Byte[bufferSize];
-                            int bytesRead = 0;
-                            while ((bytesRead = fsNew.Read(buffer, 0, bufferSize)) > 0)
-                                fsDel.Write(buffer, 0, bytesRead);
-                        }
-                        catch (Exception ex)
-                        {
-                        }
-                        finally
-                        {
-                            if (fsNew != null)
-                                fsNew.Close();
-                            if (fsDel != null)
-                                fsDel.Close();
-                        }
+                        string fileid = BlobFileAsynccpoypaste(item.FilePath).GetAwaiter().GetResult();
 
                         item._id = null;
                         item.UserCompanyID = userCompanyID;
                         item.TargetID = TargetID;
-                        item.FileName = uniqueFileName;
-                        item.FilePath = "/FilesUpload/" + uniqueFileName;
+                        item.FileName = fileid;
+                        item.FilePath = fileid;
                         item.IsDeleted = false;
                         item.CreatedDate = DateTime.Now;
                         item.CreatedBy = userCompanyID;

@@ -1084,7 +1084,7 @@ namespace IXVATO.API.Controllers
                                             QrCodeResource qrCodeResource = new QrCodeResource();
                                             qrCodeResource.UserCompanyID = Convert.ToString(Request.Headers["userCompanyID"]);
                                             qrCodeResource.Name = qrCodeName;
-                                            qrCodeResource.QrCodeType = QrCodeType;
+                                            qrCodeResource.QrCodeType = "Calendar";
                                             qrCodeResource.Subject = qrCodeEventName;
                                             if (!string.IsNullOrEmpty(startDate))
                                             {
@@ -1516,6 +1516,8 @@ namespace IXVATO.API.Controllers
 
                                 if (qrCodeResources.Count > 0)
                                 {
+                                    // Imported codes are personal codes, as the personal-code create makes them.
+                                    qrCodeResources.ForEach(q => q.TargetType = "PersonalQrCode");
                                     iresult = _qrCodeResourceService.ImportQrCodeDetail(qrCodeResources);
                                     iresult.InsertedRecords = qrCodeResources.Count;
                                     iresult.SkipRecords = skipCount;
@@ -1618,7 +1620,7 @@ namespace IXVATO.API.Controllers
                     var obj_Product = _articleProductService.GetArticleProductByID(ProductID,Convert.ToString(Request.Headers["userCompanyID"]));
                     foreach (var QRcode in obj_QR)
                     {
-                        if(QRcode.UserCompanyID== QRcode.UserCompanyID)
+                        if(QRcode.UserCompanyID== Convert.ToString(Request.Headers["userCompanyID"]))
                         {
                             QRcode.isshow = true;
                         }

@@ -74,6 +74,10 @@ namespace IXVATO.API.Services
                             {
                                 foreach (var item in articleProductAttributeData)
                                 {
+                                    // Values are found by the source attribute id, so they are read
+                                    // before the id is cleared below.
+                                    var filterAttributeValue = Builders<AttributeValue>.Filter.Where(x => x.IsDeleted == false && x.ArticleID == oldArticleProductID && x.AttributeID == item._id);
+                                    var articleValueList = _attributeValue.Find(filterAttributeValue).ToList().OrderBy(x => x.CreatedDate).ToList();
                                     // Clearing _id makes InsertOne add a new document instead of
                                     // colliding with the source attribute. The loaded object is
                                     // reused as the copy, so the source record in the collection
@@ -88,11 +92,6 @@ namespace IXVATO.API.Services
                                     item.UpdatedDate = DateTime.Now;
                                     _articleProductAttribute.InsertOne(item);
 
-                                    // Values are found by the source article id, not by the source
-                                    // attribute id, and this lookup runs again for every copied
-                                    // attribute.
-                                    var filterAttributeValue = Builders<AttributeValue>.Filter.Where(x => x.IsDeleted == false && x.ArticleID == oldArticleProductID);
-                                    var articleValueList = _attributeValue.Find(filterAttributeValue).ToList().OrderBy(x => x.CreatedDate).ToList();
                                     //attribute value
                                     if (articleValueList != null && articleValueList.Count > 0)
                                     {
@@ -110,23 +109,22 @@ namespace IXVATO.API.Services
                                             _attributeValue.InsertOne(articleValue);
                                         }
                                     }
+                                }
 
-                                    // Mappings are looked up by the source article id, and this
-                                    // lookup also runs once per copied attribute.
-                                    var filterAttributeMap = Builders<AttributeValueMapping>.Filter.Where(x => x.IsDeleted == false && x.ArticleID == oldArticleProductID);
-                                    var attributeValueMappingList = _attributeValueMap.Find(filterAttributeMap).ToList().OrderBy(x => x.CreatedDate).ToList();
-                                    // attribute value mapping
-                                    if (attributeValueMappingList != null && attributeValueMappingList.Count > 0)
+                                // Mappings are looked up by the source article id and copied once.
+                                var filterAttributeMap = Builders<AttributeValueMapping>.Filter.Where(x => x.IsDeleted == false && x.ArticleID == oldArticleProductID);
+                                var attributeValueMappingList = _attributeValueMap.Find(filterAttributeMap).ToList().OrderBy(x => x.CreatedDate).ToList();
+                                // attribute value mapping
+                                if (attributeValueMappingList != null && attributeValueMappingList.Count > 0)
+                                {
+                                    foreach (var attributeMapping in attributeValueMappingList)
                                     {
-                                        foreach (var attributeMapping in attributeValueMappingList)
-                                        {
-                                            attributeMapping._id = null;
-                                            attributeMapping.ArticleID = detailNew._id;
-                                            attributeMapping.UserCompanyID = newUserCompanyID;
-                                            attributeMapping.CreatedDate = DateTime.Now;
-                                            attributeMapping.UpdatedDate = DateTime.Now;
-                                            _attributeValueMap.InsertOne(attributeMapping);
-                                        }
+                                        attributeMapping._id = null;
+                                        attributeMapping.ArticleID = detailNew._id;
+                                        attributeMapping.UserCompanyID = newUserCompanyID;
+                                        attributeMapping.CreatedDate = DateTime.Now;
+                                        attributeMapping.UpdatedDate = DateTime.Now;
+                                        _attributeValueMap.InsertOne(attributeMapping);
                                     }
                                 }
                             }

@@ -138,18 +138,21 @@ namespace IXVATO.API.Services
                         {
                             request.Render = "details";
                             request.Maptarget = "product";
-                            request.UrlParameters = "productdetails?mapId=" + items.TargetID + "&render=" + request.Render + "&maptarget=" + request.Maptarget;
+                            // A product's code maps to the code's own _id, as at its creation.
+                            request.MapId = items._id;
+                            request.UrlParameters = "productdetails?mapId=" + items._id + "&render=" + request.Render + "&maptarget=" + request.Maptarget;
 
                             QrurlString = strUIURl;
-                            request.LongUrl = strUIURl + "productdetails?mapId=" + items.TargetID + "&render=" + request.Render + "&maptarget=" + request.Maptarget;
+                            request.LongUrl = strUIURl + "productdetails?mapId=" + items._id + "&render=" + request.Render + "&maptarget=" + request.Maptarget;
                         }
 
                         else if (items.TargetType.ToLower() == "productqrcodeattributes")
                         {
                             request.Render = "Combination";
                             request.Maptarget = "product";
-                            request.UrlParameters = "productdetails?mapId=" + items.TargetID + "&render=" + request.Render + "&maptarget=" + request.Maptarget;
-                            request.LongUrl = strUIURl + "productdetails?mapId=" + items.TargetID + "&render=" + request.Render + "&maptarget=" + request.Maptarget;
+                            request.MapId = items._id;
+                            request.UrlParameters = "productdetails?mapId=" + items._id + "&render=" + request.Render + "&maptarget=" + request.Maptarget;
+                            request.LongUrl = strUIURl + "productdetails?mapId=" + items._id + "&render=" + request.Render + "&maptarget=" + request.Maptarget;
 
                             QrurlString = strUIURl;
                         }
