@@ -489,6 +489,7 @@ namespace IXVATO.API.Tests
             renewal["billing_reason"] = "subscription_cycle";
             Assert.Equal(HttpStatusCode.OK, (await Deliver("invoice.created", renewal)).StatusCode);
             var draft = Packages(company).Single(p => p["PaymentStatus"].AsString == "draft");
+            Assert.Equal(2, (await Mails(email, "Your package has been changed", expected: 2)).Count);
             Assert.False((await Get(client, $"checkUserIslock?UserID={company}")).GetBoolean());
             renewal["status"] = "paid";
             Assert.Equal(HttpStatusCode.OK, (await Deliver("invoice.payment_succeeded", renewal)).StatusCode);

@@ -330,10 +330,11 @@ namespace IXVATO.API.Tests
             Assert.Equal((S(subscribed, "message"), "requires_payment_method", 2999, customer), (S(intent, "client_secret"), S(intent, "status"), intent.GetProperty("amount").GetInt32(), S(intent, "customer")));
             Assert.Single(Packages(company, active: true));
 
-            // A payment intent for the company's Stripe customer.
+            // A payment intent for the company's Stripe customer, at the price chosen.
             var intentCreated = await Get(client, $"api/create-checkout-session/StripeIntentCreate?UserID={company}&PackageID={pro}&PackagePriceID={proPrices[EUR]}&Isautorenewal=true");
             var intent2 = await Stripe($"/v1/payment_intents/{S(intentCreated, "message").Split("_secret_")[0]}");
             Assert.Equal((customer, company, pro), (S(intent2, "customer"), S(intent2.GetProperty("metadata"), "UserID"), S(intent2.GetProperty("metadata"), "PackageID")));
+            Assert.Equal((2999, "eur", false), (intent2.GetProperty("amount").GetInt32(), S(intent2, "currency"), intent2.GetProperty("metadata").TryGetProperty("COUPON_ID", out _)));
         }
 
         // ---- 5. Buying with a card and for cash -------------------------------------------------------
@@ -355,6 +356,7 @@ namespace IXVATO.API.Tests
             Assert.True(Row("UserPackagePayment", cashPackage["UserPackagePaymentID"].AsString)["IsCash"].AsBoolean);
             Assert.Equal((1073741824L, 50), (Feature(cash)["DataStorageCount"].ToInt64(), Feature(cash)["APDynamicQrCodeCount"].ToInt32()));
             Assert.Single(await Mails(email, "Your package has been changed"));
+            Assert.Equal(gold, S(await Get(client, $"api/SystemPackage/ByUserCompanyId?UserCompanyId={company}"), "_id"));
 
             // A mistyped card number is refused by Stripe; nothing changes.
             Error(await Post(client, "api/UserPackage/Create", Card(company, platinum, platinumPrices[EUR], number: "4242424242424241")));
@@ -535,6 +537,9 @@ namespace IXVATO.API.Tests
             Assert.Equal((FreeWeb, true), (next["SystemPackageId"].AsString, next["IsActive"].AsBoolean));
             Assert.InRange((next["EndDate"].ToUniversalTime() - next["StartDate"].ToUniversalTime()).TotalDays, 27, 30);
             Assert.True(Feature(S(renewed, "_id"))["IsActive"].AsBoolean);
+            // The new period is the same web package at the same price, so a second free package is still refused.
+            Assert.Equal((true, package["SystemPackagePriceId"]), (next["IsWeb"].AsBoolean, next["SystemPackagePriceId"]));
+            Error(await Get(client, $"api/UserPackage/CreateFreeUserPackage?UserCompanyId={company}"));
 
             // Renewal needs the company header and something to renew.
             Error(await Get(await factory.Client(), "api/UserPackage/AutoRenewalUserPackage"));
@@ -584,9 +589,9 @@ namespace IXVATO.API.Tests
             Success(await Json(await client.DeleteAsync($"api/UserPackage/Delete?id={cash}")));
             Assert.DoesNotContain((await Get(client, "api/UserPackage")).EnumerateArray(), p => S(p, "_id") == cash);
 
-            // The maintenance pass clears coupon ids on the payment records (and reports "not updated").
+            // The maintenance pass clears coupon ids on the payment records.
             string payment = await CouponPayment(gold, goldPrices[EUR]);
-            await Json(await client.PutAsync("api/UserPackage/UpdateAllUserPackageSystemPackagePriceId", null));
+            Success(await Json(await client.PutAsync("api/UserPackage/UpdateAllUserPackageSystemPackagePriceId", null)));
             Assert.Equal("", Row("UserPackagePayment", payment)["StripeCouponID"].AsString);
         }
 

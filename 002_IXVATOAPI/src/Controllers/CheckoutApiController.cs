@@ -202,15 +202,15 @@ namespace IXVATO.API.Controllers
                 var paymentIntentService = new Stripe.PaymentIntentService();
                 var paymentIntent = paymentIntentService.Create(new PaymentIntentCreateOptions
                 {
-                    Amount = 100,
-                    Currency = "GBP",
+                    Amount = Convert.ToInt64(priceInfo.Price * 100),
+                    Currency = priceInfo.CurrencyName,
                     Customer = userinfo.StripeCustomerID,
                     Metadata = new Dictionary<string, string>
                                 {
                                     {"PackageID" , PackageID},
                                     {"PackagePriceID" , PackagePriceID},
                                     {"Isautorenewal" , Isautorenewal.ToString()},
-                                    {"COUPON_ID" , "13245"},
+                                    {"COUPON_ID" , ""},
                                     {"UserID" , UserID},
                                 },
                     SetupFutureUsage = "off_session"

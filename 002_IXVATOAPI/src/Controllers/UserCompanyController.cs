@@ -1722,8 +1722,8 @@ namespace IXVATO.API.Controllers
                                         objRequestmodel.FromEmail = emailsmtp.FromEmail;
                                         objRequestmodel.EmailPassword = emailsmtp.EmailPassword;
                                         objRequestmodel.IsSSL = emailsmtp.IsSSL;
-                                        objRequestmodel.Subject = "";
-                                        objRequestmodel.Body = "";
+                                        objRequestmodel.Subject = retvalemailtemplate.Subject;
+                                        objRequestmodel.Body = retvalemailtemplate.Body;
                                         objRequestmodel.ToEmail = user.Email;
 
                                         if (objRequestmodel != null)

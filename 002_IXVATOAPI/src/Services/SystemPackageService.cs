@@ -303,7 +303,7 @@ namespace IXVATO.API.Services
         }
 
         /// <summary>
-        /// Always returns an empty package; the company lookup result is not used.
+        /// Returns the system package of the company's active package, or an empty package.
         /// </summary>
         public SystemPackage GetUserPackage(string UserCompanyId)
         {
@@ -311,6 +311,14 @@ namespace IXVATO.API.Services
             try
             {
                 var objUserCompany = _userCompany.Find(m => m._id == UserCompanyId).FirstOrDefault();
+                if (objUserCompany != null)
+                {
+                    var objUserPackage = _userPackage.Find(x => x.IsDeleted == false && x.IsLocked == false && x.IsActive == true && x.UserCompanyID == objUserCompany._id).FirstOrDefault();
+                    if (objUserPackage != null)
+                    {
+                        obj = _systemPackage.Find(x => x._id == objUserPackage.SystemPackageId).FirstOrDefault() ?? obj;
+                    }
+                }
             }
             catch (Exception)
             {

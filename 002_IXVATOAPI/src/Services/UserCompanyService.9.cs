@@ -85,8 +85,7 @@ namespace IXVATO.API.Services
                                 {
                                     // lastPackage is the newest paid package by CreatedDate,
                                     // active or not. lastuserpackage below is the first active
-                                    // one. The two can be different records, and the feature
-                                    // lookup further down uses lastPackage._id.
+                                    // one. The two can be different records.
                                     lastPackage = alllastdata.OrderByDescending(M => M.CreatedDate).FirstOrDefault();
 
                                     string cancelType = "cancel";
@@ -104,9 +103,8 @@ namespace IXVATO.API.Services
                                             _userPackage.ReplaceOne(m => m._id == lastuserpackage._id, lastuserpackage);
 
                                             // The feature record retired here is the one tied to
-                                            // lastPackage, the newest paid package. That need not
-                                            // be lastuserpackage, which was just deactivated.
-                                            var lastuserpackageDetlis = await _userPackageFeature.Find(x => x.UserPackageId == lastPackage._id).FirstOrDefaultAsync();
+                                            // lastuserpackage, which was just deactivated.
+                                            var lastuserpackageDetlis = await _userPackageFeature.Find(x => x.UserPackageId == lastuserpackage._id).FirstOrDefaultAsync();
                                             if (lastuserpackageDetlis != null && !string.IsNullOrEmpty(lastuserpackageDetlis._id))
                                             {
                                                 lastuserpackageDetlis.IsActive = false;

@@ -325,6 +325,8 @@ namespace IXVATO.API.Services
                             if (!userPackageDetail.IsMonthly) { EndDate = StartDate.AddYears(1).AddDays(-1); }
 
                             retval.SystemPackageId = userPackageDetail.SystemPackageId;
+                            retval.SystemPackagePriceId = userPackageDetail.SystemPackagePriceId;
+                            retval.IsWeb = userPackageDetail.IsWeb;
                             retval.UserCompanyID = userCompanyID;
                             retval.StartDate = StartDate;
                             retval.EndDate = EndDate;

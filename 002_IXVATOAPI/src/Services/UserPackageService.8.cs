@@ -20,7 +20,7 @@ namespace IXVATO.API.Services
     {
         /// <summary>
         /// Maintenance pass over existing data; the name does not describe what it changes. It
-        /// returns false on every path, so the result gives no sign of success.
+        /// returns true once the pass completes.
         /// </summary>
         public bool UpdateAllUserPackageSystemPackagePriceId()
         {
@@ -65,6 +65,7 @@ namespace IXVATO.API.Services
                         _userPackagePayment.ReplaceOne(m => m._id == item._id, item);
                     }
                 }
+                retval = true;
             }
             catch (Exception ex)
             {
