@@ -240,6 +240,7 @@ namespace IXVATO.API.Services
                             _Id=c._id,
                             Category_Name=c.Name,
                             Created_Date=c.CreatedDate,
+                            // The owner's id, replaced by the owner's name below.
                             Owner_Name=c.UserCompanyID
                         }
                         ).FirstOrDefault();
