@@ -275,6 +275,7 @@ namespace IXVATO.API.Controllers
             }
             return Ok(objResponse);
         }
+        [Authorize]
         [Route("UpdateAlarmServerDateTime")]
         [HttpGet]
         public IActionResult UpdateAlarmServerDateTime()
