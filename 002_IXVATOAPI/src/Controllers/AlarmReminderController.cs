@@ -160,7 +160,7 @@ namespace IXVATO.API.Controllers
                         objAlarmReminder.AlarmTime = "12:00";
 
                     System.DateTimeOffset convertedDate;
-                    DateTimeOffset.TryParseExact($"{objAlarmReminder.displayDate.Value.ToString("dd-MM-yyyy")}T{objAlarmReminder.AlarmTime}", "dd-MM-yyyyTHH:mm", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out convertedDate);
+                    DateTimeOffset.TryParseExact($"{objAlarmReminder.displayDate.Value.ToString("dd-MM-yyyy")}T{objAlarmReminder.AlarmTime}", new[] { "dd-MM-yyyyTH:mm", "dd-MM-yyyyTH:mm:ss" }, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out convertedDate);
                     TimeSpan offset = TimeZoneInfo.FindSystemTimeZoneById(objAlarmReminder.devicetimezone).GetUtcOffset(convertedDate.DateTime);
                     convertedDate = convertedDate.Subtract(offset);
 
@@ -196,7 +196,7 @@ namespace IXVATO.API.Controllers
                         objAlarmReminder.AlarmTime = "12:00";
 
                     System.DateTimeOffset convertedDate;
-                    DateTimeOffset.TryParseExact($"{objAlarmReminder.displayDate.Value.ToString("dd-MM-yyyy")}T{objAlarmReminder.AlarmTime}", "dd-MM-yyyyTHH:mm", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out convertedDate);
+                    DateTimeOffset.TryParseExact($"{objAlarmReminder.displayDate.Value.ToString("dd-MM-yyyy")}T{objAlarmReminder.AlarmTime}", new[] { "dd-MM-yyyyTH:mm", "dd-MM-yyyyTH:mm:ss" }, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out convertedDate);
                     TimeSpan offset = TimeZoneInfo.FindSystemTimeZoneById(objAlarmReminder.devicetimezone).GetUtcOffset(convertedDate.DateTime);
                     convertedDate = convertedDate.Subtract(offset);
 
