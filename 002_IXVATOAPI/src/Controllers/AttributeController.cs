@@ -471,7 +471,9 @@ namespace IXVATO.API.Controllers
             bool result = false;
             try
             {
-                if (!string.IsNullOrEmpty(fileName))
+                // A blob that a live file row of another company names is not removed.
+                var fileDetail = _fileUploadService.AppGetFileDetailByFileName(fileName);
+                if (!string.IsNullOrEmpty(fileName) && (fileDetail == null || fileDetail.UserCompanyID == Convert.ToString(Request.Headers["userCompanyID"])))
                 {
                     var con_String = _configuration.GetValue<string>("BlobStorage:StorageConnectionString");
                     var storageAccount = CloudStorageAccount.Parse(con_String);
