@@ -97,7 +97,22 @@ namespace IXVATO.API.Controllers
         [HttpPost]
         public IActionResult Export(List<string> id)
         {
-            List<CategoryCSVDto> objCategory = _categoryService.CategoryExportCSVFile(id);
+            List<string> ownIds = new List<string>();
+            if (id != null && Request.Headers["userCompanyID"].Count > 0)
+            {
+                foreach (var item in id)
+                {
+                    if (_categoryService.GetCategoryByID(item, Convert.ToString(Request.Headers["userCompanyID"])) != null)
+                    {
+                        ownIds.Add(item);
+                    }
+                }
+            }
+            if (ownIds.Count == 0)
+            {
+                return NotFound();
+            }
+            List<CategoryCSVDto> objCategory = _categoryService.CategoryExportCSVFile(ownIds);
            
             try
             {
@@ -426,7 +441,7 @@ namespace IXVATO.API.Controllers
         public IActionResult AppCategoryDeleteByUserCompanyId(string userCompanyID)
         {
             ResponseModel model = new ResponseModel();
-            if (!string.IsNullOrEmpty(userCompanyID))
+            if (!string.IsNullOrEmpty(userCompanyID) && Request.Headers["userCompanyID"].Count > 0 && userCompanyID == Convert.ToString(Request.Headers["userCompanyID"]))
             {
                 var objRes = _categoryService.AppDeleteAllCategoryByUserCompanyID(userCompanyID);
                 if (objRes)
