@@ -8,6 +8,7 @@ using IXVATO.API.Entities;
 using IXVATO.API.Models;
 using IXVATO.API.Services;
 using System.Globalization;
+using System.Net;
 using System.Text;
 using EmailLayer;
 
@@ -39,6 +40,14 @@ namespace IXVATO.API.Controllers
             _sendEmail = sendEmail;
         }
 
+        private static string CsvField(object field)
+        {
+            string value = Convert.ToString(field) ?? "";
+            if (value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0)
+                return "\"" + value.Replace("\"", "\"\"") + "\"";
+            return value;
+        }
+
         [Route("CreateEmailChatMessageByEndUser")]
         [HttpPost]
         public async Task<IActionResult> CreateEmailChatMessageByEndUser(EmailchatmessageModel request)
@@ -63,10 +72,10 @@ namespace IXVATO.API.Controllers
                         if (emailTemplateDetail != null && !string.IsNullOrEmpty(emailTemplateDetail._id))
                         {
                             emailTemplateDetail.Body = emailTemplateDetail.Body
-                          .Replace("_username_", res.Username)
-                          .Replace("_useremail_", res.UserEmail)
-                          .Replace("_body_text_", res.BodyText)
-                          .Replace("_ProductName_", res.ProductName);
+                          .Replace("_username_", WebUtility.HtmlEncode(res.Username))
+                          .Replace("_useremail_", WebUtility.HtmlEncode(res.UserEmail))
+                          .Replace("_body_text_", WebUtility.HtmlEncode(res.BodyText))
+                          .Replace("_ProductName_", WebUtility.HtmlEncode(res.ProductName));
 
                             EmailQueueRequest emailRequest = new EmailQueueRequest();
                             emailRequest.Hostname = emailSMTP.Hostname;
@@ -274,6 +283,7 @@ namespace IXVATO.API.Controllers
         }
 
 
+        [Authorize]
         [Route("WebGetEmailChatMessageListByRoomId")]
         [HttpGet]
         public IActionResult WebGetEmailChatMessageListByRoomId(string roomId)
@@ -296,6 +306,7 @@ namespace IXVATO.API.Controllers
             return Ok(chatMessage);
         }
 
+        [Authorize]
         [Route("WebExportemailChatMessagesBymultipleRoomId")]
         [HttpPost]
         public IActionResult WebExportChatMessagesBymultipleRoomId(List<string> roomId)
@@ -321,7 +332,7 @@ namespace IXVATO.API.Controllers
                         builder.AppendLine("Sr,From UserName, To UserName, Description,Created_Date");
                     for (var i = 0; i < item.chatMessages.Count; i++)
                     {
-                        builder.AppendLine($"{i + 1},{item.chatMessages[i].FromUserName},{item.chatMessages[i].ToUserName},{item.chatMessages[i].Description},{item.chatMessages[i].Created_Date}");
+                        builder.AppendLine($"{i + 1},{CsvField(item.chatMessages[i].FromUserName)},{CsvField(item.chatMessages[i].ToUserName)},{CsvField(item.chatMessages[i].Description)},{CsvField(item.chatMessages[i].Created_Date)}");
                     }
                     if (item.chatMessages.Count > 0)
                         builder.AppendLine(",,,,");
@@ -335,6 +346,7 @@ namespace IXVATO.API.Controllers
                 return NotFound();
         }
 
+        [Authorize]
         [Route("WebUserAllEmailMessageDelete")]
         [HttpPost]
         public IActionResult WebUserAllMessageDelete(List<string> RoomID)
@@ -371,6 +383,7 @@ namespace IXVATO.API.Controllers
         }
 
 
+        [Authorize]
         [Route("WebExportEmailChatMessagesByRoomId")]
         [HttpGet]
         public IActionResult WebExportChatMessagesByRoomId(string roomId)
@@ -401,6 +414,7 @@ namespace IXVATO.API.Controllers
                 return NotFound();
         }
 
+        [Authorize]
         [Route("ClearEmailChatByadmin")]
         [HttpDelete]
         public IActionResult ClearEmailChatByadmin(string roomId)
