@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Cors;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
 using IXVATO.API.Services;
@@ -27,6 +28,7 @@ public class GenericListingController : ControllerBase
         _mapper = mapper;
     }
 
+    [Authorize]
     [HttpGet]
     public IActionResult Get(string categoryName)
     {
@@ -39,6 +41,7 @@ public class GenericListingController : ControllerBase
     }
 
     [Route("SearchPagination")]
+    [Authorize]
     [HttpGet]
     public IActionResult GetSearchPagination(string sortingColumnName, string ascDesc, int pageNo, int pageSize, string genericName, string owner)
     {
@@ -67,6 +70,7 @@ public class GenericListingController : ControllerBase
     }
 
     [Route("ById")]
+    [Authorize]
     [HttpGet]
     public IActionResult GetByID(string id)
     {
@@ -79,6 +83,7 @@ public class GenericListingController : ControllerBase
         else { return NotFound(); }
     }
     [Route("Create")]
+    [Authorize]
     [HttpPost]
     public IActionResult Post([FromBody] GenericListingDto objGenericListing)
     {
@@ -91,6 +96,7 @@ public class GenericListingController : ControllerBase
     }
 
     [Route("Update")]
+    [Authorize]
     [HttpPut]
     public IActionResult Put(string id, [FromBody] GenericListingDto objGenericListing)
     {
@@ -107,6 +113,7 @@ public class GenericListingController : ControllerBase
 
 
     [Route("Delete")]
+    [Authorize]
     [HttpDelete]
     public IActionResult Delete(string id)
     {
