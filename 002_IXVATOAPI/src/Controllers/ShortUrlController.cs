@@ -1,5 +1,6 @@
 using AutoMapper;
 
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Cors;
 using Microsoft.AspNetCore.Mvc;
 
@@ -62,6 +63,7 @@ namespace IXVATO.API.Controllers
         }
         [Route("get/databaseupdate")]
         [HttpGet]
+        [Authorize]
 
         public async Task<IActionResult> databaseupdate()
         {
@@ -81,6 +83,7 @@ namespace IXVATO.API.Controllers
 
         [Route("get/databaseupdatearticleProduct")]
         [HttpGet]
+        [Authorize]
         public IActionResult databaseupdatearticleProduct()
         {
            
