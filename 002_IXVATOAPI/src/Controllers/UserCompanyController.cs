@@ -80,6 +80,7 @@ namespace IXVATO.API.Controllers
             configuration = iConfig;
         }
 
+        [Authorize]
         [HttpGet]
         public IActionResult Get()
         {
@@ -88,6 +89,7 @@ namespace IXVATO.API.Controllers
         }
 
 
+        [Authorize]
         [Route("SearchPagination")]
         [HttpGet]
         public IActionResult GetSearchPagination(string sortingColumnName, string ascDesc, int pageNo, int pageSize, string userCompanyName, string owner)
@@ -163,6 +165,7 @@ namespace IXVATO.API.Controllers
             return Ok(objResponseModel);
         }
 
+        [Authorize]
         [Route("Delete")]
         [HttpDelete]
         public IActionResult Delete(string id)
@@ -470,6 +473,7 @@ namespace IXVATO.API.Controllers
             return Ok(objResponseModel);
         }
 
+        [Authorize]
         [Route("UpdateUserActiveAndDeActiveByUserID")]
         [HttpGet]
         public IActionResult UpdateUserActiveAndDeActiveByUserID(string id, bool isActive)
@@ -1356,6 +1360,7 @@ namespace IXVATO.API.Controllers
         }
 
 
+        [Authorize]
         [Route("UpdateAllUserIsWeb")]
         [HttpPut]
         public IActionResult UpdateAllUserIsWeb()
@@ -1836,6 +1841,7 @@ namespace IXVATO.API.Controllers
         }
 
 
+        [Authorize]
         [Route("upload")]
         [HttpPost]
         public async Task<IActionResult> UploadBlobFileAsync(IFormCollection collection)
@@ -1923,6 +1929,7 @@ namespace IXVATO.API.Controllers
         }
 
 
+        [Authorize]
         [HttpGet]
         [Route("UpdateAllUser")]
         public IActionResult UpdateAllUser()
