@@ -103,6 +103,12 @@ namespace IXVATO.API.Controllers
         [HttpPost]
         public IActionResult Export(List<string> id)
         {
+            if (Request.Headers["userCompanyID"].Count == 0)
+            {
+                return NotFound();
+            }
+            string userCompanyID = Convert.ToString(Request.Headers["userCompanyID"]);
+            id = id?.FindAll(item => _vendorService.GetVendorByID(item, userCompanyID) != null);
             var vendorCSVListExport = _vendorService.VendorExportCSVFile(id);
             if (vendorCSVListExport != null)
             {
