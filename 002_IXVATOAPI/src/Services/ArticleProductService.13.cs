@@ -205,11 +205,11 @@ namespace IXVATO.API.Services
                     {
                         if (!string.IsNullOrEmpty(item.OldScanURL))
                         {
-                            // isValid is not checked. When the link cannot be parsed, result is
-                            // null and result.ToString() throws, and the outer catch then ends the
-                            // whole pass with false. Products after that one are left unchanged,
-                            // while those already replaced stay written.
+                            // When the link cannot be parsed as an http URI, the product is
+                            // skipped and the pass goes on with the next one.
                             var isValid = ValidHttpURL(item.OldScanURL, out Uri result);
+                            if (!isValid || result == null)
+                                continue;
                             Uri uri1 = new Uri(result.ToString());
                             // Only the "mapId" query key is read, and the match is case-sensitive,
                             // so "mapid" or "MAPID" in a stored link is not found and the product
