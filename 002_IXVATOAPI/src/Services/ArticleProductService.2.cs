@@ -85,7 +85,7 @@ namespace IXVATO.API.Services
                                 }
                                 break;
 
-                            case "owner ":
+                            case "owner":
                                 if (AscDesc.ToLower() == "asc")
                                 {
                                     mapperArticleResult = mapperArticleResult.OrderBy(s => s.CreatedBy).ToList();
@@ -269,7 +269,7 @@ namespace IXVATO.API.Services
                                 Article_Type_Name = articleItem.ArticleType != null ? articleItem.ArticleType.Name : "",
                                 Total_Scans = articleItem.TotalScans,
                                 Created_Date = articleItem.CreatedDate.ToString("dd/MM/yyyy"),
-                                Owner_Name = articleItem.UserDetail.Name + " " + articleItem.UserDetail.LastName,
+                                Owner_Name = articleItem.UserDetail != null ? articleItem.UserDetail.Name + " " + articleItem.UserDetail.LastName : "",
                             };
                             if (articleData != null)
                             {
