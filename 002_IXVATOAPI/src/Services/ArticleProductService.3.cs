@@ -86,7 +86,7 @@ namespace IXVATO.API.Services
                         #endregion
 
                         #region Sub-Category
-                        if (item.Sub_Category_Name != null)
+                        if (item.Sub_Category_Name != null && objArticle.CategoryID != null)
                         {
                             // A subcategory is matched under the category resolved above, so this
                             // block must run after the category block. It has no company filter of
@@ -271,10 +271,13 @@ namespace IXVATO.API.Services
             }
             catch (Exception)
             {
-                // Any exception replaces the whole result with an empty model, losing the counts
-                // and the error list. Rows already inserted and any categories, labels or listings
-                // created stay in the database.
+                // Any exception ends the import with the counts and errors so far. Rows already
+                // inserted and any categories, labels or listings created stay in the database.
                 objResponseModel = new ImpoerResponseModel();
+                objResponseModel.TotalRecords = total;
+                objResponseModel.InsertedRecords = inserted;
+                objResponseModel.SkipRecords = total - inserted;
+                objResponseModel.ErrorList = errormodel;
             }
             return objResponseModel;
         }
