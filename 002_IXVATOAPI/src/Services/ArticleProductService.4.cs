@@ -228,7 +228,7 @@ namespace IXVATO.API.Services
                 {
                     if (!string.IsNullOrEmpty(objArticleProduct.CategoryID))
                     {
-                        var categorydetail = _category.Find(m => m._id == objArticleProduct.CategoryID && m.IsDeleted == false && m.IsMobileAPP == false).FirstOrDefault();
+                        var categorydetail = _category.Find(m => m._id == objArticleProduct.CategoryID && m.UserCompanyID == objArticleProduct.UserCompanyID && m.IsDeleted == false && m.IsMobileAPP == false).FirstOrDefault();
                         if (categorydetail != null)
                         {
                             objAttr.CategoryID = categorydetail._id;
