@@ -399,19 +399,19 @@ namespace IXVATO.API.Services
                 if (!string.IsNullOrEmpty(id) && !string.IsNullOrEmpty(userCompanyID))
                 {
                     // No IsCustomerWallet filter, so scans on wallet copies are counted as well.
-                    ArticleProduct objArticleProductDetail = _articleProduct.Find(m => m.IsDeleted == false && m._id == id && m.UserCompanyID == userCompanyID).FirstOrDefault();
+                    // The count is incremented in the database in one atomic update, and only
+                    // the changed fields are written.
+                    ArticleProduct objArticleProductDetail = _articleProduct.FindOneAndUpdate(
+                        m => m.IsDeleted == false && m._id == id && m.UserCompanyID == userCompanyID,
+                        Builders<ArticleProduct>.Update
+                            .Inc(m => m.TotalScans, 1)
+                            .Set(m => m.UpdatedBy, userCompanyID)
+                            .Set(m => m.UpdatedDate, DateTime.Now)
+                            .Set(m => m.IsDeleted, false),
+                        new FindOneAndUpdateOptions<ArticleProduct> { ReturnDocument = ReturnDocument.After });
 
                     if (objArticleProductDetail != null)
                     {
-                        // Read, increment, then replace the whole document: two scans handled at
-                        // once can both read the same count and one increment is lost.
-                        objArticleProductDetail.TotalScans += 1;
-
-                        //Update articke
-                        objArticleProductDetail.UpdatedBy = userCompanyID;
-                        objArticleProductDetail.UpdatedDate = DateTime.Now;
-                        objArticleProductDetail.IsDeleted = false;
-                        _articleProduct.ReplaceOne(m => m._id == objArticleProductDetail._id, objArticleProductDetail);
 
 
                         articleProduct = objArticleProductDetail;
