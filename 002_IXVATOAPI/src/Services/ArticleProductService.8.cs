@@ -43,7 +43,7 @@ namespace IXVATO.API.Services
                         }
                         else
                         {
-                            var categorydetail = _category.Find(x => x.IsDeleted == false && x.IsMobileAPP == true && x.UserCompanyID == objArticleProduct.UserCompanyID && x.IsDefault == true).FirstOrDefault();
+                            var categorydetail = _category.Find(x => x.IsDeleted == false && x.IsMobileAPP == true && x.UserCompanyID == objArticleProduct.UserCompanyID && x.IsDefault == true && x.ParentID == "0").FirstOrDefault();
                             if (categorydetail == null)
                             {
                                 var insertionCategory = new Category();
