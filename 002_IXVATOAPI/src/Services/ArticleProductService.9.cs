@@ -42,7 +42,7 @@ namespace IXVATO.API.Services
                         }
                        
                     }
-                    if (retval.ArticleServerDateTime.Value.DateTime>DateTime.UtcNow && retval.IsOn)
+                    if (retval.ArticleServerDateTime.HasValue && retval.ArticleServerDateTime.Value.DateTime>DateTime.UtcNow && retval.IsOn)
                     {
                         if (!string.IsNullOrEmpty(objArticleProduct.WarrantyExpiryType) && objArticleProduct.IsNotificationFire)
                         {
@@ -130,7 +130,7 @@ namespace IXVATO.API.Services
                                 else if (objArticleProduct.WarrantyExpiryType.ToLower() == "custom")
                                 {
                                     DateTime d = DateTime.UtcNow.Date;
-                                    foreach (DateTime date in objArticleProduct.WarrantyExpiryDateList)
+                                    foreach (DateTime date in objArticleProduct.WarrantyExpiryDateList ?? Enumerable.Empty<DateTime>())
                                     {
                                         DateTime localDate = new DateTime(date.Year, date.Month, date.Day, date.Hour, date.Minute, date.Second);
                                         localDate = DateTime.SpecifyKind(localDate, DateTimeKind.Utc);
