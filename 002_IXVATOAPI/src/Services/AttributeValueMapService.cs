@@ -250,9 +250,17 @@ namespace IXVATO.API.Services
                                 {
                                     objExportResult.ResultList.Add(objArticleProduct.ArticleName);
                                 }
+                                else
+                                {
+                                    objExportResult.ResultList.Add("");
+                                }
                                 if (!string.IsNullOrEmpty(objArticleProduct.ArticleNumber))
                                 {
                                     objExportResult.ResultList.Add(objArticleProduct.ArticleNumber);
+                                }
+                                else
+                                {
+                                    objExportResult.ResultList.Add("");
                                 }
                                 if(objArticleProduct.Categorydetail != null)
                                 {
