@@ -29,9 +29,8 @@ namespace IXVATO.API.Services
             try
             {
                 var builder = Builders<AttributeValue>.Filter;
-                // No IsDeleted check here, so soft-deleted values are listed too, unlike the by-ID
-                // lookup and the app listing.
-                var filter = builder.Where(m =>  m.UserCompanyID == userCompanyID && m.AttributeID == attributeID);
+                // Only live values are listed, as in the by-ID lookup and the app listing.
+                var filter = builder.Where(m => m.IsDeleted == false && m.UserCompanyID == userCompanyID && m.AttributeID == attributeID);
                 // Sorting happens in memory after the whole match is loaded, oldest CreatedDate
                 // first.
                 list = _attributeValue.Find(filter).ToList().OrderBy(x => x.CreatedDate).ToList();
