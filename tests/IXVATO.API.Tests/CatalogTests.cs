@@ -229,7 +229,7 @@ namespace IXVATO.API.Tests
 
             Assert.Equal(logo, Str((await Get(client, "api/Certificate"))[0], "_LogoPath"));
             var page = await Get(client, "api/Certificate/SearchPagination?sortingColumnName=name&ascDesc=desc&pageNo=1&pageSize=10&certificateName=iso");
-            Assert.Equal(2, page.GetProperty("totalcount").GetInt32());
+            Assert.Equal(1, page.GetProperty("totalcount").GetInt32());
             var hit = page.GetProperty("certificateList").EnumerateArray().Single();
             Assert.Equal((document, shop, 1), (Str(hit, "documentPath"), Str(hit, "ownerName"), hit.GetProperty("sr").GetInt32()));
 

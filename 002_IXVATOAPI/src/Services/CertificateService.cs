@@ -181,6 +181,7 @@ namespace IXVATO.API.Services
                     {
                         CertificateList = certificatelists;
                     }
+                    articlesearchandpaginationmodel.Totalcount = CertificateList.Count();
                 }
                 int page = 0;
                 if (pageNo > 1)
