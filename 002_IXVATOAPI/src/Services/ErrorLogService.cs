@@ -41,12 +41,12 @@ namespace IXVATO.API.Services
             var result = new ErrorLog();
             try
             {
-                // Returns null when nothing matches, but a blank ErrorLog when the query throws.
+                // Returns null when nothing matches or when the query throws.
                 result = _errorLog.Find(x => x._id == id && x.UserCompanyID == userCompanyID && x.IsDeleted == false).FirstOrDefault();
             }
             catch (Exception)
             {
-                result = new ErrorLog();
+                result = null;
             }
             return result;
         }
