@@ -45,13 +45,12 @@ namespace IXVATO.API.Services
             var result = new ExternalLink();
             try
             {
-                // Returns null when no match is found, but an empty ExternalLink when the query
-                // throws; callers should check for both.
+                // Returns null when no match is found or when the query throws.
                 result = _externalLink.Find(m => m.IsDeleted == false && m._id == id && m.UserCompanyID == userCompanyID).FirstOrDefault();
             }
             catch (Exception)
             {
-                result = new ExternalLink();
+                result = null;
             }
             return result;
         }
@@ -68,7 +67,7 @@ namespace IXVATO.API.Services
             }
             catch (Exception)
             {
-                result = new ExternalLink();
+                result = null;
             }
             return result;
         }
