@@ -30,7 +30,7 @@ namespace IXVATO.API.Services
             List<FileUpload> retval = new List<FileUpload>();
             try
             {
-                retval = _fileUpload.Find(m => m.IsDeleted == false && m.TargetID == targetID && m.FileType.ToLower() == FileType.ToLower()).ToList();
+                retval = _fileUpload.Find(m => m.IsDeleted == false && m.UserCompanyID == userCompanyID && m.TargetID == targetID && m.FileType.ToLower() == FileType.ToLower()).ToList();
                 if (retval != null && retval.Count() > 0)
                 {
                     retval = retval.OrderBy(x => x.DisplayOrder).ToList();
