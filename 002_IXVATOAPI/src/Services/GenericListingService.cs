@@ -96,9 +96,8 @@ namespace IXVATO.API.Services
                                 break;
                         }
                     }
-                    // TotalCount is taken before the name and owner filters run, so it is the
-                    // count of all of the company's live entries, not the number of search hits.
-                    // For example, 40 entries with 3 matches still report TotalCount 40.
+                    // TotalCount starts as the count of all of the company's live entries and is
+                    // replaced below by the number of entries left after the name and owner filters.
                     objGenericListingSearchPaginationModel.TotalCount = genericListing.Count;
                     if (!string.IsNullOrEmpty(genericName))
                     {
@@ -138,6 +137,7 @@ namespace IXVATO.API.Services
                     {
                         genericListingList = genericListing;
                     }
+                    objGenericListingSearchPaginationModel.TotalCount = genericListingList.Count;
                 }
                 // Number of entries to skip for a 1-based page. Example: pageNo 3 and pageSize 10
                 // skip 20 and return entries 21 to 30. A pageNo of 0 or less is treated as page 1.
