@@ -279,7 +279,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(new[] { "Vegan", "Organic" }, Names(page.GetProperty("labelList")));
             Assert.Equal((logo, shop), (Str(page.GetProperty("labelList")[1], "logoPath"), Str(page.GetProperty("labelList")[1], "ownerName")));
             var none = await Get(client, "api/Label/SearchPagination?pageNo=1&pageSize=10&labelName=zzz");
-            Assert.Equal(2, none.GetProperty("totalCount").GetInt32());
+            Assert.Equal(0, none.GetProperty("totalCount").GetInt32());
             Assert.Empty(none.GetProperty("labelList").EnumerateArray());
 
             await Put(client, $"api/Label/Update?id={Id(vegan)}", new { _id = Id(vegan), Name = "Vegan", Description = "no animals", UserCompanyID = company });

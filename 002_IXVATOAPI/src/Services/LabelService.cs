@@ -102,6 +102,7 @@ namespace IXVATO.API.Services
                     {
                         labelList = lstLabel;
                     }
+                    objLabel.TotalCount = labelList.Count;
                 }
                 var skipItem = 0;
                 if (pageNo > 1)
