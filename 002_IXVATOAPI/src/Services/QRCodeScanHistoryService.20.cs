@@ -51,10 +51,9 @@ namespace IXVATO.API.Services
 
                             if (qrCodeIdWiseScanList != null && qrCodeIdWiseScanList.Count > 0)
                             {
-                                // Distinct is case-sensitive, but the counts below are not. So
-                                // "Paris" and "paris" give two rows, each carrying the combined
-                                // count.
-                                List<string> cityList = qrCodeIdWiseScanList.Select(x => x.City).Distinct().ToList();
+                                // Distinct ignores case, as the counts below do. So "Paris" and
+                                // "paris" share one row carrying the combined count.
+                                List<string> cityList = qrCodeIdWiseScanList.Select(x => x.City).Distinct(StringComparer.CurrentCultureIgnoreCase).ToList();
                                 if (cityList.Count > 0)
                                 {
                                     foreach (var itemCity in cityList)
@@ -64,16 +63,16 @@ namespace IXVATO.API.Services
                                         obj.CountryName = CountryName;
 
                                         obj.TotalScanCount = 0;
-                                        // An empty-string city lands here, but only null cities
-                                        // are counted. A city of "" therefore yields a row with a
-                                        // count of zero.
+                                        // A null city and an empty-string city each land here,
+                                        // and each counts only the scans whose city matches it
+                                        // exactly.
                                         if (!string.IsNullOrEmpty(itemCity))
                                         {
                                             obj.TotalScanCount = qrCodeIdWiseScanList.Where(m => m.City != null && m.City.ToLower() == itemCity.ToLower()).Count();
                                         }
                                         else
                                         {
-                                            obj.TotalScanCount = qrCodeIdWiseScanList.Where(m => m.City == null).Count();
+                                            obj.TotalScanCount = qrCodeIdWiseScanList.Where(m => m.City == itemCity).Count();
 
                                         }
                                         personalLocationCityWiseDetailsList.Add(obj);
@@ -113,7 +112,7 @@ namespace IXVATO.API.Services
 
                         if (newQrCodeActualIdWise != null && newQrCodeActualIdWise.Count > 0)
                         {
-                            List<string> cityList = newQrCodeActualIdWise.Select(x => x.City).Distinct().ToList();
+                            List<string> cityList = newQrCodeActualIdWise.Select(x => x.City).Distinct(StringComparer.CurrentCultureIgnoreCase).ToList();
                             if (cityList.Count > 0)
                             {
                                 foreach (var itemCity in cityList)
@@ -129,7 +128,7 @@ namespace IXVATO.API.Services
                                     }
                                     else
                                     {
-                                        obj.TotalScanCount = newQrCodeActualIdWise.Where(m => m.City == null).Count();
+                                        obj.TotalScanCount = newQrCodeActualIdWise.Where(m => m.City == itemCity).Count();
 
                                     }
                                     personalLocationCityWiseDetailsList.Add(obj);
