@@ -174,10 +174,9 @@ namespace IXVATO.API.Services
                             List<QRCodeScanHistory> qrCodeScanHistoryList2 = data2.Where(p => p.ScanDate.Date > PreDate && p.ScanDate.Date < NextDate && p.IsMobileAPP == false).OrderBy(m => m.ScanDate).ToList();
                             if (qrCodeScanHistoryList2 != null && qrCodeScanHistoryList2.Count > 0)
                             {
-                                // This narrows further to City == null, dropping the empty-string
-                                // cities the query just admitted. Only scans with a truly null
-                                // city are counted.
-                                List<QRCodeScanHistory> qrdata = qrCodeScanHistoryList2.Where(m => m.City == null).ToList();
+                                // This keeps the scans whose city is null or empty, matching
+                                // what the query admitted.
+                                List<QRCodeScanHistory> qrdata = qrCodeScanHistoryList2.Where(m => string.IsNullOrEmpty(m.City)).ToList();
                                 if (qrdata != null && qrdata.Count > 0)
                                 {
                                     var groupsByQrcodeId = qrdata.Select(m => m.QrCodeID).Distinct().ToList();
@@ -236,9 +235,9 @@ namespace IXVATO.API.Services
                         if (qrdata != null && qrdata.Count > 0)
                         {
 
-                            // As in the single-code path, empty-string cities pass the query but
-                            // are dropped here; only null cities are counted.
-                            List<QRCodeScanHistory> qrdata1 = qrdata.Where(m => m.City == null).ToList();
+                            // As in the single-code path, both null and empty-string cities
+                            // are counted.
+                            List<QRCodeScanHistory> qrdata1 = qrdata.Where(m => string.IsNullOrEmpty(m.City)).ToList();
                             if (qrdata1 != null && qrdata1.Count > 0)
                             {
                                 var groupsByQrcodeId = qrdata1.Select(m => m.QrCodeID).Distinct().ToList();
