@@ -122,12 +122,12 @@ namespace IXVATO.API.Services
                             {
                                 if (!string.IsNullOrEmpty(scanhistoryDetail.QrCodeID))
                                 {
-                                    // One lookup per scan confirms the code belongs to the company
-                                    // and is not category-static. Unlike the single-code branch,
+                                    // One lookup per scan confirms the code belongs to the company,
+                                    // is in the requested category and is not category-static. Unlike the single-code branch,
                                     // mobile-app codes are not excluded here.
                                     var qrCodeResourceDetail = _qrCodeResource.Find(x => x.IsDeleted == false && x.UserCompanyID == userCompanyID && x.IsCategoryStatic == false && x._id == scanhistoryDetail.QrCodeID).FirstOrDefault();
 
-                                    if (qrCodeResourceDetail != null)
+                                    if (qrCodeResourceDetail != null && qrCodeResourceDetail.CategoryID == CategoryID)
                                     {
                                         personalQrScandetail.Add(scanhistoryDetail);
                                     }
@@ -141,7 +141,7 @@ namespace IXVATO.API.Services
                             if (qrScanDetail != null && qrScanDetail.Count > 0)
                             {
                                 // Same per-code count and PageCount cut as in the single-code
-                                // branch, so the category filter below can again leave fewer rows.
+                                // branch; scans were already limited to the requested category above.
                                 var scanhistoryDetail = qrScanDetail.GroupBy(p => p.QrCodeID, p => p._id, (key, g) => new { QrCodeID = key, TotalCount = g.Count() }).OrderByDescending(m => m.TotalCount).Take(PageCount).ToList();
                                 if (scanhistoryDetail != null && scanhistoryDetail.Count > 0)
                                 {
