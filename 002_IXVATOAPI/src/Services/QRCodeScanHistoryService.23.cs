@@ -125,8 +125,8 @@ namespace IXVATO.API.Services
                         {
                             // One resource lookup runs per scan, not per code. This keeps only
                             // scans whose code is an undeleted, non-category-static resource of
-                            // the same company. Unlike the single-code branch, mobile-app
-                            // resources are not excluded here.
+                            // the same company in the requested category and subcategory. Unlike
+                            // the single-code branch, mobile-app resources are not excluded here.
                             foreach (var scanhistoryDetail in QrCodeDetail)
                             {
                                 // Scans without a QrCodeID are dropped, so they are never grouped
@@ -134,7 +134,7 @@ namespace IXVATO.API.Services
                                 if (!string.IsNullOrEmpty(scanhistoryDetail.QrCodeID))
                                 {
                                     var qrCodeResourceDetail = _qrCodeResource.Find(x => x.IsDeleted == false && x.UserCompanyID == userCompanyID && x.IsCategoryStatic == false && x._id == scanhistoryDetail.QrCodeID).FirstOrDefault();
-                                    if (qrCodeResourceDetail != null)
+                                    if (qrCodeResourceDetail != null && qrCodeResourceDetail.CategoryID == CategoryID && qrCodeResourceDetail.SubCategoryID == SubCategoryID)
                                     {
                                         lstFilteredByCompany.Add(scanhistoryDetail);
                                     }
@@ -149,9 +149,9 @@ namespace IXVATO.API.Services
                             List<QRCodeScanHistory> lstFiltered = lstFilteredByCompany.Where(m => m.ScanDate.Date > preDate && m.ScanDate.Date < nextDate).OrderBy(m => m.ScanDate).ToList();
                             if (lstFiltered != null && lstFiltered.Count > 0)
                             {
-                                // The ranking and cut to PageCount happen before the category
-                                // match. Codes from other categories can therefore take top slots
-                                // and then be discarded.
+                                // The ranking and cut to PageCount happen after the category
+                                // match above, so only codes of this category and subcategory
+                                // compete for the top slots.
                                 var lstQrCode = lstFiltered.GroupBy(p => p.QrCodeID, p => p._id, (key, g) => new { QrCodeID = key, TotalCount = g.Count() })
                                                             .OrderByDescending(m => m.TotalCount)
                                                             .Take(PageCount)
