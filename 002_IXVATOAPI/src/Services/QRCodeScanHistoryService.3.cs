@@ -675,7 +675,7 @@ namespace IXVATO.API.Services
                 // The parent article must exist and not be deleted, but the entry is keyed by the
                 // mapping, not the article. Each attribute combination is therefore ranked on its
                 // own.
-                if (execArticle != null && !string.IsNullOrEmpty(execArticle._id))
+                if (execArticleAttrribute != null && execArticle != null && !string.IsNullOrEmpty(execArticle._id))
                 {
                     QrCodeScanHistoryBestScan objBestScanIXVATO = new QrCodeScanHistoryBestScan();
                     var execarticle = (from m in _fileUpload.AsQueryable()
