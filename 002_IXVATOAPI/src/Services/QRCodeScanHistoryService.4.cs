@@ -46,6 +46,10 @@ namespace IXVATO.API.Services
 						{
 							foreach (string itemCity in lstCities)
 							{
+								if (string.IsNullOrEmpty(itemCity) && objqrcodecounter.Any(x => string.IsNullOrEmpty(x.cityName)))
+								{
+									continue;
+								}
 								LocationswiseModel objLocationswiseModel = new LocationswiseModel();
 								objLocationswiseModel.cityName = itemCity;
 								objLocationswiseModel.CountryName = CountryName;
@@ -60,7 +64,7 @@ namespace IXVATO.API.Services
 								{
 									// Scans with no city are counted together under an entry whose
 									// cityName is null or empty.
-									objLocationswiseModel.TotalScanCount = ScanList.Where(m => m.City == null).Count();
+									objLocationswiseModel.TotalScanCount = ScanList.Where(m => string.IsNullOrEmpty(m.City)).Count();
 								}
 								objqrcodecounter.Add(objLocationswiseModel);
 							}
