@@ -168,9 +168,9 @@ namespace IXVATO.API.Services
                 }
                 else if (string.IsNullOrEmpty(targetId) && string.IsNullOrEmpty(BatchNumber) == false && string.IsNullOrEmpty(VendorsID) && ManufactureDate != null && Expirydate == null)
                 {
-                    // VendorsID is empty in this branch, so the equality only matches records
-                    // whose VendorId is an empty string. A null VendorId will not match.
-                    var filteredqrcodes = _qrCodeResource.AsQueryable().Where(m => m.IsDeleted == false && (m.TargetID == productID || m.MainTargetID == productID) && m.Manufacturedate != null && m.Expirydate == null && m.VendorId == VendorsID && m.Batchnumber == BatchNumber).ToList();
+                    // VendorsID is empty in this branch, so records whose VendorId is null or an
+                    // empty string match.
+                    var filteredqrcodes = _qrCodeResource.AsQueryable().Where(m => m.IsDeleted == false && (m.TargetID == productID || m.MainTargetID == productID) && m.Manufacturedate != null && m.Expirydate == null && (m.VendorId == null || m.VendorId == "") && m.Batchnumber == BatchNumber).ToList();
                     if (filteredqrcodes.Count > 0)
                     {
                         qrcode = filteredqrcodes.Where(x => x.Manufacturedate.Value.Date < strtdate.Date && x.Manufacturedate.Value.Date > Enddate.Date).FirstOrDefault();
@@ -182,9 +182,9 @@ namespace IXVATO.API.Services
                 }
                 else if (string.IsNullOrEmpty(targetId) && string.IsNullOrEmpty(BatchNumber) == false && string.IsNullOrEmpty(VendorsID) && ManufactureDate == null && Expirydate != null)
                 {
-                    // VendorsID is empty here as well. Equality is used rather than the
-                    // null-or-empty check found in other branches.
-                    var filteredqrcodes = _qrCodeResource.AsQueryable().Where(m => m.IsDeleted == false && (m.TargetID == productID || m.MainTargetID == productID) && m.Manufacturedate == null && m.Expirydate != null && m.VendorId == VendorsID && m.Batchnumber == BatchNumber).ToList();
+                    // VendorsID is empty here as well, so the null-or-empty check found in other
+                    // branches is used.
+                    var filteredqrcodes = _qrCodeResource.AsQueryable().Where(m => m.IsDeleted == false && (m.TargetID == productID || m.MainTargetID == productID) && m.Manufacturedate == null && m.Expirydate != null && (m.VendorId == null || m.VendorId == "") && m.Batchnumber == BatchNumber).ToList();
                     if (filteredqrcodes.Count > 0)
                     {
                         qrcode = filteredqrcodes.Where(x => x.Expirydate.Value.Date < Expirystrtdate.Date && x.Expirydate.Value.Date > ExpiryEnddate.Date).FirstOrDefault();
