@@ -1519,8 +1519,7 @@ namespace IXVATO.API.Controllers
                                     // Imported codes are personal codes, as the personal-code create makes them.
                                     qrCodeResources.ForEach(q => q.TargetType = "PersonalQrCode");
                                     iresult = _qrCodeResourceService.ImportQrCodeDetail(qrCodeResources);
-                                    iresult.InsertedRecords = qrCodeResources.Count;
-                                    iresult.SkipRecords = skipCount;
+                                    iresult.SkipRecords = skipCount + qrCodeResources.Count - iresult.InsertedRecords;
                                     iresult.TotalRecords = excelRowIndex;
                                     iresult.ErrorList = errormesg;
                                 }

@@ -241,6 +241,10 @@ namespace IXVATO.API.Services
             catch (Exception)
             {
                 objerpm = new ImpoerResponseModel();
+                objerpm.TotalRecords = totalRecords;
+                objerpm.InsertedRecords = insertedRecords;
+                objerpm.SkipRecords = totalRecords - insertedRecords;
+                objerpm.ErrorList = emsl;
                 return objerpm;
             }
         }
