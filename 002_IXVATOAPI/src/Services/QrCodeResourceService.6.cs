@@ -154,12 +154,12 @@ namespace IXVATO.API.Services
 
                         }
                         HashSet<string> existingexternalIDs = new HashSet<string>(lstobjexternallinks.Select(s => s._id));
-                        HashSet<string> newexternalIDs = new HashSet<string>(objQrCode.ExternalLink.Select(s => s._id));
+                        HashSet<string> newexternalIDs = new HashSet<string>(objQrCode.ExternalLink?.Select(s => s._id) ?? Enumerable.Empty<string>());
                         if (existingexternalIDs != null && existingexternalIDs.Count > 0)
                         {
                             foreach (string item in existingexternalIDs)
                             {
-                                QrCodeExternalLinkDTO newchk = objQrCode.ExternalLink.Where(x => x._id == item).FirstOrDefault();
+                                QrCodeExternalLinkDTO newchk = objQrCode.ExternalLink?.Where(x => x._id == item).FirstOrDefault();
                                 if (newchk == null)
                                 {
                                     QrCodeExternalLink newexternallink = lstobjexternallinks.Where(x => x._id == item && x.IsDeleted == false).FirstOrDefault();
