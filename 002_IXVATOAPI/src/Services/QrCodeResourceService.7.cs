@@ -194,6 +194,9 @@ namespace IXVATO.API.Services
                     objQrCode.UpdatedDate = System.DateTime.Now;
                     objQrCode.CreatedBy = objExist.CreatedBy;
                     objQrCode.CreatedDate = objExist.CreatedDate;
+                    objQrCode.QrCodePassword = objExist.QrCodePassword;
+                    objQrCode.SaltKey = objExist.SaltKey;
+                    objQrCode.IsQrCodePasswordSet = objExist.IsQrCodePasswordSet;
                     _qrCodeResource.ReplaceOne(x => x._id == objQrCode._id, objQrCode);
                     retVal = objQrCode;
                 }
