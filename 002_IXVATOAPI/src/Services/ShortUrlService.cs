@@ -199,9 +199,8 @@ namespace IXVATO.API.Services
             return true;
         }
         /// <summary>
-        /// One shared Random for the process; System.Random instances are not thread-safe under
-        /// concurrent calls.
+        /// One shared Random for the process; Random.Shared is safe under concurrent calls.
         /// </summary>
-        private static Random random = new Random();
+        private static Random random = Random.Shared;
     }
 }
