@@ -41,7 +41,7 @@ namespace IXVATO.API.Services
                             {
                                 userPackagelist = await _userPackage.Find(x => x.IsDeleted == false && x.UserCompanyID == UserDetail._id && x.PaymentStatus == "Paid").ToListAsync();
                             }
-                            List<FileUpload> ClientLogolist = _fileUpload.Find(m => m.IsDeleted == false && (m.TargetID == SubUserDetail._id || SubUserDetail.CreatedBy==SubUserDetail._id )).ToList();
+                            List<FileUpload> ClientLogolist = _fileUpload.Find(m => m.IsDeleted == false && (m.TargetID == SubUserDetail._id || m.CreatedBy==SubUserDetail._id )).ToList();
                             if (userPackagelist.Count() > 0)
                             {
                                 var userPackageDetailsub = userPackagelist.OrderByDescending(x => { return x.CreatedDate; }).FirstOrDefault();
