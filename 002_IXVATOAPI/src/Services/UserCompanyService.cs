@@ -158,6 +158,7 @@ namespace IXVATO.API.Services
 						{
 							UserCompanyList = UserCompanyList.Distinct().ToList();
 						}
+						result.TotalCount = UserCompanyList.Count;
 					}
 					else
 					{
