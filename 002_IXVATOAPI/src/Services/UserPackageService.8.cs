@@ -125,14 +125,13 @@ namespace IXVATO.API.Services
 
                     Type = "card",
                 });
-                // The default becomes the first card the provider lists for the customer, not
-                // necessarily the method passed in; the passed ID is only fetched, which makes an
-                // unknown ID throw and return "false".
-                var first = card.FirstOrDefault();
+                // The default becomes the customer's listed card matching the method passed in;
+                // the passed ID is also fetched, which makes an unknown ID throw and return "false".
+                var first = card.FirstOrDefault(x => x.Id == defaultPaymentMethod);
 
 
-                // When the customer has no card on file nothing is updated and the result stays
-                // "", which differs from the "false" returned on an exception.
+                // When the passed card is not on file for the customer nothing is updated and the
+                // result stays "", which differs from the "false" returned on an exception.
                 if (first != null)
                 {
                     var options = new CustomerUpdateOptions
