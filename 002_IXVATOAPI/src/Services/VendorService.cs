@@ -180,6 +180,7 @@ namespace IXVATO.API.Services
                         {
                             filterVendorList.AddRange(resList1);
                         }
+                        vendorSearchPaginationModel.TotalCount = filterVendorList.Count;
                     }
 
                     if (isSearch1)
