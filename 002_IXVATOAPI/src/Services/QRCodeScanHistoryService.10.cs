@@ -40,11 +40,9 @@ namespace IXVATO.API.Services
                             ScansHistoryData = ScansHistoryData.AsQueryable().OrderBy(m => m.ScanDate);
                             if (ScansHistoryData != null && ScansHistoryData.Count() > 0)
                             {
-                                // Distinct is case-sensitive, so spellings like "Paris" and
-                                // "paris" become separate rows. Each of those rows still counts
-                                // every scan for the city regardless of case, so such a city's
-                                // scans are counted once per spelling.
-                                List<string> UniqueCity = ScansHistoryData.Select(x => x.City).Distinct().ToList();
+                                // Distinct ignores case, as the counts below do, so spellings
+                                // like "Paris" and "paris" share one row.
+                                List<string> UniqueCity = ScansHistoryData.Select(x => x.City).ToList().Distinct(StringComparer.CurrentCultureIgnoreCase).ToList();
                                 if (UniqueCity != null && UniqueCity.Count > 0)
                                 {
                                     foreach (var itemCity in UniqueCity)
@@ -54,16 +52,15 @@ namespace IXVATO.API.Services
                                         ob.CountryName = CountryName;
                                         ob.TotalScanCount = 0;
                                         // An empty city and a null city both fall into this else
-                                        // branch, and the branch counts only nulls. An
-                                        // empty-string city therefore gets its own row, but that
-                                        // row only reports the count of null-city scans.
+                                        // branch, and each row counts the scans whose city matches
+                                        // it exactly.
                                         if (!string.IsNullOrEmpty(itemCity))
                                         {
                                             ob.TotalScanCount = ScansHistoryData.Where(m => m.City != null && m.City.ToLower() == itemCity.ToLower()).Count();
                                         }
                                         else
                                         {
-                                            ob.TotalScanCount = ScansHistoryData.Where(m => m.City == null).Count();
+                                            ob.TotalScanCount = ScansHistoryData.Where(m => m.City == itemCity).Count();
                                         }
                                         ScanDetails.Add(ob);
                                     }
@@ -111,7 +108,7 @@ namespace IXVATO.API.Services
                                 }
                                 if (articlescanlist != null && articlescanlist.Count > 0)
                                 {
-                                    List<string> UniqueCity = articlescanlist.Select(x => x.City).Distinct().ToList();
+                                    List<string> UniqueCity = articlescanlist.Select(x => x.City).Distinct(StringComparer.CurrentCultureIgnoreCase).ToList();
                                     if (UniqueCity != null && UniqueCity.Count > 0)
                                     {
                                         foreach (var itemCity in UniqueCity)
@@ -126,7 +123,7 @@ namespace IXVATO.API.Services
                                             }
                                             else
                                             {
-                                                ob.TotalScanCount = articlescanlist.Where(m => m.City == null).Count();
+                                                ob.TotalScanCount = articlescanlist.Where(m => m.City == itemCity).Count();
                                             }
                                             ScanDetails.Add(ob);
                                         }
@@ -142,7 +139,7 @@ namespace IXVATO.API.Services
                         var ScansHistoryDataScanTypes = ScansHistoryData1.Where(x => x.TargetType.ToLower() == "articleqrcode" || x.TargetType.ToLower() == "articleqrcodeattributes");
                         var ScansHistoryData = ScansHistoryDataScanTypes.Where(x => x.Country != null && x.Country != "" && x.Country.ToLower() == CountryName.ToLower());
                         List<QRCodeScanHistory> finalscanhistorylist = ScansHistoryData.AsQueryable().OrderBy(m => m.ScanDate).ToList();
-                        List<string> UniqueCity = finalscanhistorylist.Select(x => x.City).Distinct().ToList();
+                        List<string> UniqueCity = finalscanhistorylist.Select(x => x.City).Distinct(StringComparer.CurrentCultureIgnoreCase).ToList();
                         if (UniqueCity != null && UniqueCity.Count > 0)
                         {
                             foreach (var itemCity in UniqueCity)
@@ -157,7 +154,7 @@ namespace IXVATO.API.Services
                                 }
                                 else
                                 {
-                                    ob.TotalScanCount = finalscanhistorylist.Where(m => m.City == null).Count();
+                                    ob.TotalScanCount = finalscanhistorylist.Where(m => m.City == itemCity).Count();
                                 }
                                 ScanDetails.Add(ob);
                             }

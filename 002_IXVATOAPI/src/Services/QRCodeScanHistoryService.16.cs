@@ -96,9 +96,8 @@ namespace IXVATO.API.Services
                                 {
 
                                     // City values can be null and are kept as their own row.
-                                    // Distinct compares values exactly, while the counts below
-                                    // compare case-insensitively.
-                                    List<string> DisObj = scanHistItemses.Select(x => x.City).Distinct().ToList();
+                                    // Distinct ignores case, as the counts below do.
+                                    List<string> DisObj = scanHistItemses.Select(x => x.City).ToList().Distinct(StringComparer.CurrentCultureIgnoreCase).ToList();
                                     if (DisObj.Count > 0)
                                     {
                                         foreach (var itemCity in DisObj)
@@ -115,9 +114,9 @@ namespace IXVATO.API.Services
                                             }
                                             else
                                             {
-                                                // Null and empty city names both take the count of
-                                                // scans whose city is null.
-                                                lstload.TotalScanCount = scanHistItemses.Where(m => m.City == null).Count();
+                                                // Null and empty city names each take the count of
+                                                // scans whose city matches exactly.
+                                                lstload.TotalScanCount = scanHistItemses.Where(m => m.City == itemCity).Count();
                                             }
                                             res_lstloc.Add(lstload);
                                         }
@@ -170,7 +169,7 @@ namespace IXVATO.API.Services
                                 {
                                     // Filtering already happened in memory here, so these counts
                                     // do not query the database.
-                                    List<string> DisObj = Qrcode_lstImages.Select(x => x.City).Distinct().ToList();
+                                    List<string> DisObj = Qrcode_lstImages.Select(x => x.City).Distinct(StringComparer.CurrentCultureIgnoreCase).ToList();
 
                                     if (DisObj != null && DisObj.Count > 0)
                                     {
@@ -186,7 +185,7 @@ namespace IXVATO.API.Services
                                             }
                                             else
                                             {
-                                                lstload.TotalScanCount = Qrcode_lstImages.Where(m => m.City == null).Count();
+                                                lstload.TotalScanCount = Qrcode_lstImages.Where(m => m.City == itemCity).Count();
                                             }
                                             res_lstloc.Add(lstload);
                                         }
@@ -204,7 +203,7 @@ namespace IXVATO.API.Services
                         var qrScanData = scanHistItemses.OrderBy(m => m.ScanDate);
                         if (qrScanData != null && qrScanData.Count() > 0)
                         {
-                            List<string> DisObj = qrScanData.Select(x => x.City).Distinct().ToList();
+                            List<string> DisObj = qrScanData.Select(x => x.City).ToList().Distinct(StringComparer.CurrentCultureIgnoreCase).ToList();
                             if (DisObj.Count > 0)
                             {
                                 foreach (var itemCity in DisObj)
@@ -219,7 +218,7 @@ namespace IXVATO.API.Services
                                     }
                                     else
                                     {
-                                        lstload.TotalScanCount = qrScanData.Where(m => m.City == null).Count();
+                                        lstload.TotalScanCount = qrScanData.Where(m => m.City == itemCity).Count();
                                     }
                                     res_lstloc.Add(lstload);
                                 }

@@ -41,7 +41,7 @@ namespace IXVATO.API.Services
 
 					if (ScanList != null && ScanList.Count > 0)
 					{
-						List<string> lstCities = ScanList.Select(x => x.City).Distinct().ToList();
+						List<string> lstCities = ScanList.Select(x => x.City).Distinct(StringComparer.CurrentCultureIgnoreCase).ToList();
 						if (lstCities != null && lstCities.Count > 0)
 						{
 							foreach (string itemCity in lstCities)
