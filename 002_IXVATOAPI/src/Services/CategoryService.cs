@@ -149,6 +149,7 @@ namespace IXVATO.API.Services
                     {
                         categoryModelFinalList = categoryModelList;
                     }
+                    categorySearchPaginationModel.Totalcount = categoryModelFinalList.Count;
                 }
                 int skip = 0;
                 if (pageNo > 1)
