@@ -38,7 +38,7 @@ namespace IXVATO.API.Services
                 }
                 else
                 {
-                    var categorydetail = _category.Find(x => x.IsDeleted == false && x.UserCompanyID == objArticleProduct.UserCompanyID && x.IsDefault == true && x.IsMobileAPP == false).FirstOrDefault();
+                    var categorydetail = _category.Find(x => x.IsDeleted == false && x.UserCompanyID == objArticleProduct.UserCompanyID && x.IsDefault == true && x.ParentID == "0" && x.IsMobileAPP == false).FirstOrDefault();
                     if (categorydetail == null)
                     {
                         var objCategory = new Category();
@@ -237,7 +237,7 @@ namespace IXVATO.API.Services
                     }
                     else
                     {
-                        var categorydetail = _category.Find(x => x.IsDeleted == false && x.UserCompanyID == objArticleProduct.UserCompanyID && x.IsDefault == true && x.IsMobileAPP == false).FirstOrDefault();
+                        var categorydetail = _category.Find(x => x.IsDeleted == false && x.UserCompanyID == objArticleProduct.UserCompanyID && x.IsDefault == true && x.ParentID == "0" && x.IsMobileAPP == false).FirstOrDefault();
                         if (categorydetail == null)
                         {
                             var objCategory = new Category();

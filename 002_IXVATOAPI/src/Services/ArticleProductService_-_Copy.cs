@@ -35,7 +35,7 @@ namespace IXVATO.API.Services
                     {
                         // Find unCategorised.
                         var unCategory = _category.Find(x => x.IsDeleted == false && x.UserCompanyID == objArticleProduct.UserCompanyID
-                                    && x.IsDefault == true && x.IsMobileAPP == true).FirstOrDefault();
+                                    && x.IsDefault == true && x.ParentID == "0" && x.IsMobileAPP == true).FirstOrDefault();
                         if (unCategory == null)
                         {
                             var cat = new Category();

@@ -587,7 +587,7 @@ namespace IXVATO.API.Services
 
 
                     // Default UnCategorised
-                    var uncategorydata =  _category.Find(x => x.UserCompanyID == userCompanyID && x.IsDeleted == false && x.IsMobileAPP == false && x.IsDefault == true).FirstOrDefault();
+                    var uncategorydata =  _category.Find(x => x.UserCompanyID == userCompanyID && x.IsDeleted == false && x.IsMobileAPP == false && x.IsDefault == true && x.ParentID == "0").FirstOrDefault();
                     if (uncategorydata != null)
                     {
                         var subuncategory = _category.Find(x => x.UserCompanyID == userCompanyID && x.IsDeleted == false && x.IsMobileAPP == false && x.IsDefault == true && x.ParentID == uncategorydata._id).FirstOrDefault();
@@ -1202,7 +1202,7 @@ namespace IXVATO.API.Services
                     }
                     _category.ReplaceOne(m => m._id == objCat._id, objCat);
                     // Default UnCategorised
-                    var uncategorydata = _category.Find(x => x.UserCompanyID == userCompanyID && x.IsDeleted == false && x.IsMobileAPP == true && x.IsDefault == true).FirstOrDefault();
+                    var uncategorydata = _category.Find(x => x.UserCompanyID == userCompanyID && x.IsDeleted == false && x.IsMobileAPP == true && x.IsDefault == true && x.ParentID == "0").FirstOrDefault();
                     if (uncategorydata != null)
                     {
                         var subuncategory = _category.Find(x => x.UserCompanyID == userCompanyID && x.IsDeleted == false && x.IsMobileAPP == true && x.IsDefault == true && x.ParentID == uncategorydata._id).FirstOrDefault();

@@ -287,7 +287,7 @@ namespace IXVATO.API.Services
                         else
                         {
                             //Condition default category
-                            Category _DefaultCat = _category.Find(x => x.IsDeleted == false && x.UserCompanyID == objQrCode.UserCompanyID && x.IsDefault == true && x.IsMobileAPP == false).FirstOrDefault();
+                            Category _DefaultCat = _category.Find(x => x.IsDeleted == false && x.UserCompanyID == objQrCode.UserCompanyID && x.IsDefault == true && x.ParentID == "0" && x.IsMobileAPP == false).FirstOrDefault();
                             if (_DefaultCat == null)
                             {
                                 // Create 
