@@ -166,7 +166,7 @@ namespace IXVATO.API.Services
                     }
                     //End - CategoryID
                     //Start - Subcategory Details
-                    if (item.SubCategoryID != null)
+                    if (item.SubCategoryID != null && objQrCode.CategoryID != null)
                     {
                         Category SubCategory = _category.Find(m => m.Name != null && m.Name.ToLower() == item.SubCategoryID.ToLower() && m.ParentID == objQrCode.CategoryID && m.IsDeleted == false).FirstOrDefault();
 
