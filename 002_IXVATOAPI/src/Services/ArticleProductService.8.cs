@@ -375,7 +375,7 @@ namespace IXVATO.API.Services
                                         else if (objArticleProduct.WarrantyExpiryType.ToLower() == "custom")
                                         {
                                             DateTime CurrentDate = System.DateTime.UtcNow.Date;
-                                            foreach (var sDate in objArticleProduct.WarrantyExpiryDateList)
+                                            foreach (var sDate in objArticleProduct.WarrantyExpiryDateList ?? Enumerable.Empty<DateTime>())
                                             {
                                                 var unspecifiedDate = new DateTime(sDate.Year, sDate.Month, sDate.Day, sDate.Hour, sDate.Minute, sDate.Second);
                                                 unspecifiedDate = DateTime.SpecifyKind(unspecifiedDate, DateTimeKind.Utc);

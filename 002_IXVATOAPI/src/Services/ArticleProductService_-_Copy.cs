@@ -292,7 +292,7 @@ namespace IXVATO.API.Services
                             else if (objArticleProduct.WarrantyExpiryType.ToLower() == "custom")
                             {
                                 var serverDateTimeCst = System.DateTime.UtcNow.Date;
-                                foreach (var itemdate in objArticleProduct.WarrantyExpiryDateList) // Combing Of DateTime With Time
+                                foreach (var itemdate in objArticleProduct.WarrantyExpiryDateList ?? Enumerable.Empty<DateTime>()) // Combing Of DateTime With Time
                                 {
                                     var serverDateTimes = new DateTime(itemdate.Year, itemdate.Month, itemdate.Day, itemdate.Hour, itemdate.Minute, itemdate.Second);
                                     serverDateTimes = DateTime.SpecifyKind(serverDateTimes, DateTimeKind.Utc);
