@@ -349,7 +349,7 @@ namespace IXVATO.API.Services
                                     Created_Date = queryResult.CreatedDate.ToString("dd/MM/yyyy"),
                                     Total_Scan = queryResult.TotalScans,
                                     Action = queryResult.IsPublished == true ? "Play" : "Paused",
-                                    Owner_Name = queryResult.UserDetail.Name + " " + queryResult.UserDetail.LastName
+                                    Owner_Name = queryResult.UserDetail != null ? queryResult.UserDetail.Name + " " + queryResult.UserDetail.LastName : ""
                                 };
                                 QrCodeResourceDto.Add(item1);
                             }
@@ -364,7 +364,7 @@ namespace IXVATO.API.Services
                                     Created_Date = queryResult.CreatedDate.ToString("dd/MM/yyyy"),
                                     Total_Scan = queryResult.TotalScans,
                                     Action = queryResult.IsPublished == true ? "Play" : "Paused",
-                                    Owner_Name = queryResult.UserDetail.Name + " " + queryResult.UserDetail.LastName
+                                    Owner_Name = queryResult.UserDetail != null ? queryResult.UserDetail.Name + " " + queryResult.UserDetail.LastName : ""
                                 };
                                 QrCodeResourceDto.Add(item2);
                             }
