@@ -161,8 +161,8 @@ namespace IXVATO.API.Services
                                                                 var existItem = list.Where(x => x.ArticleId == objArticleScan.ArticleId).FirstOrDefault();
                                                                 if (existItem != null)
                                                                 {
-                                                                    var TotalScanCount = list.Where(x => x.VisitorName == "New visitors").Sum(x => x.TotalScanCount);
-                                                                    var removedCount = list.RemoveAll(x => x.ArticleId == objArticleScan.ArticleId && x.VisitorName == "Returning visitors");
+                                                                    var TotalScanCount = list.Where(x => x.ArticleId == objArticleScan.ArticleId).Sum(x => x.TotalScanCount);
+                                                                    var removedCount = list.RemoveAll(x => x.ArticleId == objArticleScan.ArticleId);
                                                                     objArticleScan.TotalScanCount = TotalScanCount + item.TotalCount;
                                                                 }
                                                             }
@@ -375,8 +375,8 @@ namespace IXVATO.API.Services
                                                             var existItem = list.Where(x => x.ArticleId == objArticleScan.ArticleId).FirstOrDefault();
                                                             if (existItem != null)
                                                             {
-                                                                var TotalScanCount = list.Where(x => x.VisitorName == "New visitors").Sum(x => x.TotalScanCount);
-                                                                var removedCount = list.RemoveAll(x => x.ArticleId == objArticleScan.ArticleId && x.VisitorName == "Returning visitors");
+                                                                var TotalScanCount = list.Where(x => x.ArticleId == objArticleScan.ArticleId).Sum(x => x.TotalScanCount);
+                                                                var removedCount = list.RemoveAll(x => x.ArticleId == objArticleScan.ArticleId);
                                                                 objArticleScan.TotalScanCount = TotalScanCount + item.TotalCount;
                                                             }
                                                         }
@@ -538,8 +538,8 @@ namespace IXVATO.API.Services
 
                                                         if (existItem != null)
                                                         {
-                                                            var TotalScanCount = list.Where(x => x.VisitorName == "New visitors").Sum(x => x.TotalScanCount);
-                                                            var removedCount = list.RemoveAll(x => x.ArticleId == objArticleScan.ArticleId && x.VisitorName == "Returning visitors");
+                                                            var TotalScanCount = list.Where(x => x.ArticleId == objArticleScan.ArticleId).Sum(x => x.TotalScanCount);
+                                                            var removedCount = list.RemoveAll(x => x.ArticleId == objArticleScan.ArticleId);
                                                             objArticleScan.TotalScanCount = TotalScanCount + item.TotalCount;
                                                         }
                                                     }
