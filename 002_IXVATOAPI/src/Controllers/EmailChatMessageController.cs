@@ -169,7 +169,7 @@ namespace IXVATO.API.Controllers
                         emailRequest.Subject = emailTemplateDetail.Subject;
 
                         emailTemplateDetail.Body = emailTemplateDetail.Body
-                           .Replace("_username_", res.Username)
+                           .Replace("_username_", WebUtility.HtmlEncode(res.Username))
                            .Replace("_ProductName_", res.ProductName)
                            .Replace("_body_text_", res.BodyText);
 
@@ -445,6 +445,7 @@ namespace IXVATO.API.Controllers
         }
 
 
+        [Authorize]
         [Route("WebUserEmailMessageDelete")]
         [HttpDelete]
         public IActionResult WebUserEmailMessageDelete(string RoomID)
