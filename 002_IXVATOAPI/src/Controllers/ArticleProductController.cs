@@ -277,6 +277,8 @@ namespace IXVATO.API.Controllers
         [HttpPost]
         public IActionResult Export(List<string> id)
         {
+            string userCompanyID = Convert.ToString(Request.Headers["userCompanyID"]);
+            id = id?.FindAll(item => _articleProductService.GetArticleProductByID(item, userCompanyID) != null);
             var result = _articleProductService.ArticleExportCSVFile(id);
             if (result != null)
             {

@@ -146,6 +146,8 @@ namespace IXVATO.API.Controllers
         {
             try
             {
+                string userCompanyID = Convert.ToString(Request.Headers["userCompanyID"]);
+                id = id?.FindAll(item => _attributeValueMapService.GetAttributeValueMappingByID(item, userCompanyID) != null);
                 var attribute = _attributeValueMapService.ProductVariationsCSVFile(id);
                 if (attribute != null && attribute.HeadingList != null && attribute.HeadingList.Count > 0)
                 {

@@ -164,6 +164,8 @@ namespace IXVATO.API.Controllers
         [HttpPost]
         public IActionResult Export(List<string> id)
         {
+            string userCompanyID = Convert.ToString(Request.Headers["userCompanyID"]);
+            id = id?.FindAll(item => _CertificateService.GetCertificateByID(item, userCompanyID) != null);
             var results = _CertificateService.CertificateExportCSVFile(id);
             if (results != null)
             {

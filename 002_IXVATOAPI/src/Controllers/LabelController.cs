@@ -119,6 +119,8 @@ public class LabelController : ControllerBase
     [HttpPost]
     public IActionResult Export(List<string> id)
     {
+        string userCompanyID = Convert.ToString(Request.Headers["userCompanyID"]);
+        id = id?.FindAll(item => _labelService.GetLabelByID(item, userCompanyID) != null);
         List<LabelCSVDto> lstLabelCSVDto = _labelService.LabelExportCSVFile(id);
         if (lstLabelCSVDto != null)
         {

@@ -344,6 +344,8 @@ namespace IXVATO.API.Controllers
         [HttpPost]
         public IActionResult Export(List<string> id)
         {
+            string userCompanyID = Convert.ToString(Request.Headers["userCompanyID"]);
+            id = id?.FindAll(item => _qrCodeResourceService.GetQrCodeResourceByID(item, userCompanyID) != null);
             var returnQrCode = _qrCodeResourceService.QrCodeExportCSVFile(id);
 
             if (returnQrCode != null)
