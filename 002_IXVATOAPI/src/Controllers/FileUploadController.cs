@@ -476,7 +476,9 @@ namespace IXVATO.API.Controllers
             bool responseData = false;
             try
             {
-                if (!string.IsNullOrEmpty(fileName))
+                // A blob that a live file row of another company names is not removed.
+                var fileDetail = _fileUploadService.AppGetFileDetailByFileName(fileName);
+                if (!string.IsNullOrEmpty(fileName) && (fileDetail == null || fileDetail.UserCompanyID == Convert.ToString(Request.Headers["userCompanyID"])))
                 {
                     string accountname = _configuration.GetValue<string>("BlobStorage:StorageConnectionString");
                     CloudStorageAccount storageAccount = CloudStorageAccount.Parse(accountname);
