@@ -169,6 +169,7 @@ namespace IXVATO.API.Tests
             Assert.Contains((await Json(await client.GetAsync(Route))).EnumerateArray(), u => S(u, "_id") == id);
             var page = await Get(client, "SearchPagination?sortingColumnName=name&ascDesc=asc&pageNo=1&pageSize=50&userCompanyName=cleo");
             Assert.Equal(new[] { id }, page.GetProperty("userCompanyList").EnumerateArray().Select(u => S(u, "_id")));
+            Assert.Equal(1, page.GetProperty("totalCount").GetInt32());
 
             Success(await Put(client, $"Update?id={id}", new { Email = email, Name = "Cleo Changed", City = "Berlin" }));
             Assert.Equal(("Cleo Changed", "Berlin"), (S(await Get(client, $"ById?id={id}"), "name"), Row("UserCompany", id)["City"].AsString));

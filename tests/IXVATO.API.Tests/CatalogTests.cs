@@ -97,6 +97,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(new[] { "Shoes", "Shirts" }, Names(await Get(client, "api/Category")));
             Assert.Equal(new[] { "Shoes", "Shirts" }, Names(await Get(client, "api/Category/CategoryDrodownList"), "text"));
             Assert.Equal(new[] { "Shirts" }, Names(await Get(client, "api/Category/Search?categoryName=IRT")));
+            Assert.Equal(1, (await Get(client, "api/Category/SearchPagination?pageNo=1&pageSize=10&categoryName=IRT")).GetProperty("totalcount").GetInt32());
 
             var page = await Get(client, "api/Category/SearchPagination?sortingColumnName=maincategory&ascDesc=asc&pageNo=2&pageSize=1");
             Assert.Equal(2, page.GetProperty("totalcount").GetInt32());
@@ -310,7 +311,9 @@ namespace IXVATO.API.Tests
             var page = await Get(client, "api/Vendor/SearchPagination?sortingColumnName=email&ascDesc=desc&pageNo=1&pageSize=10");
             Assert.Equal(new[] { "Bolt", "Acme" }, Names(page.GetProperty("vendorList")));
             Assert.Equal(logo, Str(page.GetProperty("vendorList")[1], "logoPath"));
-            Assert.Equal(new[] { "Bolt" }, Names((await Get(client, "api/Vendor/SearchPagination?pageNo=1&pageSize=10&vendorName=BO")).GetProperty("vendorList")));
+            var bo = await Get(client, "api/Vendor/SearchPagination?pageNo=1&pageSize=10&vendorName=BO");
+            Assert.Equal(new[] { "Bolt" }, Names(bo.GetProperty("vendorList")));
+            Assert.Equal(1, bo.GetProperty("totalCount").GetInt32());
 
             await Put(client, $"api/Vendor/Update?id={Id(bolt)}", new { _id = Id(bolt), Name = "Bolt GmbH", Email = "b@bolt.test", Country = germany, UserCompanyID = company });
             var updated = await Get(client, $"api/Vendor/ById?id={Id(bolt)}");
@@ -353,6 +356,7 @@ namespace IXVATO.API.Tests
             Assert.Contains("CHF", Names(await Get(client, "api/GenericListing/GetAllCurrencyList?categoryName=currency")));
             var page = await Get(client, "api/GenericListing/SearchPagination?pageNo=1&pageSize=10&genericName=ch");
             Assert.Equal(new[] { "CHF" }, Names(page.GetProperty("genericListingList")));
+            Assert.Equal(1, page.GetProperty("totalCount").GetInt32());
 
             Assert.Equal(Id(jpy), await PutText(client, $"api/GenericListing/Update?id={Id(jpy)}", new { _id = Id(jpy), Category = "Currency", Name = "JPY", OtherName = "yen", UserCompanyID = company }));
             Assert.Equal("yen", Str(await Get(client, $"api/GenericListing/ById?id={Id(jpy)}"), "otherName"));
@@ -591,6 +595,7 @@ namespace IXVATO.API.Tests
             Assert.Equal("Merino", Str(await Get(client, $"api/AttributeValue/ById?id={Id(wool)}&attributeID={Id(material)}"), "value"));
             Assert.True((await Delete(client, $"api/AttributeValue/Delete?id={Id(wool)}")).GetBoolean());
             Assert.Equal(new[] { "Cotton" }, Names(await Get(client, $"api/AttributeValue/AppByAttributeID?attributeID={Id(material)}"), "value"));
+            Assert.Equal(new[] { "Cotton" }, Names(await Get(client, $"api/AttributeValue?attributeID={Id(material)}"), "value"));
 
             var map = await Post(client, "api/AttributeValueMap/Create", new { ArticleID = article, UserCompanyID = company, AttributeValue1 = "Cotton", Price = "1.00", SKU = "C1", Qty = 2, IsPublished = true });
             await Put(client, $"api/AttributeValueMap/Update?id={Id(map)}", new { _id = Id(map), ArticleID = article, UserCompanyID = company, AttributeValue1 = "Cotton", Price = "1.50", SKU = "C1", Qty = 2, IsPublished = true });

@@ -356,6 +356,7 @@ namespace IXVATO.API.Tests
             await app.PostAsJsonAsync("api/emailChatMessage/CreateEmailChatMessageByEndUser", EndUserMessage(product, "product", scanner, "Does it fit size 9?"));
             await app.PostAsJsonAsync("api/emailChatMessage/CreateEmailChatMessageByEndUser", EndUserMessage(product, "product", scanner, "And size 10?"));
             await app.PostAsJsonAsync("api/emailChatMessage/CreateEmailChatMessageByEndUser", EndUserMessage(other, "product", scanner, "Waterproof?"));
+            await app.PostAsJsonAsync("api/emailChatMessage/CreateEmailChatMessageByEndUser", EndUserMessage(other, "product", scanner, "In salt water, too?"));
             var rooms = (await web.GetFromJsonAsync<JsonElement>("api/emailChatMessage/WebemailChatUserListByUserCompanyID")).EnumerateArray()
                 .ToDictionary(r => Str(r.GetProperty("emailChatMessageRoomDetail"), "targetID"), r => Str(r, "roomID"));
             string ring = rooms[product], watch = rooms[other];
@@ -372,6 +373,7 @@ namespace IXVATO.API.Tests
             string bothCsv = await both.Content.ReadAsStringAsync();
             Assert.Equal(2, bothCsv.Split('\n').Count(l => l.StartsWith("Sr,From UserName")));
             Assert.Contains("1,Sam Scanner,Acme Shop,Waterproof?,", bothCsv);
+            Assert.Contains("2,Sam Scanner,Acme Shop,\"In salt water, too?\",", bothCsv);
             Assert.Equal(HttpStatusCode.NotFound, (await web.PostAsJsonAsync("api/emailChatMessage/WebExportemailChatMessagesBymultipleRoomId", new string[0])).StatusCode);
 
             // Clearing a chat removes its messages and keeps the room.

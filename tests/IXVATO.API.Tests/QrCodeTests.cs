@@ -402,9 +402,11 @@ namespace IXVATO.API.Tests
             Assert.Equal(new[] { "App two", "App one" }, page.GetProperty("qrCodeListResource").EnumerateArray().Select(e => Str(e, "name")));
 
             string id = Id(one);
+            await Put(client, R + $"UpdateQrCodePassword?id={id}", new { QRCodeID = id, IsQrCodePasswordSet = true, QrCodePassword = "s3cret" });
             var updated = await Put(client, R + $"AppUpdate?id={id}", new { _id = id, UserCompanyID = company, QrCodeType = "65c10000000000000000000c", TargetType = "PersonalQrCode", Name = "App one renamed", IsMobileApp = true });
             Assert.Equal(Doc("QrCodeResource", id)["CreatedDate"].ToUniversalTime(), DateTime.Parse(Str(one, "createdDate")).ToUniversalTime(), TimeSpan.FromMilliseconds(1));
             Assert.Equal("App one renamed", Str((await Get(client, R + $"AppByIdWithOutUserID?id={id}")).Value, "name"));
+            Assert.True((await Get(client, R + $"CheckQrCodePassword?id={id}&QrCodePassword=s3cret")).Value.GetBoolean());
             Assert.Equal("Ada", Str(updated.GetProperty("userDetail"), "name"));
 
             Assert.False((await Read(await (await Company()).client.DeleteAsync(R + $"AppDelete?id={id}"))).Value.GetBoolean());

@@ -230,6 +230,12 @@ namespace IXVATO.API.Tests
             Assert.Equal(2, (await client.GetFromJsonAsync<JsonElement>($"{labels}&ArticleId={c.Table}&ArticleVariantId={c.Red}"))[0].GetProperty("totalScanCount").GetInt32());
             Assert.Equal(8, (await client.GetFromJsonAsync<JsonElement>(labels))[0].GetProperty("totalScanCount").GetInt32());
             Assert.Empty((await client.GetFromJsonAsync<JsonElement>($"{Scans}/ArticleLabelWiseReportScansDetails?{CatalogRange}&LabelID={c.Other}&ArticleId={c.Table}")).EnumerateArray());
+
+            // A second code of Table adds its scans to Table's one row.
+            string second = (await (await client.PostAsJsonAsync("api/QrCodeResourceController/CreateQrcodestring", new { UserCompanyID = company, TargetType = "articleqrcode", TargetID = c.Table, MainTargetID = c.Table, VendorId = c.Southwood })).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("_id").GetString();
+            await ScanOn(client, second, new DateTime(2024, 5, 7), "Paris", "France");
+            var merged = await client.GetFromJsonAsync<JsonElement>($"{Scans}/ArticleTimeWiseScanningAnalyticReport?{CatalogRange}");
+            Assert.Equal(4, Count(merged, "articleName", "Table"));
         }
 
         [Fact]
@@ -598,6 +604,13 @@ namespace IXVATO.API.Tests
             Assert.Equal(1, Count(bySub, "subCategoryName", "Butcher"));
             var bakery = await client.GetFromJsonAsync<JsonElement>($"{Scans}/PersonalQrCodeSubCategoryWiseReportScansDetails?{range}&CategoryID={shops}&SubCategoryID={subs[0]}");
             Assert.Equal(5, bakery.EnumerateArray().Sum(e => e.GetProperty("totalScanCount").GetInt32()));
+
+            // A city spelt in another case shares its row, and scans with no city have one of their own.
+            await ScanOn(client, meat, day2, "berlin", "Germany");
+            await ScanOn(client, meat, day2, "", "Germany");
+            var mixed = await client.GetFromJsonAsync<JsonElement>($"{Scans}/PersonalLocationsCountryWiseReportScansDetails?{range}&CountryName=Germany");
+            Assert.Equal(new[] { ("", 1), ("Berlin", 4), ("Hamburg", 1), ("Munich", 1) },
+                mixed.EnumerateArray().Select(e => (e.GetProperty("cityName").GetString() ?? "", e.GetProperty("totalScanCount").GetInt32())).OrderBy(r => r.Item1));
 
             // Another company sees none of these scans; a report without its country or category is empty.
             var other = await (await Company()).client.GetFromJsonAsync<JsonElement>($"{Scans}/PersonalQrCodeScanningAnalyticReport?{range}");
