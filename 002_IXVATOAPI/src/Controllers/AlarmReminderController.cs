@@ -1,280 +1,287 @@
-using AutoMapper;
-using IXVATO.API.Entities;
-using IXVATO.API.Models;
-using IXVATO.API.Services;
-using Microsoft.AspNetCore.Authorization;
+using System;
+using System.Collections.Generic;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.Extensions.Hosting;
-using System.Text.Json;
-using MongoDB.Driver;
+using Microsoft.AspNetCore.Cors;
+using IXVATO.API.Entities;
+using IXVATO.API.Services;
+using IXVATO.API.Models;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
+using AutoMapper;
 
 namespace IXVATO.API.Controllers
 {
-    [Authorize]
-    [Route("api/[controller]")]
+    [EnableCors("AllowOrigin")]
+    [Route("api/AlarmReminder")]
     [ApiController]
     public class AlarmReminderController : ControllerBase
     {
-        private IMapper _mapper;
         private readonly AlarmReminderService _alarmReminderService;
-        private readonly UserService _UserService;
-        private readonly GenericListingService _GenericListingService;
-        private IHostEnvironment _hostEnvironment;
-        private readonly IConfiguration _configuration;
-        public AlarmReminderController(AlarmReminderService alarmReminderService, UserService userService, GenericListingService genericListingService, IMapper mapper, IHostEnvironment hostEnvironment, IConfiguration configuration)
+        private readonly NotificationService _notificationService;
+        private readonly UserCompanyService _userCompanyService;
+        IConfiguration configuration;
+        string senderId = string.Empty;
+        string applicationKey = string.Empty;
+        private IHostingEnvironment _environment;
+        private readonly IMapper _mapper;
+
+        public AlarmReminderController(AlarmReminderService alarmReminderService, NotificationService notificationService, UserCompanyService userCompanyService, IConfiguration iConfig,
+            IHostingEnvironment environment,
+            IMapper mapper)
         {
             _alarmReminderService = alarmReminderService;
-            _UserService = userService;
-            _GenericListingService = genericListingService;
+            _notificationService = notificationService;
+            _userCompanyService = userCompanyService;
+            configuration = iConfig;
+            _environment = environment;
             _mapper = mapper;
-            _hostEnvironment = hostEnvironment;
-            _configuration = configuration;
+            senderId = configuration.GetValue<string>("FcmNotification:SenderId");
+            applicationKey = configuration.GetValue<string>("FcmNotification:ApplicationKey");
         }
-        #region Alarm Reminder
-        [HttpGet("AppAlarmReminderSearchList")]
-        public IActionResult AppAlarmReminderSearchList(string? searchString, string byDate /* asc, dsc*/, List<string>? categoryIds, string devicetimezone)
+        [Authorize]
+        [HttpGet]
+        public IActionResult Get()
         {
+
+            if (Request.Headers["userCompanyID"].Count > 0)
+            {
+                List<AlarmReminder> lst = _alarmReminderService.GetAllAlarmReminder(Convert.ToString(Request.Headers["userCompanyID"]));
+                return Ok(lst);
+            }
+            else
+                return NotFound();
+        }
+        [Authorize]
+        [Route("AppAlarmReminderSearch")]
+        [HttpPost]
+        public IActionResult AppAlarmReminderSearch(string searchString, List<string> categoryIds, string byDate)
+        {
+            List<AlarmReminderDto> lst = new List<AlarmReminderDto>();
+            if (Request.Headers["userCompanyID"].Count > 0)
+            {
+                var list = _alarmReminderService.AppAlarmReminderSearchList(searchString, categoryIds, byDate, Convert.ToString(Request.Headers["userCompanyID"]));
+                if (list != null)
+                {
+                    lst.AddRange(list);
+                }
+            }
+            else
+            {
+                lst = new List<AlarmReminderDto>();
+            }
+            return Ok(lst);
+        }
+        [Authorize]
+        [Route("ById")]
+        [HttpGet]
+        public IActionResult GetByID(string id)
+        {
+            AlarmReminderDto objAlarmReminder = new AlarmReminderDto();
+            if (Request.Headers["userCompanyID"].Count > 0)
+            {
+                AlarmReminderDto retObj = _alarmReminderService.GetAlarmReminderByID(id, Convert.ToString(Request.Headers["userCompanyID"]));
+                if (retObj != null)
+                {
+                    objAlarmReminder = retObj;
+                }
+            }
+            else
+            {
+                objAlarmReminder = new AlarmReminderDto();
+            }
+            return Ok(objAlarmReminder);
+        }
+        [Authorize]
+        [Route("GetAllByTargetId")]
+        [HttpGet]
+        public IActionResult GetAllByTargetId(string TargetId)
+        {
+            if (Request.Headers["userCompanyID"].Count > 0)
+            {
+                List<AlarmReminder> lst = _alarmReminderService.GetAllAlarmByTargetId(TargetId, Convert.ToString(Request.Headers["userCompanyID"]));
+                return Ok(lst);
+            }
+            else
+                return NotFound();
+        }
+
+        [Authorize]
+        [Route("ByTargetID")]
+        [HttpGet]
+        public IActionResult GetByTargetID(string targetId)
+        {
+            AlarmReminder objAlarmReminder = new AlarmReminder();
+            if (Request.Headers["userCompanyID"].Count > 0)
+            {
+                AlarmReminder retObj = _alarmReminderService.GetAlarmReminderByTargetID(targetId, Convert.ToString(Request.Headers["userCompanyID"]));
+                if (retObj != null)
+                {
+                    objAlarmReminder = retObj;
+                }
+            }
+            else
+            {
+                objAlarmReminder = new AlarmReminder();
+            }
+            return Ok(objAlarmReminder);
+        }
+
+        [Authorize]
+        [Route("Create")]
+        [HttpPost]
+        public IActionResult Post(AlarmReminderDto objAlarmReminder)
+        {
+            ResponseModel objResponse = new ResponseModel();
             try
             {
-                var CompanyHeaderDetail = Request.Headers["x-company-id"];
-                var AuthHeaderDetail = Request.Headers["x-auth-value"];
-                CommonService.UserContext context = CommonService.GetUserContext(_configuration, AuthHeaderDetail.ToString(), CompanyHeaderDetail.ToString(), _UserService);
-                if (context.UserDetail == null)
-                    return Ok(null);
-
-                List<AlarmReminderDto> resourcedata = new List<AlarmReminderDto>();
-                resourcedata = _alarmReminderService.AppAlarmReminderSearchList(searchString, categoryIds, byDate, context.UserDetail._id);
-                if (resourcedata != null && resourcedata.Count > 0)
+                if (objAlarmReminder != null)
                 {
-                    foreach (AlarmReminderDto alarmReminderDto in resourcedata)
+                    DateTime serverDateTime = new DateTime(objAlarmReminder.AlarmServerDateTime.Value.Year, objAlarmReminder.AlarmServerDateTime.Value.Month, objAlarmReminder.AlarmServerDateTime.Value.Day, objAlarmReminder.AlarmServerDateTime.Value.Hour, objAlarmReminder.AlarmServerDateTime.Value.Minute, objAlarmReminder.AlarmServerDateTime.Value.Second);
+                    serverDateTime = DateTime.SpecifyKind(serverDateTime, DateTimeKind.Utc);
+                    TimeZoneInfo localZone = TimeZoneInfo.Local;
+                    var _alarmServerDateTime = (DateTimeOffset)TimeZoneInfo.ConvertTime(serverDateTime, localZone);
+                    objAlarmReminder.AlarmServerDateTime = _alarmServerDateTime;
+                    AlarmReminder obj = _alarmReminderService.CreateAlarmReminder(objAlarmReminder);
+                    if (obj != null && !string.IsNullOrEmpty(obj._id))
                     {
-                        if (!string.IsNullOrEmpty(devicetimezone) && !string.IsNullOrEmpty(alarmReminderDto.AlarmDate))
-                        {
-                            DateTimeOffset? tempdatetime = CommonService.ConvertUTCtodevicetime(Convert.ToDateTime(alarmReminderDto.AlarmDate), devicetimezone);
-                            if (tempdatetime != null && tempdatetime.HasValue)
-                                alarmReminderDto.displayDate = tempdatetime.Value.Date;
-
-                        }
-                        if (string.IsNullOrEmpty(alarmReminderDto.AlarmTime))
-                            alarmReminderDto.AlarmTime = "12:00";
+                        objResponse._id = obj._id;
+                        objResponse.ResponseType = "Success";
+                        objResponse.Message = "Alarm Reminder is Saved Successfully.";
+                    }
+                    else
+                    {
+                        objResponse.ResponseType = "Error";
+                        objResponse.Message = "Alarm Reminder is not save.";
                     }
                 }
-
-                return Ok(resourcedata);
-            }
-            catch (Exception ex)
-            {
-                return Ok(null);
-            }
-        }
-
-        [HttpGet("GetAlarmReminderByID")]
-        [AllowAnonymous]
-        public IActionResult GetAlarmReminderByID(string id, string devicetimezone)
-        {
-            try
-            {
-
-                var CompanyHeaderDetail = Request.Headers["x-company-id"];
-                var AuthHeaderDetail = Request.Headers["x-auth-value"];
-                CommonService.UserContext context = CommonService.GetUserContext(_configuration, AuthHeaderDetail.ToString(), CompanyHeaderDetail.ToString(), _UserService);
-                if (context.UserDetail == null)
-                    return Ok(null);
-
-                AlarmReminderDto resourceDetail = _alarmReminderService.GetAlarmReminderByID(id, context.UserDetail._id);
-                if (resourceDetail != null)
+                else
                 {
-                    if (!string.IsNullOrEmpty(devicetimezone) && !string.IsNullOrEmpty(resourceDetail.AlarmDate))
-                    {
-                        DateTimeOffset? tempdatetime = CommonService.ConvertUTCtodevicetime(Convert.ToDateTime(resourceDetail.AlarmDate), devicetimezone);
-                        if (tempdatetime != null && tempdatetime.HasValue)
-                            resourceDetail.displayDate = tempdatetime.Value.Date;
-
-                    }
-                    if (string.IsNullOrEmpty(resourceDetail.AlarmTime))
-                        resourceDetail.AlarmTime = "12:00";
+                    objResponse.ResponseType = "Error";
+                    objResponse.Message = "Please ! Insert all Field.";
                 }
-                return Ok(resourceDetail);
             }
             catch (Exception ex)
             {
-                return Ok(null);
+                objResponse.ResponseType = "Error";
+                objResponse.Message = ex.Message;
+
             }
+            return Ok(objResponse);
         }
-
-        [HttpGet("GetAllAlarmByTargetId")]
-        [AllowAnonymous]
-        public IActionResult GetAllAlarmByTargetId(string TargetId, string devicetimezone)
+        [Authorize]
+        [Route("Update")]
+        [HttpPut]
+        public IActionResult Put(string id, AlarmReminderDto objAlarmReminder)
         {
-            try
+            ResponseModel objResponse = new ResponseModel();
+            if (id == objAlarmReminder._id && !string.IsNullOrEmpty(id))
             {
-
-                var CompanyHeaderDetail = Request.Headers["x-company-id"];
-                var AuthHeaderDetail = Request.Headers["x-auth-value"];
-                CommonService.UserContext context = CommonService.GetUserContext(_configuration, AuthHeaderDetail.ToString(), CompanyHeaderDetail.ToString(), _UserService);
-                if (context.UserDetail == null)
-                    return Ok(null);
-
-                List<AlarmReminder> resourceList = _alarmReminderService.GetAllAlarmByTargetId(TargetId, context.UserDetail._id);
-                if (resourceList != null && resourceList.Count > 0)
+                DateTime serverDateTime = new DateTime(objAlarmReminder.AlarmServerDateTime.Value.Year, objAlarmReminder.AlarmServerDateTime.Value.Month, objAlarmReminder.AlarmServerDateTime.Value.Day, objAlarmReminder.AlarmServerDateTime.Value.Hour, objAlarmReminder.AlarmServerDateTime.Value.Minute, objAlarmReminder.AlarmServerDateTime.Value.Second);
+                serverDateTime = DateTime.SpecifyKind(serverDateTime, DateTimeKind.Utc);
+                TimeZoneInfo localZone = TimeZoneInfo.Local;
+                var _alarmServerDateTime = (DateTimeOffset)TimeZoneInfo.ConvertTime(serverDateTime, localZone);
+                objAlarmReminder.AlarmServerDateTime = _alarmServerDateTime;
+                AlarmReminder obj = _alarmReminderService.UpdateAlarmReminder(objAlarmReminder);
+                if (obj != null && !string.IsNullOrEmpty(obj._id))
                 {
-                    foreach (AlarmReminder alarmReminder in resourceList)
-                    {
-                        if (!string.IsNullOrEmpty(devicetimezone) && !string.IsNullOrEmpty(alarmReminder.AlarmDate))
-                        {
-                            DateTimeOffset? tempdatetime = CommonService.ConvertUTCtodevicetime(Convert.ToDateTime(alarmReminder.AlarmDate), devicetimezone);
-                            if (tempdatetime != null && tempdatetime.HasValue)
-                                alarmReminder.displayDate = tempdatetime.Value.Date;
-
-                        }
-                        if (string.IsNullOrEmpty(alarmReminder.AlarmTime))
-                            alarmReminder.AlarmTime = "12:00";
-                    }
+                    objResponse._id = obj._id;
+                    objResponse.ResponseType = "Success";
+                    objResponse.Message = "Alarm Reminder is updated Successfully.";
                 }
-                return Ok(resourceList);
-
-
-            }
-            catch (Exception ex)
-            {
-                return Ok(null);
-            }
-        }
-
-        [HttpPost("CreateAlarmReminder")]
-        public IActionResult CreateAlarmReminder(AlarmReminderDto objAlarmReminder)
-        {
-            try
-            {
-                var CompanyHeaderDetail = Request.Headers["x-company-id"];
-                var AuthHeaderDetail = Request.Headers["x-auth-value"];
-                CommonService.UserContext context = CommonService.GetUserContext(_configuration, AuthHeaderDetail.ToString(), CompanyHeaderDetail.ToString(), _UserService);
-                if (context.UserDetail == null)
-                    return Ok(null);
-
-                if (objAlarmReminder.displayDate != null && objAlarmReminder.displayDate != DateTime.MinValue && !string.IsNullOrEmpty(objAlarmReminder.AlarmTime) && !string.IsNullOrEmpty(objAlarmReminder.devicetimezone))
+                else
                 {
-                    objAlarmReminder.AlarmDate = Convert.ToString(objAlarmReminder.displayDate);
-                    if (string.IsNullOrEmpty(objAlarmReminder.AlarmTime))
-                        objAlarmReminder.AlarmTime = "12:00";
-
-                    System.DateTimeOffset convertedDate;
-                    DateTimeOffset.TryParseExact($"{objAlarmReminder.displayDate.Value.ToString("dd-MM-yyyy")}T{objAlarmReminder.AlarmTime}", new[] { "dd-MM-yyyyTH:mm", "dd-MM-yyyyTH:mm:ss" }, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out convertedDate);
-                    TimeSpan offset = TimeZoneInfo.FindSystemTimeZoneById(objAlarmReminder.devicetimezone).GetUtcOffset(convertedDate.DateTime);
-                    convertedDate = convertedDate.Subtract(offset);
-
-                    objAlarmReminder.AlarmServerDateTime = convertedDate;
+                    objResponse.ResponseType = "Error";
+                    objResponse.Message = "Alarm reminder is not updated.";
                 }
-                objAlarmReminder.UserCompanyID = context.UserDetail._id;
-                AlarmReminder resourcedata = new AlarmReminder();
-                resourcedata = _alarmReminderService.CreateAlarmReminder(objAlarmReminder);
-                return Ok(resourcedata);
             }
-            catch (Exception ex)
+            else
             {
-                return Ok(null);
+                objResponse.ResponseType = "Error";
+                objResponse.Message = "Please ! Insert all Field.";
             }
+            return Ok(objResponse);
         }
 
-        [HttpPost("UpdateAlarmReminder")]
-        [AllowAnonymous]
-        public IActionResult UpdateAlarmReminder(AlarmReminderDto objAlarmReminder)
+        [Authorize]
+        [Route("Delete")]
+        [HttpDelete]
+        public IActionResult Delete(string id)
         {
-            try
+            ResponseModel objResponse = new ResponseModel();
+            if (!string.IsNullOrEmpty(id) && Request.Headers["userCompanyID"].Count > 0)
             {
-                var CompanyHeaderDetail = Request.Headers["x-company-id"];
-                var AuthHeaderDetail = Request.Headers["x-auth-value"];
-                CommonService.UserContext context = CommonService.GetUserContext(_configuration, AuthHeaderDetail.ToString(), CompanyHeaderDetail.ToString(), _UserService);
-                if (context.UserDetail == null)
-                    return Ok(null);
-
-                if (objAlarmReminder.displayDate != null && objAlarmReminder.displayDate != DateTime.MinValue && !string.IsNullOrEmpty(objAlarmReminder.AlarmTime) && !string.IsNullOrEmpty(objAlarmReminder.devicetimezone))
+                bool del = _alarmReminderService.DeleteAlarmReminder(id, Convert.ToString(Request.Headers["userCompanyID"]));
+                if (del)
                 {
-                    objAlarmReminder.AlarmDate = Convert.ToString(objAlarmReminder.displayDate);
-                    if (string.IsNullOrEmpty(objAlarmReminder.AlarmTime))
-                        objAlarmReminder.AlarmTime = "12:00";
-
-                    System.DateTimeOffset convertedDate;
-                    DateTimeOffset.TryParseExact($"{objAlarmReminder.displayDate.Value.ToString("dd-MM-yyyy")}T{objAlarmReminder.AlarmTime}", new[] { "dd-MM-yyyyTH:mm", "dd-MM-yyyyTH:mm:ss" }, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out convertedDate);
-                    TimeSpan offset = TimeZoneInfo.FindSystemTimeZoneById(objAlarmReminder.devicetimezone).GetUtcOffset(convertedDate.DateTime);
-                    convertedDate = convertedDate.Subtract(offset);
-
-                    objAlarmReminder.AlarmServerDateTime = convertedDate;
+                    objResponse.ResponseType = "Success";
+                    objResponse.Message = "Alarm reminder is deleted successfully.";
                 }
-
-                objAlarmReminder.UserCompanyID = context.UserDetail._id;
-                AlarmReminder resourceDetail = _alarmReminderService.UpdateAlarmReminder(objAlarmReminder);
-                return Ok(resourceDetail);
+                else
+                {
+                    objResponse.ResponseType = "Error";
+                    objResponse.Message = "Alarm reminder is not deleted.";
+                }
             }
-            catch (Exception ex)
+            else
             {
-                return Ok(null);
+                objResponse.ResponseType = "Error";
+                objResponse.Message = "Please insert Data";
             }
+            return Ok(objResponse);
         }
 
-        [HttpPost("DeleteAlarmReminder")]
-        [AllowAnonymous]
-        public IActionResult DeleteAlarmReminder(string id)
+        [Authorize]
+        [Route("DeletebyTargetId")]
+        [HttpDelete]
+        public IActionResult DeletebyTargetId(string id)
         {
-            try
+            if (!string.IsNullOrEmpty(id))
             {
-                var CompanyHeaderDetail = Request.Headers["x-company-id"];
-                var AuthHeaderDetail = Request.Headers["x-auth-value"];
-                CommonService.UserContext context = CommonService.GetUserContext(_configuration, AuthHeaderDetail.ToString(), CompanyHeaderDetail.ToString(), _UserService);
-                if (context.UserDetail == null)
-                    return Ok(null);
-
-                bool resourceFlag = _alarmReminderService.DeleteAlarmReminder(id, context.UserDetail._id);
-                return Ok(resourceFlag);
+                if (Request.Headers["userCompanyID"].Count > 0)
+                {
+                    bool del = _alarmReminderService.DeleteAlarmReminderByTargetId(id, Convert.ToString(Request.Headers["userCompanyID"]));
+                    return Ok(del);
+                }
             }
-            catch (Exception ex)
-            {
-                return Ok(null);
-            }
+            return NotFound();
         }
 
-        [HttpPost("DeleteAlarmReminderByTargetId")]
-        [AllowAnonymous]
-        public IActionResult DeleteAlarmReminderByTargetId(string id)
-        {
-            try
-            {
-                var CompanyHeaderDetail = Request.Headers["x-company-id"];
-                var AuthHeaderDetail = Request.Headers["x-auth-value"];
-                CommonService.UserContext context = CommonService.GetUserContext(_configuration, AuthHeaderDetail.ToString(), CompanyHeaderDetail.ToString(), _UserService);
-                if (context.UserDetail == null)
-                    return Ok(null);
-
-                bool resourceFlag = _alarmReminderService.DeleteAlarmReminderByTargetId(id, context.UserDetail._id);
-                return Ok(resourceFlag);
-            }
-            catch (Exception ex)
-            {
-                return Ok(null);
-            }
-        }
-
-        [HttpPost("UpdateNotificationIsOn")]
-        [AllowAnonymous]
+        [Authorize]
+        [Route("UpdateNotificationIsOn")]
+        [HttpPut]
         public IActionResult UpdateNotificationIsOn(string id, bool isPublish)
         {
-            try
+            ResponseModel objResponse = new ResponseModel();
+            if (!string.IsNullOrEmpty(id) && Request.Headers["userCompanyID"].Count > 0)
             {
-
-                var CompanyHeaderDetail = Request.Headers["x-company-id"];
-                var AuthHeaderDetail = Request.Headers["x-auth-value"];
-                CommonService.UserContext context = CommonService.GetUserContext(_configuration, AuthHeaderDetail.ToString(), CompanyHeaderDetail.ToString(), _UserService);
-                if (context.UserDetail == null)
-                    return Ok(null);
-                bool r = _alarmReminderService.UpdateNotificationIsOn(id, isPublish, context.UserDetail._id);
-                return Ok(r);
+                bool upd = _alarmReminderService.UpdateNotificationIsOn(id, isPublish, Convert.ToString(Request.Headers["userCompanyID"]));
+                if (upd)
+                {
+                    objResponse.ResponseType = "Success";
+                    objResponse.Message = "Alarm reminder is updated successfully.";
+                }
+                else
+                {
+                    objResponse.ResponseType = "Error";
+                    objResponse.Message = "Alarm reminder is not updated.";
+                }
             }
-            catch (Exception ex)
+            else
             {
-                return Ok(null);
+                objResponse.ResponseType = "Error";
+                objResponse.Message = "Please ! Insert all Field.";
             }
+            return Ok(objResponse);
         }
-        #endregion
+        [Authorize]
+        [Route("UpdateAlarmServerDateTime")]
+        [HttpGet]
+        public IActionResult UpdateAlarmServerDateTime()
+        {
+            bool updateserverDateTime = _alarmReminderService.UpdateAlarmServerDateTime();
+            return Ok(updateserverDateTime);
+        }
     }
 }
