@@ -96,7 +96,7 @@ namespace IXVATO.API.Tests
         }
         private List<string> Webhooks() => Db("Webhookslog").Find(FilterDefinition<BsonDocument>.Empty).ToList().Select(w => w["type"].AsString).ToList();
 
-        // ---- 1. Web sign-in and first registration ----------------------------------------------------
+        // ---- Web sign-in and first registration ----------------------------------------------------
 
         [Fact]
         public async Task WebSignUp()
@@ -130,7 +130,7 @@ namespace IXVATO.API.Tests
             Assert.Single(await Mails(email, "Welcome to IXVATO"));
         }
 
-        // ---- 2. Mobile sign-in and registration -------------------------------------------------------
+        // ---- Mobile sign-in and registration -------------------------------------------------------
 
         [Fact]
         public async Task AppSignUp()
@@ -154,7 +154,7 @@ namespace IXVATO.API.Tests
             Assert.Single(Packages(id));
         }
 
-        // ---- 3. Accounts -------------------------------------------------------------------------------
+        // ---- Accounts -------------------------------------------------------------------------------
 
         [Fact]
         public async Task Accounts()
@@ -218,7 +218,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(factory.Configuration["ForntUrl:DomainName"], S(await Get(client, "GetDominUrl"), "domainName"));
         }
 
-        // ---- 4. Forgotten password ---------------------------------------------------------------------
+        // ---- Forgotten password ---------------------------------------------------------------------
 
         [Fact]
         public async Task ForgottenPassword()
@@ -241,7 +241,7 @@ namespace IXVATO.API.Tests
             Assert.Contains("Hello", S((await Mails(email, "Direct")).Single(), "html"));
         }
 
-        // ---- 5. Sub-users ------------------------------------------------------------------------------
+        // ---- Sub-users ------------------------------------------------------------------------------
 
         private async Task<JsonElement> CreateSubUser(HttpClient client, string parent, string email, string password)
         {
@@ -306,7 +306,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(HttpStatusCode.Forbidden, await SignIn(more[0], "Secret-3"));
         }
 
-        // ---- 6. Branding flags -------------------------------------------------------------------------
+        // ---- Branding flags -------------------------------------------------------------------------
 
         [Fact]
         public async Task Branding()
@@ -326,7 +326,7 @@ namespace IXVATO.API.Tests
             Assert.False(Row("UserCompany", company)["IsPublishedTagLine"].AsBoolean);
         }
 
-        // ---- 7. Profile and package overviews ----------------------------------------------------------
+        // ---- Profile and package overviews ----------------------------------------------------------
 
         [Fact]
         public async Task PackageOverviews()
@@ -360,7 +360,7 @@ namespace IXVATO.API.Tests
             Assert.False(Row("UserCompany", company)["IsActive"].AsBoolean);
         }
 
-        // ---- 8. Report abuse ---------------------------------------------------------------------------
+        // ---- Report abuse ---------------------------------------------------------------------------
 
         [Fact]
         public async Task AbuseReport()
@@ -379,7 +379,7 @@ namespace IXVATO.API.Tests
             Assert.Contains("N/A / Paris", S((await Mails(factory.Configuration["ReportMailReceive:ReportEmail"], "Abuse report", contains: link2)).Single(), "html"));
         }
 
-        // ---- 9. Upload an image ------------------------------------------------------------------------
+        // ---- Upload an image ------------------------------------------------------------------------
 
         [Fact]
         public async Task UploadImage()
@@ -399,7 +399,7 @@ namespace IXVATO.API.Tests
             Assert.Equal((HttpStatusCode.OK, ""), (empty.StatusCode, await empty.Content.ReadAsStringAsync()));
         }
 
-        // ---- 10. Cancel the account --------------------------------------------------------------------
+        // ---- Cancel the account --------------------------------------------------------------------
 
         [Fact]
         public async Task CancelAccount()
@@ -415,7 +415,7 @@ namespace IXVATO.API.Tests
             Assert.False((await Get(client, $"UserCancelAccount?id={ObjectId.GenerateNewId()}")).GetBoolean());
         }
 
-        // ---- 11. Upkeep --------------------------------------------------------------------------------
+        // ---- Upkeep --------------------------------------------------------------------------------
 
         [Fact]
         public async Task Upkeep()
@@ -441,7 +441,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(HttpStatusCode.BadRequest, (await Deliver("customer.created", customer, "WebhookAll", secret: "whsec_other")).StatusCode);
         }
 
-        // ---- Stripe's events (job 4 of "Packages, purchases and billing") --------------------------------
+        // ---- Stripe's events --------------------------------
 
         [Fact]
         public async Task StripeEvents()

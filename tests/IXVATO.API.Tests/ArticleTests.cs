@@ -122,7 +122,7 @@ namespace IXVATO.API.Tests
         private static Task<JsonElement> Link(HttpClient c, string company, string segment, string name) =>
             Post(c, "api/ExternalLink/Create", new { ArticleSegmentID = segment, UserCompanyID = company, Name = name, LinkURL = "https://example.test/" + name });
 
-        // ---- Job 1: browse and search --------------------------------------------------------------
+        // ---- browse and search --------------------------------------------------------------
 
         [Fact]
         public async Task BrowseAndSearch()
@@ -157,7 +157,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(new[] { "Product", "Service" }, Names(lists.GetProperty("articletype"), "text").OrderBy(n => n));
         }
 
-        // ---- Job 2: create, edit, publish ----------------------------------------------------------
+        // ---- create, edit, publish ----------------------------------------------------------
 
         [Fact]
         public async Task CreateEditAndPublish()
@@ -203,7 +203,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(("Floor Lamp", stored["CreatedDate"]), (Doc("ArticleProduct", id)["ArticleName"].AsString, Doc("ArticleProduct", id)["CreatedDate"]));
         }
 
-        // ---- Job 2: deletes, behind the paid package -----------------------------------------------
+        // ---- deletes, behind the paid package -----------------------------------------------
 
         [Fact]
         public async Task DeletesNeedAPaidPackageAndClearEverything()
@@ -245,7 +245,7 @@ namespace IXVATO.API.Tests
             Assert.Empty(Names(await Get(client, "api/ArticleProduct")));
         }
 
-        // ---- Job 3: article detail and variants ----------------------------------------------------
+        // ---- article detail and variants ----------------------------------------------------
 
         [Fact]
         public async Task ArticleDetailAndVariants()
@@ -285,7 +285,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync(A + $"GetProductAllvariation?id={boot}")).StatusCode);
         }
 
-        // ---- Job 4: import from Excel --------------------------------------------------------------
+        // ---- import from Excel --------------------------------------------------------------
 
         private static readonly string[] Columns = { "Article_Number", "Article_Name", "Category_Name", "Sub_Category_Name", "Currency_Name", "Regular_Price", "Sell_Price", "Label_Name", "Size_Tabel", "Article_SKU", "Article_Type_Name" };
 
@@ -328,7 +328,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(0, Collection("ArticleProduct").CountDocuments(new BsonDocument("ArticleNumber", "IM-9")));
         }
 
-        // ---- Job 5: export as CSV ------------------------------------------------------------------
+        // ---- export as CSV ------------------------------------------------------------------
 
         [Fact]
         public async Task ExportAsCsv()
@@ -347,7 +347,7 @@ namespace IXVATO.API.Tests
             }, lines);
         }
 
-        // ---- Job 6: a product made from an article -------------------------------------------------
+        // ---- a product made from an article -------------------------------------------------
 
         [Fact]
         public async Task ProductFromArticleCopiesItsFilesInBlobStorage()
@@ -388,7 +388,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(2, Names(await Get(client, A + "Products")).Length);
         }
 
-        // ---- Job 7: the mobile wallet --------------------------------------------------------------
+        // ---- the mobile wallet --------------------------------------------------------------
 
         private static Task<JsonElement> Wallet(HttpClient c, string company, string name, object fields = null) =>
             Post(c, A + "AppCreate", fields ?? new { UserCompanyID = company, ArticleName = name });
@@ -437,7 +437,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(HttpStatusCode.NotFound, (await app.GetAsync(A + "AppArticleProduct")).StatusCode);
         }
 
-        // ---- Job 8: warranty reminders -------------------------------------------------------------
+        // ---- warranty reminders -------------------------------------------------------------
 
         [Fact]
         public async Task WarrantyRemindersAreReplaced()
@@ -473,7 +473,7 @@ namespace IXVATO.API.Tests
             Assert.Empty(Reminders());
         }
 
-        // ---- Job 9: copy a wallet item into my wallet ----------------------------------------------
+        // ---- copy a wallet item into my wallet ----------------------------------------------
 
         [Fact]
         public async Task CopyAWalletItemIntoMyWallet()
@@ -512,7 +512,7 @@ namespace IXVATO.API.Tests
             Assert.Equal("Sorry! Old article Product Detail is Not Found.", Str(await Get(me, A + $"AppGenerateArticleProductByID?articleProductID={NewId()}"), "message"));
         }
 
-        // ---- Job 10: maintenance -------------------------------------------------------------------
+        // ---- maintenance -------------------------------------------------------------------
 
         [Fact]
         public async Task OldScanLinksBecomeShortCodes()
@@ -530,7 +530,7 @@ namespace IXVATO.API.Tests
             Assert.Equal("Error", Str(await Put(app, A + "UpdateAllProductServerDateTime"), "responseType"));
         }
 
-        // ---- Job 11: sections ----------------------------------------------------------------------
+        // ---- sections ----------------------------------------------------------------------
 
         [Fact]
         public async Task Sections()

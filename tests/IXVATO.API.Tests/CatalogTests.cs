@@ -81,7 +81,7 @@ namespace IXVATO.API.Tests
         private BsonDocument Stored(string collection, string id) =>
             factory.Database.GetCollection<BsonDocument>(collection).Find(new BsonDocument("_id", ObjectId.Parse(id))).FirstOrDefault();
 
-        // ---- 1. Web categories -----------------------------------------------------------------
+        // ---- Web categories -----------------------------------------------------------------
 
         [Fact]
         public async Task WebCategories()
@@ -161,7 +161,7 @@ namespace IXVATO.API.Tests
             Assert.False((await Delete(client, $"api/Category/Delete?id={Id(fallback)}")).GetBoolean());
         }
 
-        // ---- 2. App wallet categories ----------------------------------------------------------
+        // ---- App wallet categories ----------------------------------------------------------
 
         [Fact]
         public async Task AppWalletCategories()
@@ -213,7 +213,7 @@ namespace IXVATO.API.Tests
             Assert.Empty((await Get(client, "api/Category")).EnumerateArray());
         }
 
-        // ---- 3. Certificates -------------------------------------------------------------------
+        // ---- Certificates -------------------------------------------------------------------
 
         [Fact]
         public async Task Certificates()
@@ -263,7 +263,7 @@ namespace IXVATO.API.Tests
             Assert.Empty((await Get(client, "api/Certificate")).EnumerateArray());
         }
 
-        // ---- 4. Labels -------------------------------------------------------------------------
+        // ---- Labels -------------------------------------------------------------------------
 
         [Fact]
         public async Task Labels()
@@ -295,7 +295,7 @@ namespace IXVATO.API.Tests
             Assert.Empty((await Get(client, "api/Label")).EnumerateArray());
         }
 
-        // ---- 5. Vendors ------------------------------------------------------------------------
+        // ---- Vendors ------------------------------------------------------------------------
 
         [Fact]
         public async Task Vendors()
@@ -334,7 +334,7 @@ namespace IXVATO.API.Tests
             Assert.Empty((await Get(client, "api/Vendor")).EnumerateArray());
         }
 
-        // ---- 6. Lookup lists -------------------------------------------------------------------
+        // ---- Lookup lists -------------------------------------------------------------------
 
         [Fact]
         public async Task LookupLists()
@@ -364,7 +364,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(new[] { "CHF" }, Names(await Get(client, "api/GenericListing?categoryName=currency")));
         }
 
-        // ---- 7. App settings -------------------------------------------------------------------
+        // ---- App settings -------------------------------------------------------------------
 
         [Fact]
         public async Task CustomerSettings()
@@ -394,7 +394,7 @@ namespace IXVATO.API.Tests
             Assert.Empty((await Get(client, "api/CustomerSetting")).EnumerateArray());
         }
 
-        // ---- 8. Web links ----------------------------------------------------------------------
+        // ---- Web links ----------------------------------------------------------------------
 
         [Fact]
         public async Task ExternalLinks()
@@ -416,7 +416,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(new[] { "Shop" }, Names(await Get(client, "api/ExternalLink")));
         }
 
-        // ---- 9. Files --------------------------------------------------------------------------
+        // ---- Files --------------------------------------------------------------------------
 
         [Fact]
         public async Task FilesInBlobStorage()
@@ -516,7 +516,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(3, rows.CountDocuments(new BsonDocument("TargetID", target)));
         }
 
-        // ---- 10. Attributes, values and variants -----------------------------------------------
+        // ---- Attributes, values and variants -----------------------------------------------
 
         [Fact]
         public async Task Variants()

@@ -92,7 +92,7 @@ namespace IXVATO.API.Tests
             Str(await (await client.PostAsJsonAsync(walletOf == null ? "api/ArticleProduct/Create" : "api/ArticleProduct/AppCreate",
                 new { UserCompanyID = walletOf, ArticleName = name, IsProduct = true })).Content.ReadFromJsonAsync<JsonElement>(), "_id");
 
-        // ---- 1. SMTP settings ------------------------------------------------------------------
+        // ---- SMTP settings ------------------------------------------------------------------
 
         [Fact]
         public async Task SmtpSettings()
@@ -119,7 +119,7 @@ namespace IXVATO.API.Tests
             Assert.DoesNotContain((await client.GetFromJsonAsync<JsonElement>("api/EmailSMTP")).EnumerateArray(), s => Str(s, "_id") == id);
         }
 
-        // ---- 2. Email templates ----------------------------------------------------------------
+        // ---- Email templates ----------------------------------------------------------------
 
         /// <summary>Every template the code looks up ships, with the placeholders its caller fills in.</summary>
         private static readonly Dictionary<string, string[]> placeholders = new()
@@ -164,7 +164,7 @@ namespace IXVATO.API.Tests
             Assert.Equal("News of the month", Str(await client.GetFromJsonAsync<JsonElement>($"api/EmailHtmlTemplate/EmailTemplateDetailByIdentifier?identifier={identifierNew}"), "subject"));
         }
 
-        // ---- 3. Contact and help, 5. the sent-mail log ------------------------------------------
+        // ---- Contact and help, the sent-mail log ------------------------------------------
 
         private static object ContactMail(string company, string marker, params object[] attachments) => new
         {
@@ -252,7 +252,7 @@ namespace IXVATO.API.Tests
             Assert.DoesNotContain(await SystemLog(), e => Str(e, "_id") == id);
         }
 
-        // ---- 4. QR code or PDF by email ----------------------------------------------------------
+        // ---- QR code or PDF by email ----------------------------------------------------------
 
         [Fact]
         public async Task QrCodeAndPdfAreMailedAsAttachments()
@@ -289,7 +289,7 @@ namespace IXVATO.API.Tests
             Assert.Equal("false", await nobody.Content.ReadAsStringAsync());
         }
 
-        // ---- 6. Email chat ---------------------------------------------------------------------
+        // ---- Email chat ---------------------------------------------------------------------
 
         private static object EndUserMessage(string target, string targetType, string email, string text, bool copyToMe = false) =>
             new { TargetID = target, TargetType = targetType, FromUserEmail = email, FromUserName = "Sam Scanner", Description = text, ischatsendme = copyToMe };
@@ -394,7 +394,7 @@ namespace IXVATO.API.Tests
             Assert.NotEqual(ring, Str(Assert.Single((await web.GetFromJsonAsync<JsonElement>("api/emailChatMessage/WebemailChatUserListByUserCompanyID")).EnumerateArray()), "roomID"));
         }
 
-        // ---- 7. Notification inbox, 8. push notifications -----------------------------------------
+        // ---- Notification inbox, push notifications -----------------------------------------
 
         [Fact]
         public async Task NotificationInbox()
@@ -476,7 +476,7 @@ namespace IXVATO.API.Tests
             Assert.Single(await Pushes(allows));
         }
 
-        // ---- 9. Reminders ------------------------------------------------------------------------
+        // ---- Reminders ------------------------------------------------------------------------
 
         private async Task<Dictionary<string, string>> RepeatOptions(HttpClient client) =>
             (await client.GetFromJsonAsync<JsonElement>("api/GenericListing/GetAllRepeatOptionType?categoryName=RepeatOption")).EnumerateArray().ToDictionary(o => Str(o, "name"), o => Str(o, "_id"));

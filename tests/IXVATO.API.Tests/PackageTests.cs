@@ -171,7 +171,7 @@ namespace IXVATO.API.Tests
         }
         private BsonDocument Feature(string userPackage) => Rows("UserPackageFeature", new BsonDocument("UserPackageId", userPackage)).Single();
 
-        // ---- 1. The package catalogue ---------------------------------------------------------------
+        // ---- The package catalogue ---------------------------------------------------------------
 
         [Fact]
         public async Task PackageCatalogue()
@@ -221,7 +221,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(new[] { ("eur", 1999), ("gbp", 1832), ("usd", 2165) }, amounts.OrderBy(a => a.Item1));
         }
 
-        // ---- 2. Browsing packages and prices ---------------------------------------------------------
+        // ---- Browsing packages and prices ---------------------------------------------------------
 
         [Fact]
         public async Task BrowsePackages()
@@ -279,7 +279,7 @@ namespace IXVATO.API.Tests
             Assert.True((await Get(appClient, "api/SystemPackage/AppGetAllPackageListWithActivePackage?IsMonthly=true")).EnumerateArray().Single(p => S(p, "_id") == app).GetProperty("isActive").GetBoolean());
         }
 
-        // ---- 3. Stripe Checkout ----------------------------------------------------------------------
+        // ---- Stripe Checkout ----------------------------------------------------------------------
 
         [Fact]
         public async Task CheckoutSessionsAndIntents()
@@ -337,7 +337,7 @@ namespace IXVATO.API.Tests
             Assert.Equal((2999, "eur", false), (intent2.GetProperty("amount").GetInt32(), S(intent2, "currency"), intent2.GetProperty("metadata").TryGetProperty("COUPON_ID", out _)));
         }
 
-        // ---- 5. Buying with a card and for cash -------------------------------------------------------
+        // ---- Buying with a card and for cash -------------------------------------------------------
 
         [Fact]
         public async Task BuyForCashThenByCard()
@@ -384,7 +384,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(2, (await Mails(email, "Your package has been changed", 2)).Count);
         }
 
-        // ---- 6. Custom packages ------------------------------------------------------------------------
+        // ---- Custom packages ------------------------------------------------------------------------
 
         [Fact]
         public async Task CustomPackages()
@@ -447,7 +447,7 @@ namespace IXVATO.API.Tests
             Assert.Equal("", Row("UserPackagePayment", couponPayment)["StripeCouponID"].AsString);
         }
 
-        // ---- 7. Mobile purchase and cancel -------------------------------------------------------------
+        // ---- Mobile purchase and cancel -------------------------------------------------------------
 
         [Fact]
         public async Task MobilePurchaseAndCancel()
@@ -485,7 +485,7 @@ namespace IXVATO.API.Tests
             Assert.False((await Get(client, $"api/UserPackage/AppUserPackageCancel?UserCompanyId={company}")).GetBoolean());
         }
 
-        // ---- 8. Cancelling a subscription --------------------------------------------------------------
+        // ---- Cancelling a subscription --------------------------------------------------------------
 
         [Fact]
         public async Task CancelSubscription()
@@ -510,7 +510,7 @@ namespace IXVATO.API.Tests
             Assert.Single(await Mails(email, "Your subscription has been cancelled"));
         }
 
-        // ---- 9. The free package and renewal -----------------------------------------------------------
+        // ---- The free package and renewal -----------------------------------------------------------
 
         [Fact]
         public async Task FreePackageAndRenewal()
@@ -546,7 +546,7 @@ namespace IXVATO.API.Tests
             Error(await Get((await Cancelled()).client, "api/UserPackage/AutoRenewalUserPackage"));
         }
 
-        // ---- 10. Package status ------------------------------------------------------------------------
+        // ---- Package status ------------------------------------------------------------------------
 
         [Fact]
         public async Task PackageStatus()
@@ -595,7 +595,7 @@ namespace IXVATO.API.Tests
             Assert.Equal("", Row("UserPackagePayment", payment)["StripeCouponID"].AsString);
         }
 
-        // ---- 11. Invoices ------------------------------------------------------------------------------
+        // ---- Invoices ------------------------------------------------------------------------------
 
         [Fact]
         public async Task Invoices()
@@ -622,7 +622,7 @@ namespace IXVATO.API.Tests
             Assert.Empty((await Get((await Company()).client, "api/UserPackage/GetUserInvoices")).EnumerateArray());
         }
 
-        // ---- 12. Plan limits and usage -----------------------------------------------------------------
+        // ---- Plan limits and usage -----------------------------------------------------------------
 
         [Fact]
         public async Task PlanLimits()
@@ -677,7 +677,7 @@ namespace IXVATO.API.Tests
             Error(await Post(otherClient, "api/UserPackageFeature/Create", new { UserPackageId = "x", UserCompanyId = other }));
         }
 
-        // ---- 13. In-app payment records and saved methods ----------------------------------------------
+        // ---- In-app payment records and saved methods ----------------------------------------------
 
         [Fact]
         public async Task InAppPaymentsAndMethods()

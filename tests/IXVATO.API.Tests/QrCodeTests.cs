@@ -79,7 +79,7 @@ namespace IXVATO.API.Tests
             return client;
         }
 
-        // ---- Job 1: personal QR codes (web) -----------------------------------------------------
+        // ---- personal QR codes (web) -----------------------------------------------------
 
         [Fact]
         public async Task PersonalQrCodeFromCreateToDelete()
@@ -223,7 +223,7 @@ namespace IXVATO.API.Tests
             Assert.Equal((0, 0, 0, 0, 0L), Used(company));
         }
 
-        // ---- Job 2: codes of articles and products ----------------------------------------------
+        // ---- codes of articles and products ----------------------------------------------
 
         [Fact]
         public async Task ArticleAndProductCodesWithShortLinks()
@@ -292,7 +292,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(5, Used(company).Item4);
         }
 
-        // ---- Job 3: import and export -----------------------------------------------------------
+        // ---- import and export -----------------------------------------------------------
 
         private static byte[] Sheet(params string[] rows)
         {
@@ -352,7 +352,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(new[] { $"1,Export me,Url,UnCategorised/UnSubCategorised,0,Static,{today},Ada Lovelace,Play", $"2,Call me,Phone,UnCategorised/UnSubCategorised,0,Dynamic,{today},Ada Lovelace,Paused" }, lines.Skip(1));
         }
 
-        // ---- Job 4: the public view and the password --------------------------------------------
+        // ---- the public view and the password --------------------------------------------
 
         [Fact]
         public async Task PublicViewAndPassword()
@@ -382,7 +382,7 @@ namespace IXVATO.API.Tests
             Assert.False(await Check("s3cret"));
         }
 
-        // ---- Job 5: mobile-app codes ------------------------------------------------------------
+        // ---- mobile-app codes ------------------------------------------------------------
 
         [Fact]
         public async Task AppQrCodes()
@@ -415,7 +415,7 @@ namespace IXVATO.API.Tests
             Assert.True(Doc("QrCodeResource", id)["IsDeleted"].AsBoolean);
         }
 
-        // ---- Job 6: batch numbers ---------------------------------------------------------------
+        // ---- batch numbers ---------------------------------------------------------------
 
         [Fact]
         public async Task BatchNumbersOfAProduct()
@@ -432,7 +432,7 @@ namespace IXVATO.API.Tests
             Assert.Empty((await Get(anonymousCompany, $"api/QrcodeBatchNumber/GetallQrcodeBatchnumber?ProductID={product}")).Value.EnumerateArray());
         }
 
-        // ---- Job 7: short links -----------------------------------------------------------------
+        // ---- short links -----------------------------------------------------------------
 
         [Fact]
         public async Task ShortLinksAndTheirUpkeep()
@@ -463,7 +463,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync("api/ShortUrl/get/databaseupdatearticleProduct")).StatusCode);
         }
 
-        // ---- Job 8: themes ----------------------------------------------------------------------
+        // ---- themes ----------------------------------------------------------------------
 
         [Fact]
         public async Task DefaultAndProductThemes()
