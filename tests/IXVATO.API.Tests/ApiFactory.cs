@@ -41,8 +41,8 @@ namespace IXVATO.API.Tests
             if (seeded) return;
             seeded = true;
             string dir = AppContext.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(dir, "002_IXVATOAPI", "seed"))) dir = Path.GetDirectoryName(dir);
-            foreach (string file in Directory.GetFiles(Path.Combine(dir, "002_IXVATOAPI", "seed"), "*.json"))
+            while (!Directory.Exists(Path.Combine(dir, "IXVATO.API", "seed"))) dir = Path.GetDirectoryName(dir);
+            foreach (string file in Directory.GetFiles(Path.Combine(dir, "IXVATO.API", "seed"), "*.json"))
             {
                 var documents = BsonSerializer.Deserialize<BsonArray>(File.ReadAllText(file)).Select(d => d.AsBsonDocument);
                 Database.GetCollection<BsonDocument>(Path.GetFileNameWithoutExtension(file)).InsertMany(documents);
