@@ -375,6 +375,9 @@ namespace IXVATO.API.Tests
             Assert.Equal(new[] { "articleimage", "sizetable" }, files.Keys.OrderBy(k => k));
             Assert.NotEqual(image, files["articleimage"]);
             Assert.Equal(("kettle image", "kettle sizes", "kettle image"), (await Blob(files["articleimage"]), await Blob(files["sizetable"]), await Blob(image)));
+            // A blob is copied to a new name, for a signed-in caller only.
+            string copy = await (await client.PostAsync(A + $"BlobFileAsynccpoypaste?fileName={image}", null)).Content.ReadAsStringAsync();
+            Assert.Equal(("kettle image", HttpStatusCode.Unauthorized), (await Blob(copy), (await factory.CreateClient().PostAsync(A + $"BlobFileAsynccpoypaste?fileName={image}", null)).StatusCode));
 
             var copiedSegment = (await Get(client, S + $"?articleProductID={product}")).EnumerateArray().Single();
             Assert.Equal(("Care", "Descale"), (Str(copiedSegment, "title"), Str(copiedSegment, "description")));
@@ -528,6 +531,10 @@ namespace IXVATO.API.Tests
             Assert.Equal(code, Doc("ArticleProduct", scanned)["OldScanURL"].AsString);
             Assert.StartsWith("scan?mapId=", Doc("ArticleProduct", unknown)["OldScanURL"].AsString);
             Assert.Equal("Error", Str(await Put(app, A + "UpdateAllProductServerDateTime"), "responseType"));
+            // Neither runs for a caller who is not signed in.
+            HttpClient anonymous = factory.CreateClient();
+            Assert.Equal(HttpStatusCode.Unauthorized, (await anonymous.PutAsync(A + "UpdateAllProductServerDateTime", null)).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await anonymous.PostAsJsonAsync("api/ShortUrl/create/shorturl", new { MapId = mapId })).StatusCode);
         }
 
         // ---- sections ----------------------------------------------------------------------
@@ -552,6 +559,10 @@ namespace IXVATO.API.Tests
             await Put(client, S + $"UpdateName?id={id}", new { _id = id, UserCompanyID = company, Title = "Care guide" });
             await Post(client, S + "UpdateDescription", new { _id = id, UserCompanyID = company, Description = "Hand wash", IsArticleSegmentDescriptionDisplay = true });
             Assert.True((await Get(client, S + $"UpdatePublish?id={id}&type=SegmentImage&isPublish=true")).GetBoolean());
+            // Another company can neither switch nor delete the section.
+            HttpClient stranger = (await Company()).client;
+            Assert.False((await Get(stranger, S + $"UpdatePublish?id={id}&type=Segment&isPublish=false")).GetBoolean());
+            Assert.False((await Delete(stranger, S + $"Delete?id={id}")).GetBoolean());
             var stored = Doc("ArticleProductSegment", id);
             Assert.Equal(("Care guide", "Hand wash", true, true), (stored["Title"].AsString, stored["Description"].AsString, stored["IsArticleSegmentDescriptionDisplay"].AsBoolean, stored["IsArticleSegmentImageDisplay"].AsBoolean));
             Assert.Equal("Data is Not Found.", Str(await Put(client, S + $"Update?id={NewId()}", new { _id = id, Title = "Other" }), "message"));

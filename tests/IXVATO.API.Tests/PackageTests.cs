@@ -708,7 +708,7 @@ namespace IXVATO.API.Tests
             Assert.Equal(new[] { S(second, "_id") }, (await Get(client, "api/UserPayment/AppGetUserPaymentList")).EnumerateArray().Select(p => S(p, "_id")));
 
             // Saved methods: listed, read by their company, made default, deleted.
-            Assert.Contains((await Get(client, "api/UserPaymentMethod")).EnumerateArray(), m => S(m, "_id") == method);
+            Assert.Equal(new[] { method }, (await Get(client, "api/UserPaymentMethod")).EnumerateArray().Select(m => S(m, "_id")));
             Assert.Equal(company, S(await Get(client, $"api/UserPaymentMethod/AppByID?id={method}"), "userCompanyID"));
             Assert.Null(S(await Get(client, $"api/UserPaymentMethod/AppByID?id={foreign}"), "_id"));
             Success(await Get(client, $"api/UserPaymentMethod/AppUpdateIsDefault?id={method}&isDefault=true"));

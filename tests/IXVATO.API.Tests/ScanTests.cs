@@ -508,6 +508,8 @@ namespace IXVATO.API.Tests
             DateTime today = DateTime.UtcNow.Date;
             string todayRange = $"StartDate={Day(today)}&EndDate={Day(today)}";
             long codesBefore = (await admin.GetFromJsonAsync<JsonElement>($"api/SuperAdmin/SuperAdminQrCodeAndScanIxvatoWallet?{todayRange}")).GetProperty("totalQrcode").GetInt64();
+            // A company that is not a super admin gets no report.
+            Assert.Empty(await (await germanClient.GetAsync($"api/SuperAdmin/SuperAdminQrCodeAndScanIxvatoWallet?{todayRange}")).Content.ReadAsStringAsync());
 
             string a = await PersonalCode(germanClient, german, "A"), b = await PersonalCode(germanClient, german, "B");
             string c = await PersonalCode(britishClient, british, "C");

@@ -651,6 +651,7 @@ namespace IXVATO.API.Controllers
         }
 
 
+        [Authorize]
         [HttpPost]
         [Route("BlobFileAsynccpoypaste")]
         public async Task<string> BlobFileAsynccpoypaste(string fileName)
@@ -2730,6 +2731,7 @@ namespace IXVATO.API.Controllers
 
             return retval;
         }
+        [Authorize]
         [Route("UpdateAllProductServerDateTime")]
         [HttpPut]
         public IActionResult UpdateAllProductServerDateTime()

@@ -31,6 +31,7 @@ namespace IXVATO.API.Controllers
 
         [Route("create/shorturl")]
         [HttpPost]
+        [Authorize]
         public IActionResult Createshorturl(ShortUrl request)
         {
             if(Request.Headers["userCompanyID"].Count > 0)

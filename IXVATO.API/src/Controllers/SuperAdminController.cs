@@ -25,10 +25,14 @@ namespace IXVATO.API.Controllers
         private readonly IMapper _mapper;
         private readonly AttributeValueMapService _attributeValueMapService;
         private readonly ILogger _logger;
+        private readonly UserCompanyService _userCompanyService;
+        private readonly RoleService _roleService;
 
 
-        public SuperAdminController(SuperAdminService superAdminService, IHostingEnvironment environment, IMapper mapper, ArticleProductService articleProductService, AttributeValueMapService attributeValueMapService, ILogger<QRCodeScanHistoryController> logger)
+        public SuperAdminController(SuperAdminService superAdminService, IHostingEnvironment environment, IMapper mapper, ArticleProductService articleProductService, AttributeValueMapService attributeValueMapService, ILogger<QRCodeScanHistoryController> logger, UserCompanyService userCompanyService, RoleService roleService)
         {
+            this._userCompanyService = userCompanyService;
+            this._roleService = roleService;
             this._superAdminService = superAdminService;
             this._environment = environment;
             this._mapper = mapper;
@@ -39,7 +43,13 @@ namespace IXVATO.API.Controllers
         
         }
 
-
+        // The reports answer only a user whose role is super admin.
+        private bool IsSuperAdmin()
+        {
+            var objUser = _userCompanyService.GetUserCompanyByID(Convert.ToString(Request.Headers["userCompanyID"]));
+            var objrole = objUser != null && !string.IsNullOrEmpty(objUser.RoleId) ? _roleService.GetRoleByID(objUser.RoleId) : null;
+            return objrole?.RoleName?.ToLower() == "superadmin";
+        }
 
 
         [Route("SuperAdminDashboardUserDetails")]
@@ -47,7 +57,7 @@ namespace IXVATO.API.Controllers
 
         public async Task<IActionResult> SuperAdminDashboardUserDetails( string StartDate, string EndDate)
         {
-            if (Request.Headers["userCompanyID"].Count > 0)
+            if (IsSuperAdmin())
             {
                 var response = await this._superAdminService.SuperAdminPackageWiseDetails(StartDate, EndDate);
                 return Ok(response);
@@ -70,7 +80,7 @@ namespace IXVATO.API.Controllers
 
         public async Task<IActionResult> SuperAdminQrCodeAndScanIxvatoWallet(string StartDate, string EndDate)
         {
-            if (Request.Headers["userCompanyID"].Count > 0)
+            if (IsSuperAdmin())
             {
                 var response = await this._superAdminService.SuperAdminQrCodeAndScanIxvatoWallet(StartDate, EndDate);
                 return Ok(response);
@@ -90,7 +100,7 @@ namespace IXVATO.API.Controllers
 
         public async Task<IActionResult> SuperAdminSalesDetail(string StartDate, string EndDate)
         {
-            if (Request.Headers["userCompanyID"].Count > 0)
+            if (IsSuperAdmin())
             {
                 var response = await this._superAdminService.SuperAdminSalesDetail(StartDate, EndDate);
                 return Ok(response);
@@ -110,7 +120,7 @@ namespace IXVATO.API.Controllers
 
         public async Task<IActionResult> SuperAdminQrCodeCountryWiseDetail(string StartDate, string EndDate)
         {
-            if (Request.Headers["userCompanyID"].Count > 0)
+            if (IsSuperAdmin())
             {
                 var response = await this._superAdminService.SuperAdminQrCodeCountryWiseDetail(StartDate, EndDate);
                 return Ok(response);
@@ -131,7 +141,7 @@ namespace IXVATO.API.Controllers
 
         public async Task<IActionResult> SuperAdminCountryWiseScanDetail(string StartDate, string EndDate)
         {
-            if (Request.Headers["userCompanyID"].Count > 0)
+            if (IsSuperAdmin())
             {
                 var response = await this._superAdminService.SuperAdminCountryWiseScanDetail(StartDate, EndDate);
                 return Ok(response);
@@ -148,7 +158,7 @@ namespace IXVATO.API.Controllers
 
         public async Task<IActionResult> SuperAdminCountryWiseScanSavedDetail(string StartDate, string EndDate)
         {
-            if (Request.Headers["userCompanyID"].Count > 0)
+            if (IsSuperAdmin())
             {
                 var response = await this._superAdminService.SuperAdminCountryWiseScanSavedDetail(StartDate, EndDate);
                 return Ok(response);
@@ -169,7 +179,7 @@ namespace IXVATO.API.Controllers
 
         public async Task<IActionResult> SuperAdminPackageIDByCountryDetailAndUser(string PackageID, string StartDate, string EndDate)
         {
-            if (Request.Headers["userCompanyID"].Count > 0)
+            if (IsSuperAdmin())
             {
                 var response = await this._superAdminService.SuperAdminPackageIDByCountryDetailAndUser(PackageID, StartDate, EndDate);
                 return Ok(response);
@@ -191,7 +201,7 @@ namespace IXVATO.API.Controllers
 
         public async Task<IActionResult> GetUserDetailbyCountryIDAndPackageId(string PackageId, string CountryId, string StartDate, string EndDate)
         {
-            if (Request.Headers["userCompanyID"].Count > 0)
+            if (IsSuperAdmin())
             {
                 var response = await this._superAdminService.GetUserDetailbyCountryIDAndPackageId(CountryId, PackageId, StartDate, EndDate);
                 return Ok(response);
@@ -210,7 +220,7 @@ namespace IXVATO.API.Controllers
         [HttpGet]
         public async Task<IActionResult> GetCountryWiseSalesDetail( string StartDate, string EndDate)
         {
-            if (Request.Headers["userCompanyID"].Count > 0)
+            if (IsSuperAdmin())
 
             {
                 var response = await this._superAdminService.GetCountryWiseSalesDetail(StartDate, EndDate);

@@ -28,7 +28,7 @@ namespace IXVATO.API.Controllers
         [HttpGet]
         public IActionResult Get()
         {
-            List<UserPaymentMethod> lstUserPaymentMethod = _userPaymentMethodService.GetAllUserPaymentMethod();
+            List<UserPaymentMethod> lstUserPaymentMethod = _userPaymentMethodService.GetAllUserPaymentMethod(Convert.ToString(Request.Headers["userCompanyID"]));
             return Ok(lstUserPaymentMethod);
         }
 

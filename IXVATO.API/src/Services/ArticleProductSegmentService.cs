@@ -433,7 +433,7 @@ namespace IXVATO.API.Services
         {
             if (!string.IsNullOrEmpty(id) && !string.IsNullOrEmpty(userCompanyID) && !string.IsNullOrEmpty(type))
             {
-                var objSegmentDetail = _articleProductSegment.Find(m => m.IsDeleted == false && m._id == id).FirstOrDefault();
+                var objSegmentDetail = _articleProductSegment.Find(m => m.IsDeleted == false && m._id == id && m.UserCompanyID == userCompanyID).FirstOrDefault();
                 if (objSegmentDetail != null)
                 {
                     if(type.ToLower() == "segment")
@@ -508,7 +508,7 @@ namespace IXVATO.API.Services
                         }
                         if (UPFDetail != null && !string.IsNullOrEmpty(UPFDetail._id))
                         {
-                            ArticleProductSegment objAttr = _articleProductSegment.Find(m => m.IsDeleted == false && m._id == id).FirstOrDefault();
+                            ArticleProductSegment objAttr = _articleProductSegment.Find(m => m.IsDeleted == false && m._id == id && m.UserCompanyID == userCompanyID).FirstOrDefault();
                             if (objAttr != null)
                             {
 

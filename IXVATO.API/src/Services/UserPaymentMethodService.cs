@@ -28,15 +28,15 @@ namespace IXVATO.API.Services
         }
 
         /// <summary>
-        /// Returns every non-deleted method across all accounts, oldest first; any failure yields
-        /// an empty list, so callers cannot tell an error from no data.
+        /// Returns the company's non-deleted methods, oldest first; any failure yields an empty
+        /// list, so callers cannot tell an error from no data.
         /// </summary>
-        public List<UserPaymentMethod> GetAllUserPaymentMethod()
+        public List<UserPaymentMethod> GetAllUserPaymentMethod(string userCompanyID)
         {
             var lstResult = new List<UserPaymentMethod>();
             try
             {
-                var builderFilter = Builders<UserPaymentMethod>.Filter.Where(m => m.IsDeleted == false);
+                var builderFilter = Builders<UserPaymentMethod>.Filter.Where(m => m.IsDeleted == false && m.UserCompanyID == userCompanyID);
                 // Sorting happens in memory after the whole result is loaded, not in the database
                 // query.
                 var getLstResult = _userPaymentMethod.Find(builderFilter).ToList().OrderBy(x => x.CreatedDate).ToList();
