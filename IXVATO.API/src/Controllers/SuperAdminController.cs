@@ -43,6 +43,7 @@ namespace IXVATO.API.Controllers
         
         }
 
+
         // The reports answer only a user whose role is super admin.
         private bool IsSuperAdmin()
         {
