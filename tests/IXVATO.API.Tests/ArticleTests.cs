@@ -128,7 +128,7 @@ namespace IXVATO.API.Tests
         public async Task BrowseAndSearch()
         {
             var (client, company) = await Company();
-            await Article(client, null, null, new { ArticleNumber = "SH-1", ArticleName = "Red Shoe", ArticleTypeID = ProductType });
+            string shoe = Id(await Article(client, null, null, new { ArticleNumber = "SH-1", ArticleName = "Red Shoe", ArticleTypeID = ProductType }));
             await Article(client, null, null, new { ArticleNumber = "HT-2", ArticleName = "Blue Hat", ArticleTypeID = ServiceType });
             await Article(client, null, null, new { ArticleNumber = "BG-3", ArticleName = "Bag", IsProduct = true });
 
@@ -140,6 +140,11 @@ namespace IXVATO.API.Tests
             Assert.Equal(new[] { "Red Shoe" }, Names(await Get(client, A + $"Search?articleName=E&articleTypeId={ProductType}&userId={company}")));
             Assert.Empty(Names(await Get(client, A + $"Search?articleName=shoe&articleTypeId={ServiceType}&userId={company}")));
             Assert.Equal(new[] { "Bag" }, Names(await Get(client, A + $"ProductSearch?articleName=BAG&userId={company}")));
+            // A supplier keeps what one of its QR codes points at.
+            string vendor = Id(await Post(client, "api/Vendor/Create", new { Name = "Acme", UserCompanyID = company }));
+            await Post(client, "api/QrCodeResourceController/CreateQrcodestring", new { UserCompanyID = company, TargetType = "articleqrcode", TargetID = shoe, MainTargetID = shoe, VendorId = vendor });
+            Assert.Equal(new[] { "Red Shoe" }, Names(await Get(client, A + $"Search?supplierId={vendor}&userId={company}")));
+            Assert.Empty(Names(await Get(client, A + $"ProductSearch?supplierId={vendor}&userId={company}")));
 
             var page = await Get(client, A + "Pagination?sortingColumnName=name&ascDesc=asc&pageNo=2&pageSize=1");
             Assert.Equal(2, page.GetProperty("totalCount").GetInt32());
@@ -552,9 +557,11 @@ namespace IXVATO.API.Tests
             Assert.Equal((false, true, true), (hidden[0].GetProperty("isArticleSegmentDisplay").GetBoolean(), shown[0].GetProperty("isArticleSegmentDisplay").GetBoolean(), shown[1].GetProperty("isArticleSegmentImageDisplay").GetBoolean()));
             Assert.Equal(new[] { "Care", "Draft", "Materials", "Origin" }, Names(await Get(client, S + $"?articleProductID={article}"), "title"));
 
-            // A name already used in the article is reported, whatever its case.
+            // A name already used in the article, or in the company when no article is named, is
+            // reported, whatever its case.
             Assert.True((await Get(client, S + $"CheckSegment?id={article}&segmentName=CARE")).GetBoolean());
             Assert.False((await Get(client, S + $"CheckSegment?id={article}&segmentName=Warranty")).GetBoolean());
+            Assert.True((await Get(client, S + "CheckSegment?id=&segmentName=care")).GetBoolean());
 
             await Put(client, S + $"UpdateName?id={id}", new { _id = id, UserCompanyID = company, Title = "Care guide" });
             await Post(client, S + "UpdateDescription", new { _id = id, UserCompanyID = company, Description = "Hand wash", IsArticleSegmentDescriptionDisplay = true });

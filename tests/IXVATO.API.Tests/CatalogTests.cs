@@ -451,6 +451,10 @@ namespace IXVATO.API.Tests
             Assert.Equal(new string[] { null, null }, new[] { await Blob(Str(sizes[0], "filePath")), await Blob(Str(sizes[1], "filePath")) });
             Assert.False((await Delete(client, $"api/FileUpload/DeleteSizeTable?id={target}&fileType=SizeTable")).GetBoolean());
 
+            // An empty file is stored and answered like any other.
+            var empty = await Send(client, HttpMethod.Post, "api/FileUpload/Create", Form(new[] { ("targetId", target), ("fileType", "ArticleDocument") }, ("files", "empty.txt", "")));
+            Assert.Equal(0L, Stored("FileUpload", Id(empty[0]))["FileSize"].ToInt64());
+
             var background = await Send(client, HttpMethod.Post, "api/FileUpload/createBackgroundImage", Form(new (string, string)[0], ("files", "bg.jpg", "sky")));
             Assert.Equal("sky", await Blob(Str(background, "responseUrl")));
 

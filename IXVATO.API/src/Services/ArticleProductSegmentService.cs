@@ -139,7 +139,7 @@ namespace IXVATO.API.Services
             {
                 if (string.IsNullOrEmpty(id))
                 {
-                    var checkArticleName = _articleProductSegment.Find(x => x.Title.ToLower() == segmentName.ToLower() && x.ArticleID == id && x.IsDeleted == false).FirstOrDefault();
+                    var checkArticleName = _articleProductSegment.Find(x => x.Title.ToLower() == segmentName.ToLower() && x.UserCompanyID == userCompanyID && x.IsDeleted == false).FirstOrDefault();
                     if (checkArticleName != null)
                     {
                         retval = true;

@@ -151,9 +151,9 @@ namespace IXVATO.API.Services
         /// </summary>
         public IEnumerable<ArticleProduct> ArticleListSearch(string articleName, string categoryId, string labelId, string supplierId, string articleTypeId, string userId)
         {
-            // The owner match is exact and runs in MongoDB; every other filter below runs in
-            // memory on the loaded list, so all of the company's non-deleted articles are read
-            // before narrowing.
+            // The owner match is exact and runs in MongoDB; every other filter below but the
+            // supplier's code lookup runs in memory on the loaded list, so all of the company's
+            // non-deleted articles are read before narrowing.
             List<ArticleProduct> articleProduct = _articleProduct.AsQueryable().Where(n => n.IsDeleted == false && n.IsProduct == false && n.UserCompanyID == userId && n.IsCustomerWallet == false).OrderBy(x => x.CreatedDate).ToList();
 
             if (!string.IsNullOrEmpty(articleName))
@@ -190,11 +190,12 @@ namespace IXVATO.API.Services
 
             if (!string.IsNullOrEmpty(supplierId))
             {
-                // supplierId is lowercased but never applied, so a supplier filter leaves the
-                // result unchanged in both article and product searches.
+                // An article is the supplier's when one of its live QR codes names that vendor,
+                // as in the paged search.
                 if (articleProduct != null && articleProduct.Count > 0)
                 {
                     supplierId = supplierId.ToLower();
+                    articleProduct = articleProduct.Where(m => _qrCodeResource.AsQueryable().Where(x => x.VendorId == supplierId && x.IsDeleted == false && (x.TargetID == m._id || x.MainTargetID == m._id)).FirstOrDefault() != null).ToList();
                 }
             }
 
@@ -263,6 +264,7 @@ namespace IXVATO.API.Services
                 if (articleProduct != null && articleProduct.Count > 0)
                 {
                     supplierId = supplierId.ToLower();
+                    articleProduct = articleProduct.Where(m => _qrCodeResource.AsQueryable().Where(x => x.VendorId == supplierId && x.IsDeleted == false && (x.TargetID == m._id || x.MainTargetID == m._id)).FirstOrDefault() != null).ToList();
                 }
             }
 

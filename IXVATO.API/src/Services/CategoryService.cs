@@ -1243,7 +1243,7 @@ namespace IXVATO.API.Services
             {
                 if (!String.IsNullOrEmpty(UserCompanyID))
                 {
-                    var defaultuncategorydata = _category.Find(x => x.IsDeleted == false && x.UserCompanyID == UserCompanyID).FirstOrDefault();
+                    var defaultuncategorydata = _category.Find(x => x.IsDeleted == false && x.UserCompanyID == UserCompanyID && x.IsMobileAPP == true).FirstOrDefault();
                     if (defaultuncategorydata == null)
                     {
                         Category cat = new Category();
@@ -1256,6 +1256,7 @@ namespace IXVATO.API.Services
                         cat.UpdatedDate = DateTime.Now;
                         cat.IsDeleted = false;
                         cat.IsDefault = true;
+                        cat.IsMobileAPP = true;
                         _category.InsertOne(cat);
 
                         // Create subcategory
@@ -1271,6 +1272,7 @@ namespace IXVATO.API.Services
                             subCat.UpdatedDate = DateTime.Now;
                             subCat.IsDeleted = false;
                             subCat.IsDefault = true;
+                            subCat.IsMobileAPP = true;
                             _category.InsertOne(subCat);
                             isCreated = true;
                         }

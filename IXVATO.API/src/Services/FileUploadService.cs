@@ -138,8 +138,8 @@ namespace IXVATO.API.Services
                                 }
                             }
                         }
-                        retval = objFileUpload;
                     }
+                    retval = objFileUpload;
                 }
             }
             catch (Exception)
