@@ -230,6 +230,8 @@ namespace IXVATO.API.Tests
             Assert.Equal(2, (await client.GetFromJsonAsync<JsonElement>($"{labels}&ArticleId={c.Table}&ArticleVariantId={c.Red}"))[0].GetProperty("totalScanCount").GetInt32());
             Assert.Equal(8, (await client.GetFromJsonAsync<JsonElement>(labels))[0].GetProperty("totalScanCount").GetInt32());
             Assert.Empty((await client.GetFromJsonAsync<JsonElement>($"{Scans}/ArticleLabelWiseReportScansDetails?{CatalogRange}&LabelID={c.Other}&ArticleId={c.Table}")).EnumerateArray());
+            // Busier codes of other labels take no place in the cap.
+            Assert.Equal(1, (await client.GetFromJsonAsync<JsonElement>($"{Scans}/ArticleLabelWiseReportScansDetails?{Range(new DateTime(2024, 5, 6), new DateTime(2024, 5, 7), 1)}&LabelID={c.Other}"))[0].GetProperty("totalScanCount").GetInt32());
 
             // A second code of Table adds its scans to Table's one row.
             string second = (await (await client.PostAsJsonAsync("api/QrCodeResourceController/CreateQrcodestring", new { UserCompanyID = company, TargetType = "articleqrcode", TargetID = c.Table, MainTargetID = c.Table, VendorId = c.Southwood })).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("_id").GetString();
@@ -275,6 +277,8 @@ namespace IXVATO.API.Tests
             var withVariant = (await client.GetFromJsonAsync<JsonElement>($"{vendors}&ProductId={c.Table}&ProductVariantId={c.Red}")).EnumerateArray()
                 .Select(e => (e.GetProperty("productName").GetString(), e.GetProperty("totalScanCount").GetInt32(), e.GetProperty("productImagepath").GetString()));
             Assert.Equal(new[] { ("Table", 3, picture), ("Red", 2, "") }, withVariant);
+            // Busier codes of other vendors take no place in the cap.
+            Assert.Equal(1, Count(await client.GetFromJsonAsync<JsonElement>($"{Scans}/ProductVendorReportScansDetails?{Range(new DateTime(2024, 5, 6), new DateTime(2024, 5, 7), 1)}&VendorID={c.Southwood}"), "productName", "Lamp"));
 
             string countries = $"{Scans}/ProductLocationsCountryWiseReportScansDetails?{CatalogRange}&CountryName=Germany";
             Assert.Equal(3, Count(await client.GetFromJsonAsync<JsonElement>($"{countries}&ProductId={c.Table}"), "cityName", "Berlin"));
@@ -290,6 +294,16 @@ namespace IXVATO.API.Tests
             // A product's variant is not an article's: with an article scanned too, the article label report leaves it out.
             await ScanOn(client, article.TableCode, new DateTime(2024, 5, 6), "Berlin", "Germany");
             Assert.Empty((await client.GetFromJsonAsync<JsonElement>($"{Scans}/ArticleLabelWiseReportScansDetails?{CatalogRange}&LabelID={c.Acme}")).EnumerateArray());
+
+            // Variants with a gap among their values keep a row each, named by the values set.
+            foreach (var (first, third) in new[] { ("Oak", "Large"), ("Pine", "Small") })
+            {
+                string variant = (await (await client.PostAsJsonAsync("api/AttributeValueMap/Create", new { UserCompanyID = company, ArticleID = c.Table, AttributeValue1 = first, AttributeValue3 = third })).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("_id").GetString();
+                string code = (await (await client.PostAsJsonAsync("api/QrCodeResourceController/CreateQrcodestringproduct", new { UserCompanyID = company, TargetType = "productqrcodeattributes", TargetID = variant, MainTargetID = c.Table, CombinationId = variant, VendorId = c.Nordwood })).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("_id").GetString();
+                await ScanOn(client, code, new DateTime(2024, 5, 6), "Berlin", "Germany");
+            }
+            var gaps = await client.GetFromJsonAsync<JsonElement>($"{Scans}/VendorWiseScansDetails?{CatalogRange}&VendorID={c.Nordwood}");
+            Assert.Equal((1, 1), (Count(gaps, "productName", "Oak/Large"), Count(gaps, "productName", "Pine/Small")));
         }
 
         [Fact]
@@ -342,6 +356,22 @@ namespace IXVATO.API.Tests
             Assert.Equal(2, (await client.GetFromJsonAsync<JsonElement>($"{Scans}/DashboardAnalytics?{Range(day1, day1.AddDays(1), 2)}")).GetProperty("bestScanWiseList").GetArrayLength());
             Assert.Empty((await client.GetFromJsonAsync<JsonElement>($"{Scans}/DashboardAnalyticsCategoryWiseScanning?{CatalogRange}&CategoryID=")).EnumerateArray());
             Assert.Equal(0, (await client.GetFromJsonAsync<JsonElement>($"{Scans}/DashboardAnalytics?StartDate=someday&EndDate=2024-05-07&PageCount=10")).GetProperty("totalScanCount").GetInt32());
+            // The cap counts the rows listed, so busier codes elsewhere take no place; a day's
+            // visitors count every code of the day.
+            string top = Range(day1, day1.AddDays(1), 1);
+            Assert.Equal(2, Count(await client.GetFromJsonAsync<JsonElement>($"{Scans}/DashboardAnalyticsCategoryWiseScanning?{top}&CategoryID={shops}"), "subCategoryName", "Bakery"));
+            Assert.Equal(1, Count(await client.GetFromJsonAsync<JsonElement>($"{Scans}/DashboardAnalyticsSubCategoryWiseScanning?{top}&CategoryID={shops}&subCategoryID={subs[1]}"), "productName", "Meat"));
+            Assert.Equal(1, Count(await client.GetFromJsonAsync<JsonElement>($"{Scans}/VendorWiseScansDetails?{top}&VendorID={c.Southwood}"), "productName", "Lamp"));
+            // Without a start date the vendor's figures run from the first scan.
+            Assert.Equal(1, Count(await client.GetFromJsonAsync<JsonElement>($"{Scans}/VendorWiseScansDetails?EndDate=2024-05-07&PageCount=10&VendorID={c.Southwood}"), "productName", "Lamp"));
+            Assert.Equal(1, (await client.GetFromJsonAsync<JsonElement>($"{Scans}/LabelWiseScansDetails?{top}&LabelID={c.Other}"))[0].GetProperty("totalScanCount").GetInt32());
+            Assert.Equal(new[] { 4, 4 }, (await client.GetFromJsonAsync<JsonElement>($"{Scans}/DashboardAnalytics?{Range(day1, day1, 1)}")).GetProperty("timeWiseScanList")[1].GetProperty("values").EnumerateArray().Select(v => v.GetProperty("y").GetInt32()));
+            // Personal codes of the category keep a row each, also without a sub-category.
+            string jam = await PersonalCode(client, company, "Jam", shops), honey = await PersonalCode(client, company, "Honey", shops);
+            await ScanOn(client, jam, day1, "Berlin", "Germany");
+            await ScanOn(client, honey, day1, "Berlin", "Germany");
+            var shopRows = await client.GetFromJsonAsync<JsonElement>($"{Scans}/DashboardAnalyticsCategoryWiseScanning?{CatalogRange}&CategoryID={shops}");
+            Assert.Equal((1, 1), (Count(shopRows, "productName", "Jam"), Count(shopRows, "productName", "Honey")));
         }
 
         [Fact]
@@ -619,6 +649,11 @@ namespace IXVATO.API.Tests
             Assert.Equal(0, other.GetProperty("totalScanCount").GetInt32());
             Assert.Empty((await client.GetFromJsonAsync<JsonElement>($"{Scans}/PersonalLocationsCountryWiseReportScansDetails?{range}&CountryName=")).EnumerateArray());
             Assert.Empty((await client.GetFromJsonAsync<JsonElement>($"{Scans}/PersonalQrCodeCategoryWiseReportScansDetails?{range}&CategoryID=")).EnumerateArray());
+
+            // The countries kept are the busiest, not the first seen.
+            for (int i = 0; i < 3; i++) await ScanOn(client, bread, day2, "Lyon", "France");
+            var busiest = await client.GetFromJsonAsync<JsonElement>($"{Scans}/PersonalQrCodeScanningAnalyticReport?{Range(day1, day2, 1)}&PersonalQrCodeId={bread}");
+            Assert.Equal(4, Count(busiest.GetProperty("personalQrCodeCountryWiseScanList"), "name", "France"));
         }
     }
 }

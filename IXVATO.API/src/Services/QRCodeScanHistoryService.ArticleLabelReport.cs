@@ -328,11 +328,14 @@ namespace IXVATO.API.Services
                         if (qrCodeArticleList != null && qrCodeArticleList.Count() > 0)
                         {
                             var qrCodeArticleProductListGroup = qrCodeArticleList.GroupBy(x => x.QrCodeID).Select(g => new { QrCodeID = g.Key, TotalCount = g.Count() });
-                            var TopQrCodeArticleProductList = qrCodeArticleProductListGroup.OrderByDescending(m => m.TotalCount).Take(PageCount).ToList();
+                            // Codes are taken busiest first until PageCount rows of the label are
+                            // listed, so codes of other labels use up no place.
+                            var TopQrCodeArticleProductList = qrCodeArticleProductListGroup.OrderByDescending(m => m.TotalCount).ToList();
                             if (TopQrCodeArticleProductList != null && TopQrCodeArticleProductList.Count > 0)
                             {
                                 foreach (var item in TopQrCodeArticleProductList)
                                 {
+                                    if (topScanedLabels.Count >= PageCount) break;
                                     var QrCodeResourceDetail = _qrCodeResource.Find(m => m.IsDeleted == false && m._id == item.QrCodeID).FirstOrDefault();
                                     if (QrCodeResourceDetail != null && !string.IsNullOrEmpty(QrCodeResourceDetail._id))
                                     {

@@ -18,8 +18,8 @@ namespace IXVATO.API.Services
         /// Builds the scan report for one company between StartDate and EndDate. With ArticleId and
         /// ArticleVariantId it covers that variant, with ArticleId alone it covers the article and
         /// all its variants, and with no ArticleId it covers every article and variant scan of the
-        /// company. PageCount caps the codes counted per day, the countries listed and the codes
-        /// ranked. Any exception yields an empty report instead of an error.
+        /// company. PageCount caps the countries listed and the codes ranked. Any exception yields
+        /// an empty report instead of an error.
         /// </summary>
         public ArticleScanningAnalyticReportModel GetArticleScanningAnalyticReportDetailNew(string StartDate, string EndDate, int PageCount, string ArticleId, string ArticleVariantId,string userCompanyID)
         {
@@ -69,9 +69,8 @@ namespace IXVATO.API.Services
 
                 //Get QR Scan History List
                 var QRCodeScanList = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.IsMobileAPP == false && m.ProductUserCompanyID==userCompanyID&& m.ScanDate.Date > PreDate.Date && m.ScanDate.Date < NextDate.Date).AsQueryable();
-                // Sorting by ScanDate sets the order of first appearance later on. Distinct keeps
-                // that order, so Take(PageCount) on countries keeps the countries seen earliest,
-                // not the busiest ones.
+                // Sorting by ScanDate sets the order of first appearance later on. Countries are
+                // ranked by their scans, and equal ones keep that order.
                 QRCodeScanList = QRCodeScanList.OrderBy(m => (m.ScanDate)).AsQueryable();
 
                 //Check Scan History Record
@@ -152,12 +151,10 @@ namespace IXVATO.API.Services
                                         // falls into neither neighbouring day.
                                         var lstTimeHistoryNew = lstQRCodeScanHistory.Where(m => m.ScanDate > myStartDate && m.ScanDate < myendDate).ToList();
                                         // Each entry is one QR code with its number of scans that
-                                        // day. Take(PageCount) keeps at most PageCount codes, in
-                                        // first-seen order. A PageCount of 0 leaves the list
-                                        // empty, so every day gets zero points.
+                                        // day, every code of the day counted.
                                         var lstTimeHistory = lstTimeHistoryNew
                                      .GroupBy(p => p.QrCodeID, (key, g) => new { QrCodeID = key, TotalCount = g.Count() })
-                                     .Take(PageCount).ToList();
+                                     .ToList();
 
                                         if (lstTimeHistory != null && lstTimeHistory.Count > 0)
                                         {
@@ -270,9 +267,9 @@ namespace IXVATO.API.Services
                                     // Country counts use exact, case-sensitive string matching.
                                     var countryResult = lstQRCodeScanHistory.Where(m => m.Country != null).Select(m => m.Country).ToList();
                                     // Both null checks are repeats, since nulls were already
-                                    // removed on the line above. Take(PageCount) runs before any
-                                    // sorting; the sort happens at the end of the method.
-                                    var countryList = countryResult.Where(m => m != null).Select(m => m).Distinct().Take(PageCount).ToList();
+                                    // removed on the line above. The PageCount busiest countries
+                                    // are kept; the final sort happens at the end of the method.
+                                    var countryList = countryResult.Where(m => m != null).GroupBy(m => m).OrderByDescending(g => g.Count()).Select(g => g.Key).Take(PageCount).ToList();
                                     if (countryList != null && countryList.Count > 0)
                                     {
                                         foreach (var item in countryList)
@@ -565,7 +562,7 @@ namespace IXVATO.API.Services
                                             var lstTimeHistoryNew = lstQRCodeScanHistory.Where(m => m.ScanDate > myStartDate && m.ScanDate < myendDate).ToList();
                                             var lstTimeHistory = lstTimeHistoryNew
                                          .GroupBy(p => p.QrCodeID, (key, g) => new { QrCodeID = key, TotalCount = g.Count() })
-                                         .Take(PageCount).ToList();
+                                         .ToList();
 
                                             if (lstTimeHistory != null && lstTimeHistory.Count > 0)
                                             {
@@ -651,10 +648,10 @@ namespace IXVATO.API.Services
                                         lstArticleTimeWiseCount.Add(ReportTime1);
                                         lstArticleTimeWiseCount.Add(ReportTime2);
 
-                                        // Countries are cut to PageCount before sorting, as in the
+                                        // The PageCount busiest countries are kept, as in the
                                         // single-variant path.
                                         var countryResult = lstQRCodeScanHistory.Where(m=>m.Country!=null).Select(m => m.Country).ToList();
-                                        var countryList = countryResult.Where(m => m != null).Select(m => m).Distinct().Take(PageCount).ToList();
+                                        var countryList = countryResult.Where(m => m != null).GroupBy(m => m).OrderByDescending(g => g.Count()).Select(g => g.Key).Take(PageCount).ToList();
                                         if (countryList != null && countryList.Count > 0)
                                         {
                                             foreach (var item in countryList)
@@ -870,9 +867,9 @@ namespace IXVATO.API.Services
                                 var lstTimeHistoryNew = lstQRCodeScanHistory.Where(m => m.ScanDate > myStartDate && m.ScanDate < myendDate).ToList();
                                 var lstTimeHistory = lstTimeHistoryNew
                              .GroupBy(p => p.QrCodeID, (key, g) => new { QrCodeID = key, TotalCount = g.Count() })
-                             .Take(PageCount).ToList();
+                             .ToList();
 
-                                // Each day counts at most PageCount codes. A code is new if it was
+                                // Each day counts every code. A code is new if it was
                                 // scanned once that day and returning otherwise.
                                 if (lstTimeHistory != null && lstTimeHistory.Count > 0)
                                 {
@@ -957,9 +954,9 @@ namespace IXVATO.API.Services
                             lstArticleTimeWiseCount.Add(ReportTime2);
 
                             var countryResult = lstQRCodeScanHistory.Where(m => m.Country != null).Select(m => m.Country).ToList();
-                            // Keeps the first PageCount distinct countries in scan-date order.
-                            // They are sorted by count only at the end.
-                            var countryList = countryResult.Where(m => m != null).Select(m => m).Distinct().Take(PageCount).ToList();
+                            // Keeps the PageCount busiest countries, equal ones in scan-date
+                            // order. They are sorted again at the end.
+                            var countryList = countryResult.Where(m => m != null).GroupBy(m => m).OrderByDescending(g => g.Count()).Select(g => g.Key).Take(PageCount).ToList();
                             if (countryList != null && countryList.Count > 0)
                             {
                                 foreach (var item in countryList)

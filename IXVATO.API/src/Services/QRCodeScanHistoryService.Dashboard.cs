@@ -90,13 +90,10 @@ namespace IXVATO.API.Services
                         // The lower bound is strict, so a scan stamped exactly at midnight falls
                         // into neither this day nor the previous one.
                         List<QRCodeScanHistory> dayScans = execUp.Where(m => m.ScanDate > dayStart && m.ScanDate < dayEnd).ToList();
-                        // This groups the day's scans per QR code and counts them. Take(PageCount)
-                        // keeps at most PageCount codes, in no defined order, before the visitor
-                        // split. A PageCount of 0 leaves the list empty and the day gets zero
-                        // points.
+                        // This groups the day's scans per QR code and counts them, every code of
+                        // the day, before the visitor split.
                         var dayCodeCounts = dayScans.GroupBy(p => p.QrCodeID, p => p._id)
                                                     .Select(g => new { g.Key, Value = g.Count() })
-                                                    .Take(PageCount)
                                                     .ToList();
                         if (dayCodeCounts != null && dayCodeCounts.Count > 0)
                         {
@@ -185,10 +182,9 @@ namespace IXVATO.API.Services
                     List<string> allCountry = (from m in execUp
                                                where m.Country != null
                                                select m.Country).ToList();
-                    // Countries are distinct in first-seen order, and execUp is sorted by
-                    // ScanDate. Only the first PageCount countries are kept. The ranking by count
-                    // happens later, at the final sort.
-                    List<string> countryItem = allCountry.Where(m => m != null).Select(m => m).Distinct().Take(PageCount).ToList();
+                    // The PageCount busiest countries are kept, equal ones in first-seen order,
+                    // as execUp is sorted by ScanDate.
+                    List<string> countryItem = allCountry.Where(m => m != null).GroupBy(m => m).OrderByDescending(g => g.Count()).Select(g => g.Key).Take(PageCount).ToList();
                     if (countryItem != null && countryItem.Count > 0)
                     {
                         foreach (var item in countryItem)

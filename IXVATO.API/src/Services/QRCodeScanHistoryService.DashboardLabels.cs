@@ -41,15 +41,15 @@ namespace IXVATO.API.Services
                     ScanDetail = ScanDetail.AsQueryable().OrderBy(m => m.ScanDate);
                     if (ScanDetail != null && ScanDetail.Count() > 0)
                     {
-                        // PageCount limits the number of distinct codes counted, not the number of
-                        // labels returned. Codes that fail later checks still take up a place, so
-                        // fewer rows can come back.
+                        // Codes are taken busiest first until PageCount rows are listed, so codes
+                        // that fail the later checks take up no place.
                         var QrCodeScan = ScanDetail.GroupBy(x => x.QrCodeID)
-                          .Select((g) => new { QrCodeID = g.Key, TotalCount = g.Count() }).OrderByDescending(m => m.TotalCount).Take(PageCount).ToList();
+                          .Select((g) => new { QrCodeID = g.Key, TotalCount = g.Count() }).OrderByDescending(m => m.TotalCount).ToList();
                         if (QrCodeScan != null && QrCodeScan.Count > 0)
                         {
                             foreach (var item in QrCodeScan)
                             {
+                                if (model.Count >= PageCount) break;
                                 QrCodeResource qrCodeResourceDetail = _qrCodeResource.AsQueryable().Where(m => m._id == item.QrCodeID && m.IsDeleted == false).FirstOrDefault();
                                 if (qrCodeResourceDetail != null && !string.IsNullOrEmpty(qrCodeResourceDetail._id))
                                 {

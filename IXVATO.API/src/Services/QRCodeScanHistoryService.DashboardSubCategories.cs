@@ -61,18 +61,19 @@ namespace IXVATO.API.Services
                         if (SubAssignedCategory != null && !string.IsNullOrEmpty(SubAssignedCategory._id) && scantable != null && scantable.Count()>0)
                         {
                             // Counts scans per QR code across all categories. Category and
-                            // subcategory matching happens only later, per resource.
+                            // subcategory matching happens per resource, in the loop.
                             var FilteredScanTableData = scantable.GroupBy(x => x.QrCodeID).Select(x => new { QrCodeID = x.Key, TotalCount = x.Count() });
 
-                            // The top PageCount codes are chosen before the category filter, so
-                            // the result can hold fewer than PageCount rows. A PageCount of zero
-                            // yields an empty list.
-                            var TopQrcodeTableData = FilteredScanTableData.OrderByDescending(m => m.TotalCount).Take(PageCount).ToList();
+                            // Codes are taken busiest first until PageCount rows of the
+                            // subcategory are listed, so codes of other categories use up no
+                            // place. A PageCount of zero yields an empty list.
+                            var TopQrcodeTableData = FilteredScanTableData.OrderByDescending(m => m.TotalCount).ToList();
 
                             if (TopQrcodeTableData != null && TopQrcodeTableData.Count > 0)
                             {
                                 foreach (var item in TopQrcodeTableData)
                                 {
+                                    if (productwisecategorydetails.Count >= PageCount) break;
                                     // A code whose resource is deleted or missing is skipped
                                     // without affecting the others.
                                     var qrCodeResourceDetail = _qrCodeResource.AsQueryable().Where(m => m.IsDeleted == false && m._id == item.QrCodeID).FirstOrDefault();

@@ -17,15 +17,15 @@ namespace IXVATO.API.Services
             List<VendorWiseScansModel> _Response = new List<VendorWiseScansModel>();
             try
             {
-                // The window is widened by one day on each side and then compared with strict <
-                // and >, so every scan from midnight of StartDate up to the end of EndDate is
-                // kept. For StartDate 10th and EndDate 12th, PreDate is the 9th at 00:00 and
-                // NextDate the 13th at 00:00, so scans at exactly 00:00 on the 9th are excluded
-                // but the whole 9th after midnight is included.
+                // The window is widened by one day on each side and the scan's date is compared
+                // with strict < and >, so every scan from midnight of StartDate up to the end of
+                // EndDate is kept. For StartDate 10th and EndDate 12th, PreDate is the 9th and
+                // NextDate the 13th, so scans on the 10th, 11th and 12th count. Without a
+                // StartDate the range has no lower bound.
                 var queryparams2 = new
                 {
                     queryparams = queryparams,
-                    PreDate = Convert.ToDateTime(StartDate).Date.AddDays(-1).Date,
+                    PreDate = StartDate == null ? DateTime.MinValue : Convert.ToDateTime(StartDate).Date.AddDays(-1).Date,
                     NextDate = Convert.ToDateTime(EndDate).Date.AddDays(1).Date,
                 };
                 // With no VendorID, or with an unknown vendor, no queries on scans are made and an
@@ -68,15 +68,15 @@ namespace IXVATO.API.Services
                                QrCodeID = g.Key,
                                TotalCount = g.Count()
                            });
-                            // Only the PageCount busiest codes are taken, before any product
-                            // lookup, so codes that turn out not to belong to this vendor or to
-                            // resolve to no product still use up slots; the result can hold fewer
-                            // than PageCount entries even when more matching scans exist.
-                            var groups2 = groups.OrderByDescending(m => m.TotalCount).Take(PageCount).ToList();
+                            // Codes are taken busiest first until PageCount products are
+                            // listed, so codes that turn out not to belong to this vendor or to
+                            // resolve to no product use up no slot.
+                            var groups2 = groups.OrderByDescending(m => m.TotalCount).ToList();
                             if (groups2 != null && groups2.Count() > 0)
                             {
                                 foreach (var item in groups2)
                                 {
+                                    if (_Response.Count >= PageCount) break;
                                     // The scan filter does not check the vendor, so a code is kept
                                     // only if its resource belongs to this vendor and targets a
                                     // product or product attribute; other codes are skipped
@@ -126,12 +126,10 @@ namespace IXVATO.API.Services
                                                 }
                                                 VendorWiseDetails.TotalScanCount = item.TotalCount;
                                                 // The name joins the attribute values in order and
-                                                // stops at the first empty one, but only when all
-                                                // values after it are also empty. If there is a gap,
-                                                // such as value 2 empty and value 3 set, no branch
-                                                // matches, and ProductName and ProductID stay unset.
-                                                // All such entries then share the same ProductID and
-                                                // are merged together below.
+                                                // stops at the first empty one when all values after
+                                                // it are also empty. With a gap, such as value 2
+                                                // empty and value 3 set, the last branch joins the
+                                                // set values, so each entry keeps its own ProductID.
                                                 if (!string.IsNullOrEmpty(objattributeProductDetail.AttributeValue1) && !string.IsNullOrEmpty(objattributeProductDetail.AttributeValue2)
                                                                         && !string.IsNullOrEmpty(objattributeProductDetail.AttributeValue3) && !string.IsNullOrEmpty(objattributeProductDetail.AttributeValue4)
                                                                         && !string.IsNullOrEmpty(objattributeProductDetail.AttributeValue5))
@@ -178,6 +176,12 @@ namespace IXVATO.API.Services
                                                     && string.IsNullOrEmpty(objattributeProductDetail.AttributeValue5))
                                                 {
                                                     VendorWiseDetails.ProductName = objattributeProductDetail.AttributeValue1;
+                                                    VendorWiseDetails.ProductID = objattributeProductDetail._id;
+                                                }
+                                                else
+                                                {
+                                                    // With a gap among the values, the set ones are joined in order.
+                                                    VendorWiseDetails.ProductName = string.Join("/", new[] { objattributeProductDetail.AttributeValue1, objattributeProductDetail.AttributeValue2, objattributeProductDetail.AttributeValue3, objattributeProductDetail.AttributeValue4, objattributeProductDetail.AttributeValue5 }.Where(v => !string.IsNullOrEmpty(v)));
                                                     VendorWiseDetails.ProductID = objattributeProductDetail._id;
                                                 }
                                                 // QrcodeType keeps the stored casing of TargetType,

@@ -154,10 +154,9 @@ namespace IXVATO.API.Services
 
                                 #region Country Wise
                                 var countries = scanHistoryDetail.Where(m => m.Country != null).Select(m => m.Country).ToList();
-                                // Take(PageCount) keeps the first distinct countries in scan-date
-                                // order, not the busiest ones. Sorting by count happens only after
-                                // the branches. Country names are compared case-sensitively.
-                                var distinctCountries = countries.Where(m => m != null).Distinct().Select(m => m).Take(PageCount).ToList();
+                                // The PageCount busiest countries are kept, equal ones in scan-date
+                                // order. Country names are compared case-sensitively.
+                                var distinctCountries = countries.Where(m => m != null).GroupBy(m => m).OrderByDescending(g => g.Count()).Select(g => g.Key).Take(PageCount).ToList();
                                 if (distinctCountries != null && distinctCountries.Count > 0)
                                 {
                                     foreach (var item in distinctCountries)
@@ -329,9 +328,8 @@ namespace IXVATO.API.Services
                                     // With many codes, one group forms per code per day. Each code
                                     // is classed as new when it was scanned once that day and
                                     // returning when scanned more often, and the counts are summed
-                                    // per class. Take(PageCount) limits how many codes are
-                                    // considered per day.
-                                    var pid = historyDetail.GroupBy(p => p.QrCodeID, p => p._id, (key, g) => new { QrCodeID = key, TotalCount = g.Count() }).Take(PageCount).ToList();
+                                    // per class, over every code of the day.
+                                    var pid = historyDetail.GroupBy(p => p.QrCodeID, p => p._id, (key, g) => new { QrCodeID = key, TotalCount = g.Count() }).ToList();
 
                                     if (pid != null && pid.Count > 0)
                                     {
@@ -359,9 +357,9 @@ namespace IXVATO.API.Services
 
                                 #region Country Wise
                                 var countries = temp.Where(m => m.Country != null).Select(m => m.Country).ToList();
-                                // As in the single-code branch, the first PageCount countries in
-                                // date order are kept, not the top ones.
-                                var distinctCountries = countries.Where(m => m != null).Distinct().Select(m => m).Take(PageCount).ToList();
+                                // As in the single-code branch, the PageCount busiest countries
+                                // are kept.
+                                var distinctCountries = countries.Where(m => m != null).GroupBy(m => m).OrderByDescending(g => g.Count()).Select(g => g.Key).Take(PageCount).ToList();
                                 if (distinctCountries != null && distinctCountries.Count > 0)
                                 {
                                     foreach (var item in distinctCountries)

@@ -19,9 +19,9 @@ namespace IXVATO.API.Services
         /// Builds the scan analytics report for one company over an inclusive day range. With no
         /// ProductId it covers every product and variant QR scan of the company. With a ProductId
         /// alone it covers that product's own codes plus all its variants. With both ids it covers
-        /// only the QR resource of that variant. PageCount caps the QR codes per day, the countries
-        /// and the vendors. It does not cap the operating systems. Any exception returns an empty
-        /// model, so callers cannot tell a failure from a range with no scans.
+        /// only the QR resource of that variant. PageCount caps the QR codes of one variant per
+        /// day, the countries and the vendors. It does not cap the operating systems. Any exception
+        /// returns an empty model, so callers cannot tell a failure from a range with no scans.
         /// </summary>
         public ProductScanningAnalyticReportModel GetProductScanningAnalyticReportDetailNew(string StartDate, string EndDate, int PageCount, string ProductId, string ProductVariantId, string userCompanyID)
         {
@@ -70,9 +70,8 @@ namespace IXVATO.API.Services
                 // filter again by calendar day.
                 var _qrCodeScanHistoryList = _qrCodeScan.AsQueryable().Where(m => m.IsDeleted == false && m.ProductUserCompanyID == userCompanyID && m.IsMobileAPP == false && m.ScanDate.Date > PreDate && m.ScanDate.Date < NextDate);
                 // Sorting by ScanDate makes every later in-memory grouping and Distinct follow
-                // chronological first appearance. The Take(PageCount) calls therefore keep the
-                // earliest-seen codes and countries. Changing this order changes which items
-                // survive the caps.
+                // chronological first appearance, so countries with equal scans keep the order
+                // in which they were first seen.
                 _qrCodeScanHistoryList = _qrCodeScanHistoryList.OrderBy(m => m.ScanDate);
                 if (!string.IsNullOrEmpty(ProductId))
                 {
@@ -267,7 +266,7 @@ namespace IXVATO.API.Services
                                     // order, before any counting. The sort by count further down
                                     // only reorders the countries that survived. Countries are
                                     // matched case-sensitively, unlike the OS names.
-                                    var result5 = Country.Where(m => m != null).Select(m => m).Distinct().Take(PageCount).ToList();
+                                    var result5 = Country.Where(m => m != null).GroupBy(m => m).OrderByDescending(g => g.Count()).Select(g => g.Key).Take(PageCount).ToList();
                                     if (result5 != null && result5.Count > 0)
                                     {
                                         foreach (var item in result5)
@@ -472,11 +471,11 @@ namespace IXVATO.API.Services
                                         // branch.
                                         var qrCodeScanList = qrCodeScanHistoryDetail.Where(m => m.ScanDate > myStartDate && m.ScanDate < myEndDate).ToList();
 
-                                        // The same once-versus-repeat split and PageCount cap per
-                                        // day as in the variant branch.
+                                        // The same once-versus-repeat split per day as in the
+                                        // variant branch, over every code of the day.
                                         var qrCodeScanList1 = qrCodeScanList
                                        .GroupBy(p => p.QrCodeID, p => p._id,
-                                           (key, g) => new { qrCodeId = key, totalCount = g.Count() }).Take(PageCount).ToList();
+                                           (key, g) => new { qrCodeId = key, totalCount = g.Count() }).ToList();
 
                                         if (qrCodeScanList1 != null && qrCodeScanList1.Count > 0)
                                         {
@@ -560,7 +559,7 @@ namespace IXVATO.API.Services
 
                                     var Country = qrCodeScanHistoryDetail.Where(m => m.Country != null).Select(m => m.Country).ToList();
                                     // The country cap is applied before the final sort by count.
-                                    var result5 = Country.Where(m => m != null).Select(m => m).Distinct().Take(PageCount).ToList();
+                                    var result5 = Country.Where(m => m != null).GroupBy(m => m).OrderByDescending(g => g.Count()).Select(g => g.Key).Take(PageCount).ToList();
                                     if (result5 != null && result5.Count > 0)
                                     {
                                         foreach (var item in result5)
@@ -681,11 +680,10 @@ namespace IXVATO.API.Services
 
                             var qrCodeScanList = result1.Where(m => m.ScanDate > myStartDate && m.ScanDate < myEndDate).ToList();
 
-                            // Per-day grouping by QR code, capped at PageCount codes in first-seen
-                            // order.
+                            // Per-day grouping by QR code, every code of the day counted.
                             var qrCodeScanList1 = qrCodeScanList
                            .GroupBy(p => p.QrCodeID, p => p._id,
-                               (key, g) => new { qrCodeId = key, totalCount = g.Count() }).Take(PageCount).ToList();
+                               (key, g) => new { qrCodeId = key, totalCount = g.Count() }).ToList();
 
                             if (qrCodeScanList1 != null && qrCodeScanList1.Count > 0)
                             {
@@ -768,7 +766,7 @@ namespace IXVATO.API.Services
 
                         var Country = result1.Where(m => m.Country != null).Select(m => m.Country).ToList();
                         // First-seen cap on countries before they are counted and sorted.
-                        var result5 = Country.Where(m => m != null).Select(m => m).Distinct().Take(PageCount).ToList();
+                        var result5 = Country.Where(m => m != null).GroupBy(m => m).OrderByDescending(g => g.Count()).Select(g => g.Key).Take(PageCount).ToList();
                         if (result5 != null && result5.Count > 0)
                         {
                             foreach (var item in result5)

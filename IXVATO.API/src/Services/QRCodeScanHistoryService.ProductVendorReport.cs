@@ -74,17 +74,16 @@ namespace IXVATO.API.Services
                                 if (!string.IsNullOrEmpty(ProductVariantId))
                                 {
 
-                                    // Ranking and the PageCount cut happen before codes are
-                                    // checked against the vendor and product. Codes that fail the
-                                    // checks below still use up places, so fewer than PageCount
-                                    // rows can come back. A PageCount of zero always gives an
-                                    // empty list. Ties in TotalCount have no defined order, so
-                                    // which tied codes survive the cut can vary.
-                                    var groupedScans = objDetails.GroupBy(x => x.QrCodeID).Select(g => new { QrCodeID = g.Key, TotalCount = g.Count() }).OrderByDescending(m => m.TotalCount).Take(PageCount).ToList();
+                                    // Codes are taken busiest first until PageCount rows are
+                                    // listed, so codes that fail the vendor and product checks
+                                    // below use up no place. A PageCount of zero always gives an
+                                    // empty list. Ties in TotalCount have no defined order.
+                                    var groupedScans = objDetails.GroupBy(x => x.QrCodeID).Select(g => new { QrCodeID = g.Key, TotalCount = g.Count() }).OrderByDescending(m => m.TotalCount).ToList();
                                     if (groupedScans != null && groupedScans.Count > 0)
                                     {
                                         foreach (var item in groupedScans)
                                         {
+                                            if (objDetailsList.Count >= PageCount) break;
                                             stringProductImagepath = "";
                                             // Both resource types are accepted here, so the
                                             // product's own codes count beside the variant's.
@@ -157,9 +156,9 @@ namespace IXVATO.API.Services
                                                             // AttributeValue1. For example, "Red", "L" and
                                                             // "Cotton" with 4 and 5 empty give "Red/L / Cotton":
                                                             // the join between values 2 and 3 has spaces, the
-                                                            // others do not. A gap, such as value 1 empty and
-                                                            // value 2 set, matches no branch. Then ProductName
-                                                            // and ProductID both stay at their defaults.
+                                                            // others do not. With a gap, such as value 1 empty
+                                                            // and value 2 set, the last branch joins the set
+                                                            // values.
                                                             if (!string.IsNullOrEmpty(objattributeProductDetail.AttributeValue1) && !string.IsNullOrEmpty(objattributeProductDetail.AttributeValue2) && !string.IsNullOrEmpty(objattributeProductDetail.AttributeValue3) && !string.IsNullOrEmpty(objattributeProductDetail.AttributeValue4)
                                                                 && !string.IsNullOrEmpty(objattributeProductDetail.AttributeValue5))
                                                             {
@@ -190,6 +189,12 @@ namespace IXVATO.API.Services
                                                                 VendorWiseDetails.ProductName = objattributeProductDetail.AttributeValue1;
                                                                 VendorWiseDetails.ProductID = objattributeProductDetail._id;
                                                             }
+                                                            else
+                                                            {
+                                                                // With a gap among the values, the set ones are joined in order.
+                                                                VendorWiseDetails.ProductName = string.Join("/", new[] { objattributeProductDetail.AttributeValue1, objattributeProductDetail.AttributeValue2, objattributeProductDetail.AttributeValue3, objattributeProductDetail.AttributeValue4, objattributeProductDetail.AttributeValue5 }.Where(v => !string.IsNullOrEmpty(v)));
+                                                                VendorWiseDetails.ProductID = objattributeProductDetail._id;
+                                                            }
 
                                                             VendorWiseDetails.QrcodeType = objQRCodeResourceDetail.TargetType;
                                                             VendorWiseDetails.ProductImagepath = stringProductImagepath;
@@ -198,9 +203,7 @@ namespace IXVATO.API.Services
                                                             // same variant, has 3. After A the list holds one
                                                             // row with 7. B then removes that row and adds a new
                                                             // one with 10. The new row's name, image and QR type
-                                                            // come from the later code. Rows whose ProductID was
-                                                            // never set all share a null id and are merged the
-                                                            // same way.
+                                                            // come from the later code.
                                                             if (objDetailsList != null && objDetailsList.Count > 0)
                                                             {
                                                                 // FirstOrDefault only checks that a match exists.
@@ -315,11 +318,14 @@ namespace IXVATO.API.Services
                                     // decides.
                                     if (scanData != null && scanData.Count() > 0)
                                     {
-                                        var groupedScans = scanData.GroupBy(x => x.QrCodeID).Select(g => new { QrCodeID = g.Key, TotalCount = g.Count() }).OrderByDescending(m => m.TotalCount).Take(PageCount).ToList();
+                                        // Codes are taken busiest first until PageCount rows
+                                        // are listed, so other vendors' codes use up no place.
+                                        var groupedScans = scanData.GroupBy(x => x.QrCodeID).Select(g => new { QrCodeID = g.Key, TotalCount = g.Count() }).OrderByDescending(m => m.TotalCount).ToList();
                                         if (groupedScans != null && groupedScans.Count > 0)
                                         {
                                             foreach (var item in groupedScans)
                                             {
+                                                if (objDetailsList.Count >= PageCount) break;
                                                 stringProductImagepath = "";
                                                 // Both resource types are accepted here. The
                                                 // branches below compare TargetType in lower case,
@@ -398,6 +404,12 @@ namespace IXVATO.API.Services
                                                                 && string.IsNullOrEmpty(objattributeProductDetail.AttributeValue3) && string.IsNullOrEmpty(objattributeProductDetail.AttributeValue4) && string.IsNullOrEmpty(objattributeProductDetail.AttributeValue5))
                                                             {
                                                                 VendorWiseDetails.ProductName = objattributeProductDetail.AttributeValue1;
+                                                                VendorWiseDetails.ProductID = objattributeProductDetail._id;
+                                                            }
+                                                            else
+                                                            {
+                                                                // With a gap among the values, the set ones are joined in order.
+                                                                VendorWiseDetails.ProductName = string.Join("/", new[] { objattributeProductDetail.AttributeValue1, objattributeProductDetail.AttributeValue2, objattributeProductDetail.AttributeValue3, objattributeProductDetail.AttributeValue4, objattributeProductDetail.AttributeValue5 }.Where(v => !string.IsNullOrEmpty(v)));
                                                                 VendorWiseDetails.ProductID = objattributeProductDetail._id;
                                                             }
                                                             VendorWiseDetails.QrcodeType = objQRCodeResourceDetail.TargetType;
@@ -498,17 +510,17 @@ namespace IXVATO.API.Services
                         else
                         {
                             // With no ProductId, the scans are grouped without first filtering on
-                            // the scan's TargetType. Scans of other code types still take places
-                            // in the top PageCount before the resource lookup drops them.
-                            var groupedScans = objDetails.GroupBy(x => x.QrCodeID).Select(g => new { QrCodeID = g.Key, TotalCount = g.Count() }).OrderByDescending(m => m.TotalCount).Take(PageCount).ToList();
+                            // the scan's TargetType. Codes are taken busiest first until PageCount
+                            // rows are listed, so codes the resource lookup drops use up no place.
+                            var groupedScans = objDetails.GroupBy(x => x.QrCodeID).Select(g => new { QrCodeID = g.Key, TotalCount = g.Count() }).OrderByDescending(m => m.TotalCount).ToList();
                             if (groupedScans != null && groupedScans.Count > 0)
                             {
                                 foreach (var item in groupedScans)
                                 {
+                                    if (objDetailsList.Count >= PageCount) break;
                                     stringProductImagepath = "";
                                     // The lookup limits results to this vendor. A top-ranked code
-                                    // that belongs to another vendor uses up a place but adds no
-                                    // row.
+                                    // that belongs to another vendor adds no row.
                                     var objQRCodeResourceDetail = _qrCodeResource.AsQueryable().Where(m => m._id == item.QrCodeID && m.IsDeleted == false && m.VendorId == vendor._id && (m.TargetType.ToLower() == "productqrcodeattributes" || m.TargetType.ToLower() == "productqrcode")).FirstOrDefault();
                                     if (objQRCodeResourceDetail != null && !string.IsNullOrEmpty(objQRCodeResourceDetail._id))
                                     {
@@ -584,6 +596,12 @@ namespace IXVATO.API.Services
                                                     && string.IsNullOrEmpty(objattributeProductDetail.AttributeValue3) && string.IsNullOrEmpty(objattributeProductDetail.AttributeValue4) && string.IsNullOrEmpty(objattributeProductDetail.AttributeValue5))
                                                 {
                                                     VendorWiseDetails.ProductName = objattributeProductDetail.AttributeValue1;
+                                                    VendorWiseDetails.ProductID = objattributeProductDetail._id;
+                                                }
+                                                else
+                                                {
+                                                    // With a gap among the values, the set ones are joined in order.
+                                                    VendorWiseDetails.ProductName = string.Join("/", new[] { objattributeProductDetail.AttributeValue1, objattributeProductDetail.AttributeValue2, objattributeProductDetail.AttributeValue3, objattributeProductDetail.AttributeValue4, objattributeProductDetail.AttributeValue5 }.Where(v => !string.IsNullOrEmpty(v)));
                                                     VendorWiseDetails.ProductID = objattributeProductDetail._id;
                                                 }
                                                 VendorWiseDetails.QrcodeType = objQRCodeResourceDetail.TargetType;

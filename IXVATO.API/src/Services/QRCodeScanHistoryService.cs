@@ -55,16 +55,17 @@ namespace IXVATO.API.Services
                     if (category != null && !string.IsNullOrEmpty(category._id) && _qrcodeScanHist != null && _qrcodeScanHist.Count() > 0)
                     {
 
-                        // Scans are counted per QR code before any category check, so
-                        // Take(PageCount) keeps the most-scanned codes overall, and codes outside
-                        // the category still use up places.
+                        // Scans are counted per QR code before any category check. Codes are
+                        // taken busiest first until PageCount rows of the category are listed,
+                        // so codes outside the category use up no place.
                         var qryGroup = _qrcodeScanHist.GroupBy(x => x.QrCodeID)
                                                       .Select(g => new { QrCodeID = g.Key, TotalCount = g.Count() });
-                        var _Scan = qryGroup.OrderByDescending(m => m.TotalCount).Take(PageCount).ToList();
+                        var _Scan = qryGroup.OrderByDescending(m => m.TotalCount).ToList();
                         if (_Scan != null && _Scan.Count > 0)
                         {
                             foreach (var item in _Scan)
                             {
+                                if (categorywiseproductlist.Count >= PageCount) break;
                                 var revrecord = _qrCodeResource.AsQueryable().Where(m => m.IsDeleted == false && m._id == item.QrCodeID).FirstOrDefault();
                                 if (revrecord != null && !string.IsNullOrEmpty(revrecord._id))
                                 {
@@ -160,20 +161,15 @@ namespace IXVATO.API.Services
                                             _cateList.ProductName = revrecord.Name;
                                             _cateList.TotalScanCount = item.TotalCount;
                                             _cateList.QrcodeType = revrecord.TargetType;
-                                            // Personal codes merge by subCategoryID, so the
-                                            // surviving row carries the name and id of the last
-                                            // code seen. Because the match is on subCategoryID
-                                            // alone, rows from product codes with the same
-                                            // subcategory are folded in too, and with a null
-                                            // subCategoryID every row whose subCategoryID is null
-                                            // merges.
+                                            // Personal codes merge by their own id, as products
+                                            // do, so each code keeps its own row and name.
                                             if (categorywiseproductlist != null && categorywiseproductlist.Count > 0)
                                             {
-                                                CategorywisescanningModel _checkcate = categorywiseproductlist.Where(x => x.subCategoryID == _cateList.subCategoryID).FirstOrDefault();
+                                                CategorywisescanningModel _checkcate = categorywiseproductlist.Where(x => x.ProductID == _cateList.ProductID).FirstOrDefault();
                                                 if (_checkcate != null)
                                                 {
-                                                    int totccount = categorywiseproductlist.Where(x => x.subCategoryID == _cateList.subCategoryID).Sum(x => x.TotalScanCount);
-                                                    int removeres = categorywiseproductlist.RemoveAll(r => r.subCategoryID == _cateList.subCategoryID);
+                                                    int totccount = categorywiseproductlist.Where(x => x.ProductID == _cateList.ProductID).Sum(x => x.TotalScanCount);
+                                                    int removeres = categorywiseproductlist.RemoveAll(r => r.ProductID == _cateList.ProductID);
                                                     _cateList.TotalScanCount = totccount + _cateList.TotalScanCount;
                                                 }
                                             }
