@@ -98,6 +98,9 @@ namespace IXVATO.API.Tests
             Assert.Equal(new[] { "Shoes", "Shirts" }, Names(await Get(client, "api/Category/CategoryDrodownList"), "text"));
             Assert.Equal(new[] { "Shirts" }, Names(await Get(client, "api/Category/Search?categoryName=IRT")));
             Assert.Equal(1, (await Get(client, "api/Category/SearchPagination?pageNo=1&pageSize=10&categoryName=IRT")).GetProperty("totalcount").GetInt32());
+            // The owner search is by the owner's name.
+            Assert.Equal(new[] { "Shoes", "Boots", "Sneakers", "Shirts" }, Names(await Get(client, $"api/Category/Search?ownerName={shop.ToUpper()}")));
+            Assert.Equal(2, (await Get(client, $"api/Category/SearchPagination?pageNo=1&pageSize=10&owner={shop}")).GetProperty("totalcount").GetInt32());
 
             var page = await Get(client, "api/Category/SearchPagination?sortingColumnName=maincategory&ascDesc=asc&pageNo=2&pageSize=1");
             Assert.Equal(2, page.GetProperty("totalcount").GetInt32());
@@ -339,7 +342,7 @@ namespace IXVATO.API.Tests
         [Fact]
         public async Task LookupLists()
         {
-            var (company, client, _) = await Company();
+            var (company, client, shop) = await Company();
             // The shipped lists that other jobs look up by category or name.
             Assert.Equal(new[] { "EUR", "GBP", "USD" }, Names(await Get(client, "api/GenericListing/GetAdminAllCurrencyList"), "label"));
             Assert.Equal(new[] { "€", "£", "$" }, Names(await Get(client, "api/GenericListing/GetPackageCurrencyList"), "otherName"));
@@ -357,6 +360,7 @@ namespace IXVATO.API.Tests
             var page = await Get(client, "api/GenericListing/SearchPagination?pageNo=1&pageSize=10&genericName=ch");
             Assert.Equal(new[] { "CHF" }, Names(page.GetProperty("genericListingList")));
             Assert.Equal(1, page.GetProperty("totalCount").GetInt32());
+            Assert.Equal(2, (await Get(client, $"api/GenericListing/SearchPagination?pageNo=1&pageSize=10&owner={shop}")).GetProperty("totalCount").GetInt32());
 
             Assert.Equal(Id(jpy), await PutText(client, $"api/GenericListing/Update?id={Id(jpy)}", new { _id = Id(jpy), Category = "Currency", Name = "JPY", OtherName = "yen", UserCompanyID = company }));
             Assert.Equal("yen", Str(await Get(client, $"api/GenericListing/ById?id={Id(jpy)}"), "otherName"));
@@ -505,7 +509,18 @@ namespace IXVATO.API.Tests
             // Here the size is taken from the bytes themselves.
             Assert.Equal("Success", Str(await Post(client, "api/FileUpload/AppCreateWithOutFileSize", Upload("/phone/b.jpg", 0)), "responseType"));
             Assert.Equal(21, Used());
-            Assert.Equal("Storage Error", Str(await Post(client, "api/FileUpload/AppCreate", Upload("/phone/c.jpg", 200_000_000)), "responseType"));
+            // A refused upload leaves no blob behind.
+            string refused = Guid.NewGuid().ToString("N");
+            Assert.Equal("Storage Error", Str(await Post(client, "api/FileUpload/AppCreate", new { TargetID = target, TargerType = "ArticleImage", FileList = new[] { new { data = Convert.ToBase64String(Encoding.UTF8.GetBytes(refused)), path = "/phone/c.jpg", size = 200_000_000L } } }), "responseType"));
+            var blobs = new List<string>();
+            BlobContinuationToken token = null;
+            do
+            {
+                var segment = await Container().ListBlobsSegmentedAsync(token);
+                blobs.AddRange(await Task.WhenAll(segment.Results.OfType<CloudBlockBlob>().Where(b => b.Properties.Length == refused.Length).Select(b => b.DownloadTextAsync())));
+                token = segment.ContinuationToken;
+            } while (token != null);
+            Assert.DoesNotContain(refused, blobs);
 
             var stored = await Get(client, $"api/FileUpload?targetID={target}&FileType=ArticleImage");
             Assert.Equal(new[] { "web.png", "a.jpg", "b.jpg" }, Names(stored, "originalFileName"));

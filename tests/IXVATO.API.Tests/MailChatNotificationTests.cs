@@ -535,6 +535,11 @@ namespace IXVATO.API.Tests
             // A reminder on something that is not in the wallet is stored without notifications.
             string elsewhere = Str(await (await client.PostAsJsonAsync("api/AlarmReminder/Create", Reminder(user, "Other", repeat["Daily"], ObjectId.GenerateNewId().ToString(), daily))).Content.ReadFromJsonAsync<JsonElement>(), "_id");
             Assert.Empty(await NotificationDates(client, elsewhere));
+
+            // A time sent with another zone's offset is stored as the same instant.
+            var zoned = new { UserCompanyID = user, Name = "Zoned", AlarmDate = daily.Date, AlarmTime = daily.ToString("HH:mm"), RepeatOptionID = repeat["Daily"], TargetID = coffee, TargetType = "Article / Product", AlarmServerDateTime = new DateTimeOffset(daily).ToOffset(TimeSpan.FromHours(2)) };
+            string zonedId = Str(await (await client.PostAsJsonAsync("api/AlarmReminder/Create", zoned)).Content.ReadFromJsonAsync<JsonElement>(), "_id");
+            Assert.Equal(daily, (await client.GetFromJsonAsync<JsonElement>($"api/AlarmReminder/ById?id={zonedId}")).GetProperty("alarmServerDateTime").GetDateTimeOffset().UtcDateTime);
         }
 
         [Fact]

@@ -251,6 +251,8 @@ namespace IXVATO.API.Tests
             Assert.Null(await Filter("BatchNumber=B-1&ManufactureDate=2024-03-11"));
             Assert.Equal(Id(expiring), await Filter("BatchNumber=B-2&Expirydate=2025-05-01"));
             Assert.Equal(Id(article), await Filter(""));
+            // A mix of filters that no search covers finds nothing.
+            Assert.Null(await Get(client, R + $"GetQrcodestringfilter?productID={product}&targetId={product}&BatchNumber=B-1&ManufactureDate=2024-03-10"));
 
             var all = (await Get(client, R + $"GetAllQrcodeList?ProductID={product}")).Value.EnumerateArray().ToList();
             Assert.Equal(new[] { Id(expiring), Id(made), Id(article) }, all.Select(Id));

@@ -51,7 +51,7 @@ namespace IXVATO.API.Controllers
                     {
                         if (!string.IsNullOrEmpty(devicetimezone) && !string.IsNullOrEmpty(alarmReminderDto.AlarmDate))
                         {
-                            DateTimeOffset? tempdatetime = CommonService.ConvertUTCtodevicetime(Convert.ToDateTime(alarmReminderDto.AlarmDate), devicetimezone);
+                            DateTimeOffset? tempdatetime = CommonService.ConvertUTCtodevicetime(alarmReminderDto.AlarmServerDateTime.Value.UtcDateTime, devicetimezone);
                             if (tempdatetime != null && tempdatetime.HasValue)
                                 alarmReminderDto.displayDate = tempdatetime.Value.Date;
 
@@ -87,7 +87,7 @@ namespace IXVATO.API.Controllers
                 {
                     if (!string.IsNullOrEmpty(devicetimezone) && !string.IsNullOrEmpty(resourceDetail.AlarmDate))
                     {
-                        DateTimeOffset? tempdatetime = CommonService.ConvertUTCtodevicetime(Convert.ToDateTime(resourceDetail.AlarmDate), devicetimezone);
+                        DateTimeOffset? tempdatetime = CommonService.ConvertUTCtodevicetime(resourceDetail.AlarmServerDateTime.Value.UtcDateTime, devicetimezone);
                         if (tempdatetime != null && tempdatetime.HasValue)
                             resourceDetail.displayDate = tempdatetime.Value.Date;
 
@@ -123,7 +123,7 @@ namespace IXVATO.API.Controllers
                     {
                         if (!string.IsNullOrEmpty(devicetimezone) && !string.IsNullOrEmpty(alarmReminder.AlarmDate))
                         {
-                            DateTimeOffset? tempdatetime = CommonService.ConvertUTCtodevicetime(Convert.ToDateTime(alarmReminder.AlarmDate), devicetimezone);
+                            DateTimeOffset? tempdatetime = CommonService.ConvertUTCtodevicetime(alarmReminder.AlarmServerDateTime.Value.UtcDateTime, devicetimezone);
                             if (tempdatetime != null && tempdatetime.HasValue)
                                 alarmReminder.displayDate = tempdatetime.Value.Date;
 

@@ -138,6 +138,7 @@ namespace IXVATO.API.Controllers
             {
                 if (objAlarmReminder != null)
                 {
+                    objAlarmReminder.AlarmServerDateTime = objAlarmReminder.AlarmServerDateTime.Value.ToUniversalTime();
                     DateTime serverDateTime = new DateTime(objAlarmReminder.AlarmServerDateTime.Value.Year, objAlarmReminder.AlarmServerDateTime.Value.Month, objAlarmReminder.AlarmServerDateTime.Value.Day, objAlarmReminder.AlarmServerDateTime.Value.Hour, objAlarmReminder.AlarmServerDateTime.Value.Minute, objAlarmReminder.AlarmServerDateTime.Value.Second);
                     serverDateTime = DateTime.SpecifyKind(serverDateTime, DateTimeKind.Utc);
                     TimeZoneInfo localZone = TimeZoneInfo.Local;
@@ -178,6 +179,7 @@ namespace IXVATO.API.Controllers
             ResponseModel objResponse = new ResponseModel();
             if (id == objAlarmReminder._id && !string.IsNullOrEmpty(id))
             {
+                objAlarmReminder.AlarmServerDateTime = objAlarmReminder.AlarmServerDateTime.Value.ToUniversalTime();
                 DateTime serverDateTime = new DateTime(objAlarmReminder.AlarmServerDateTime.Value.Year, objAlarmReminder.AlarmServerDateTime.Value.Month, objAlarmReminder.AlarmServerDateTime.Value.Day, objAlarmReminder.AlarmServerDateTime.Value.Hour, objAlarmReminder.AlarmServerDateTime.Value.Minute, objAlarmReminder.AlarmServerDateTime.Value.Second);
                 serverDateTime = DateTime.SpecifyKind(serverDateTime, DateTimeKind.Utc);
                 TimeZoneInfo localZone = TimeZoneInfo.Local;

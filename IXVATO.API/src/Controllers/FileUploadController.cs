@@ -757,6 +757,11 @@ namespace IXVATO.API.Controllers
                             }
                             else
                             {
+                                // The blobs stored above get no row, so they are removed again.
+                                foreach (var item in model.FileUploadList)
+                                {
+                                    await RemovedBlobFileAsync(item.FilePath);
+                                }
                                 objResponseModel.ResponseType = "Storage Error";
                                 objResponseModel.Message = "File is not Uploaded beacause User data storage limit is not available.";
                             }
@@ -941,6 +946,11 @@ namespace IXVATO.API.Controllers
                             }
                             else
                             {
+                                // The blobs stored above get no row, so they are removed again.
+                                foreach (var item in model.FileUploadList)
+                                {
+                                    await RemovedBlobFileAsync(item.FilePath);
+                                }
                                 objResponseModel.ResponseType = "Storage Error";
                                 objResponseModel.Message = "File is not Uploaded beacause User data storage limit is not available.";
                             }

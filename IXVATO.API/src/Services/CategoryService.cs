@@ -58,7 +58,7 @@ namespace IXVATO.API.Services
             if (!String.IsNullOrEmpty(ownerName) && categoryModelList != null && categoryModelList.Count > 0)
             {
                 ownerName = ownerName.ToLower();
-                categoryModelList = categoryModelList.Where(x => x.UserCompanyID != null && x.UserCompanyID.ToLower().Contains(ownerName)).ToList();
+                categoryModelList = categoryModelList.Where(x => x.UserCompanyID != null && _userCompany.Find(m => m._id == x.UserCompanyID).ToList().Any(m => (m.Name + " " + m.LastName).ToLower().Contains(ownerName))).ToList();
             }
             return categoryModelList;
         }
@@ -132,7 +132,7 @@ namespace IXVATO.API.Services
                     {
                         IsSearch = true;
                         owner = owner.ToLower();
-                        List<CategoryDto> filterOwner = categoryModelList.Where(x => x.UserCompanyID != null && x.UserCompanyID.ToLower().Contains(owner)).ToList();
+                        List<CategoryDto> filterOwner = categoryModelList.Where(x => x.UserCompanyID != null && _userCompany.Find(m => m._id == x.UserCompanyID).ToList().Any(m => (m.Name + " " + m.LastName).ToLower().Contains(owner))).ToList();
                         if (filterOwner != null && filterOwner.Count > 0)
                         {
                             categoryModelFinalList.AddRange(filterOwner);

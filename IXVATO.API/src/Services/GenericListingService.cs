@@ -13,17 +13,19 @@ namespace IXVATO.API.Services
     public class GenericListingService
     {
         private readonly IMongoCollection<GenericListing> _genericListing;
+        private readonly IMongoCollection<UserCompany> _userCompany;
 
         /// <summary>
         /// This method is used for get database connect string,database name and collection name from configuration file.
         /// </summary>
         public GenericListingService(ISTTDetailDatabaseSettings settings)
         {
-            // Each instance builds its own MongoClient from configuration. The collection handle
-            // is fixed for the lifetime of the instance.
+            // Each instance builds its own MongoClient from configuration. The collection handles
+            // are fixed for the lifetime of the instance.
             var client = new MongoClient(settings.ConnectionString);
             var database = client.GetDatabase(settings.DatabaseName);
             _genericListing = database.GetCollection<GenericListing>(settings.GenericListingCollectionName);
+            _userCompany = database.GetCollection<UserCompany>(settings.UserCompanyCollectionName);
         }
 
         /// <summary>
@@ -113,10 +115,10 @@ namespace IXVATO.API.Services
                     {
                         isSearch = true;
                         owner = owner.ToLower();
-                        // The owner search matches a substring of UserCompanyID. Every entry here
-                        // already has the caller's UserCompanyID, so this search either matches
-                        // all entries or none.
-                        List<GenericListing> ownerFilterList = genericListing.Where(x => x.UserCompanyID != null && x.UserCompanyID.ToLower().Contains(owner)).ToList();
+                        // The owner search matches a substring of the owner's name, from the
+                        // UserCompany record of the entry's UserCompanyID. Every entry here has the
+                        // caller's UserCompanyID, so this search either matches all entries or none.
+                        List<GenericListing> ownerFilterList = genericListing.Where(x => x.UserCompanyID != null && _userCompany.Find(m => m._id == x.UserCompanyID).ToList().Any(m => (m.Name + " " + m.LastName).ToLower().Contains(owner))).ToList();
                         if (ownerFilterList != null && ownerFilterList.Count > 0)
                         {
                             genericListingList.AddRange(ownerFilterList);

@@ -11,14 +11,14 @@ namespace IXVATO.API.Services
         /// <summary>
         /// Returns a record for productID narrowed by whichever filters are supplied. Each mix of
         /// empty and filled filters has its own branch, and any filter left empty requires the
-        /// stored field to be empty too. A mix with no branch returns the new empty QrCodeResource
-        /// created below, not null.
+        /// stored field to be empty too. A mix with no branch returns null, as a branch that finds
+        /// nothing does.
         /// </summary>
         public QrCodeResource GetQrCodeStringfilter(string targetId, string BatchNumber, DateTime? ManufactureDate, string VendorsID, string productID, DateTime? Expirydate)
         {
-            // This empty instance is what comes back when no branch matches. Branches that run
-            // their query replace it with the match or with null.
-            QrCodeResource qrcode = new QrCodeResource();
+            // This null is what comes back when no branch matches. Branches that run their query
+            // replace it with the match or with null.
+            QrCodeResource qrcode = null;
             // Any exception, including one from the database driver, is caught below and gives
             // null.
             try
@@ -334,8 +334,7 @@ namespace IXVATO.API.Services
                         qrcode = null;
                     }
                 }
-                // Reached after any branch, or with the initial empty instance when no branch
-                // applied.
+                // Reached after any branch, or with the initial null when no branch applied.
                 return qrcode;
             }
             catch (Exception ex)
